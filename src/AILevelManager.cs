@@ -1,5 +1,4 @@
 using System;
-using MiscUtil.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Schema;
+using Schema = NinjumpDash.APISchemas;
 using System.Linq;
 using System.Collections.Generic;
 using System;

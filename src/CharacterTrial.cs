@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Schema = NinjumpDash.APISchemas;
 
 /// <summary>
 /// Static cache of per-character trial expiry stamps, trial-offer windows and purchase-offer ids,

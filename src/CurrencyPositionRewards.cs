@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using SimpleJson;
+using Schema = NinjumpDash.APISchemas;
 
 public class CurrencyPositionRewards : BaseModel
 {

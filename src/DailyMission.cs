@@ -132,7 +132,7 @@ public class DailyMission : Challenge
 			{
 				object previous = GetDataValue(prop);
 				// With no race stats the value comes from AchievementStats instead.
-				object calculated = (raceStats != null) ? raceStats.GetFieldValue(prop) : AchievementStats.GetValue(prop);
+				object calculated = (raceStats != null) ? raceStats.GetFieldValue(prop) : AchievementStats.GetValue(prop, raceStats);
 				object updated = UpdateValue(prop, calculated, previous);
 				Debug.Log("[DailyMission] MULTI UpdateData PROP:" + prop + " stored:" + previous + " calc:" + calculated + " new:" + updated);
 				SetDataValue(prop, updated);

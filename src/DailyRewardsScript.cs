@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AssemblyCSharp;
 using UnityEngine;
 
 public class DailyRewardsScript : MonoBehaviour
@@ -441,7 +440,7 @@ public class DailyRewardsScript : MonoBehaviour
                 double convertedAmount = 0;
                 string convertedSprite = "coin";
                 string currencyCode = "$";
-                if (character.CurrencyType == GameElementCurrency.CurrencyType.coin){
+                if (character.CurrencyType == Character.CharacterCurrencyType.Coin){
 					// character is paid using coins do a conversion and get the real price value
 					StoreItem convertedItem = CurrencyConvertor.GetCoinValueForInApp(charPrice);
 					convertedAmount = convertedItem.CurrentPrice;

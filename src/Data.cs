@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using SimpleJson;
+using Schema = NinjumpDash.APISchemas;
 
 /// <summary>
 /// Wraps downloaded game data with its type so Persist can route it to the matching handler.

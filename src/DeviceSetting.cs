@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using SimpleJson;
+using Schema = NinjumpDash.APISchemas;
 
 public class DeviceSetting : BaseModel
 {

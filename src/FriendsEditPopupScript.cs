@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using Schema = NinjumpDash.APISchemas;
 
 /// <summary>
 /// Friends panel with two forms. The editable form lists requests above friends and has a close

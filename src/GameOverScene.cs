@@ -3452,7 +3452,7 @@ public class GameOverScene : Photon.MonoBehaviour
         StoreItem storeItem = new StoreItem();
         storeItem.Id = "OFF-007";
         storeItem.Name = "Bonus Pack";
-        storeItem._DefaultPrice = 0.99;
+        storeItem._DefaultPrice = 0.99f;
         storeItem.ProductId = OFFER_CARD_PACK_ID;
         storeItem.Quantity = 1;
 

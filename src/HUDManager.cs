@@ -1049,7 +1049,7 @@ public class HUDManager : Photon.MonoBehaviour
         // told whether a mission toast is also up.
         if (MissionManager.DailyMissionsMgr.RecentlyCompleted != null && MissionManager.DailyMissionsMgr.RecentlyCompleted.Count > 0) {
             m_MissionToast.SetActive(true);
-            m_MissionToast.GetComponent<MissionToastScript>().Populate(MissionManager.DailyMissionsMgr.RecentlyCompleted[0]);
+            m_MissionToast.GetComponent<MissionToastScript>().Populate(MissionManager.DailyMissionsMgr.RecentlyCompleted[0], false);
             missionsShown = true;
         }
         if (MissionManager.AchievementsMgr.RecentlyCompleted != null && MissionManager.AchievementsMgr.RecentlyCompleted.Count > 0) {

@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using xn;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public class NetworkController : Photon.MonoBehaviour {

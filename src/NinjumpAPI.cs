@@ -1,4 +1,3 @@
-using Soomla;
 using System;
 using System.Collections;
 using System.Collections.Generic;

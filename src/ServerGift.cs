@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using SimpleJson;
+using Schema = NinjumpDash.APISchemas;
 
 public class RewardItem : BaseModel
 {

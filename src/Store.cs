@@ -91,7 +91,7 @@ public class Store
         bool status = false;
         if (character.CanPurchase)
         {
-            if (character.CurrencyType == Character.CharacterCurrencyType.Coins)
+            if (character.CurrencyType == Character.CharacterCurrencyType.Coin)
             {
             }
             if (character.CurrencyType == Character.CharacterCurrencyType.Jade)
@@ -108,7 +108,7 @@ public class Store
         bool status = false;
         if (characterColor.CanPurchase)
         {
-            if (characterColor.CurrencyType == CharacterColor.CharacterColorCurrencyType.Coins)
+            if (characterColor.CurrencyType == CharacterColor.CharacterColorCurrencyType.Coin)
             {
             }
             if (characterColor.CurrencyType == CharacterColor.CharacterColorCurrencyType.Jade)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using TheNextFlow.UnityPlugins;
 using ExitGames.Client.Photon;
 
 [Serializable]
@@ -121,7 +120,7 @@ public class WinningPoint : Photon.MonoBehaviour
 					ParticleEffect();
 				}
 				
-				if( (NetworkRigidBody)null != player.m_NetworkRigidBody )
+				if( (NetworkRigidbody)null != player.m_NetworkRigidBody )
 					player.m_NetworkRigidBody.m_StopFinishLineExtrapolation = true;
 				
 				return;

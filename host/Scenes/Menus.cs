@@ -1,0 +1,88 @@
+// Part of the host: the menu scenes Loading, MainMenu (its panels under their openers, closed ones
+// inactive) and Leagues.
+using UnityEngine;
+
+public static partial class SceneTable
+{
+	static partial void RegisterMenus()
+	{
+		AddScene("Loading", () =>
+		{
+			var loading = Add("Loading", Add("UI Root", typeof(UIPanel)), typeof(Loading)).GetComponent<Loading>();
+			loading.m_Character = Add("m_Character", loading.gameObject, typeof(SkeletonAnimation));
+		});
+		AddScene("MainMenu", BuildMainMenu);
+		// The first commit has no script for Leagues: with no back handler of its own, the back key
+		// falls to GameManager's PopScene instead of MainMenu's left-over one.
+		AddScene("Leagues", () => GameManager.SetBackButtonPressedCallback(null));
+	}
+
+	static void BuildMainMenu()
+	{
+		GameObject root = Add("UI Root", typeof(UIPanel), typeof(UICamera));
+		GameObject go = Add("MainMenu", root, typeof(AudioSource), typeof(MainMenu));
+		var mm = go.GetComponent<MainMenu>();
+		mm.m_AudioSource = go.GetComponent<AudioSource>();
+		mm.m_Camera = root.GetComponent<UICamera>();
+		Put(mm, go, "m_BackgroundTexture", "m_QuickRaceBG");
+		mm.m_BackgroundTexture.width = 800;
+		mm.m_BackgroundTexture.height = 480;
+		mm.m_QuickRaceBG.width = 134;
+
+		GameObject settings = Put(mm, go, "m_SettingsGroup", "m_SettingsContent", "m_SettingsBottomAnchor", "m_PlayerName", "m_SoundButton", "m_SoundButtonStrikethrough",
+			"m_SoundFxButton", "m_SoundFxButtonStrikethrough", "m_DoneButton", "m_BotCheckBox", "m_EmailSupportButton", "m_GameCenterButton", "m_FacebookButton",
+			"m_Loader", "m_PrivacyPolicy", "m_CreditsButton", "m_LogoutButton", "m_RemoveAdsButton", "m_RestorePurchasesButton", "m_LowerButtons");
+		StillTween(settings.AddComponent<TweenPosition>());
+		StillTween(mm.m_LowerButtons.AddComponent<TweenPosition>());
+		Add("Label", mm.m_GameCenterButton, typeof(UILabel));
+		Add("Icon", mm.m_GameCenterButton, typeof(UISprite));
+
+		GameObject characters = Put(mm, go, "m_CharacterSection", "m_CharacterSelectionControl", "m_CharacterName", "m_CharacterMessage", "m_CharacterTipPanel");
+		Put(mm, mm.m_CharacterTipPanel, "m_CharacterTip", "m_CharacterCon");
+		StillTween(Put(mm, characters, "m_CharacterMessagePanel").AddComponent<TweenScale>());
+		GameObject colors = Put(mm, characters, "m_CharacterColorPanel");
+		StillTween(colors.AddComponent<TweenPosition>());
+		StillTween(colors.AddComponent<TweenScale>());
+		Fill(mm.m_CharacterSelectionControl.gameObject);
+		mm.m_CharacterSelectionControl.m_FBConnect.gameObject.SetActive(false);
+		Put(mm, go, "m_PlayerHudParticle").AddComponent<ParticleSystem>().gameObject.AddComponent<ParticleSystemRenderer>();
+		StillTween(Put(mm, go, "m_CoinsHud").AddComponent<TweenScale>());
+		Put(mm, go, "m_Popup");
+		mm.m_CoinsHud.m_Popup = mm.m_Popup;
+
+		mm.m_DailyMissionsPanel = Put(mm, go, "m_DailyMissionsScript");
+		mm.m_DailyMissionsScript.m_DRButton = Put(mm, mm.m_DailyMissionsPanel, "m_DMDailyRewardButton");
+		StillTween(mm.m_DMDailyRewardButton.AddComponent<TweenScale>());
+		mm.m_DailyRewardsPanel = Put(mm, go, "m_DailyRewardsScript");
+
+		// The special offer popup is the HomeSpecialOffer's object: showing the one shows the other.
+		mm.m_SpecialOfferPopup = Put(mm, go, "m_HomeSpecialOffer", "m_SpecialOfferPopupCloseButton", "m_SpecialOfferContent", "m_SpecialOfferPurchaseSuccess");
+		Put(mm, mm.m_SpecialOfferContent, "m_SpecialOfferPopupImage", "m_SpecialOfferBuyButton", "m_SpecialOfferCancelButton");
+		Put(mm, mm.m_SpecialOfferPurchaseSuccess, "m_SpecialOfferPurchaseSuccessOkButton", "m_SpecialOfferPurchaseSuccessCharacter");
+		mm.m_SpecialOfferPopupImage.gameObject.AddComponent<ImageDownloader>();
+		mm.m_HomeSpecialOffer.m_OfferImage = mm.m_SpecialOfferPopupImage;
+
+		foreach (GameObject closed in new[] { settings, mm.m_SpecialOfferPopup, mm.m_SpecialOfferPurchaseSuccess, mm.m_DailyMissionsPanel, mm.m_DailyRewardsPanel, mm.m_Popup.gameObject,
+			Put(mm, go, "m_SpecialOfferButton", "m_SpecialOfferButtonTime", "m_SpecialOfferCharacterIcon"),
+			Put(mm, go, "m_SharePopup", "m_ShareCloseButton", "m_RateButton", "m_ShareFBButton", "m_ShareTwitterButton", "m_ShareSMSButton", "m_ShareEmailButton"),
+			Put(mm, go, "m_FriendsCenter", "m_FriendsPanel", "m_FriendsCenterCloseButton", "m_GameInvitesPopup", "m_FriendsGrid"),
+			Put(mm, go, "PurchaseLoading", "PurchaseLoadingLabel"), Put(mm, go, "m_WatchVideoLoading"), Put(mm, go, "m_LeaguesButton"),
+			Put(mm, go, "m_UserLoginPopup"), Put(mm, go, "m_MapSelector"), Put(mm, go, "m_CoinsTradePopup"),
+			Put(mm, go, "m_MismatchPopup").AddComponent<MismatchPopupScript>().gameObject, Put(mm, go, "m_UpdateNotes").AddComponent<UpdateNotesScript>().gameObject,
+			Put(mm, go, "m_RewardsSpinner").AddComponent<RewardSpinnerScript>().gameObject })
+			closed.SetActive(false);
+	}
+
+	/// <summary>
+	/// A child of parent for the named field of script, carrying the field's type and set in the field; the
+	/// children's fields get children of it the same way. Returns the new object.
+	/// </summary>
+	static GameObject Put(MonoBehaviour script, GameObject parent, string field, params string[] children)
+	{
+		var f = script.GetType().GetField(field);
+		GameObject go = Add(field, parent);
+		f.SetValue(script, f.FieldType == typeof(GameObject) ? go : (object)go.AddComponent(f.FieldType));
+		foreach (string child in children) Put(script, go, child);
+		return go;
+	}
+}

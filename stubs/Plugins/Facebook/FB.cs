@@ -1,0 +1,60 @@
+// Stands in for the Facebook SDK for Unity (Facebook.Unity: FB, AccessToken, the login and graph
+// results): nobody is logged in, a login is refused and a graph request answers an error.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Facebook.Unity
+{
+	public delegate void FacebookDelegate<T>(T result);
+
+	public enum HttpMethod { GET, POST, DELETE }
+
+	public class AccessToken
+	{
+		public static AccessToken CurrentAccessToken { get; }
+		public string UserId, TokenString;
+	}
+
+	public interface IResult
+	{
+		string Error { get; }
+		bool Cancelled { get; }
+		string RawResult { get; }
+	}
+
+	public interface ILoginResult : IResult { }
+	public interface IGraphResult : IResult { }
+
+	class Refusal : ILoginResult, IGraphResult
+	{
+		public string Error { get; set; }
+		public bool Cancelled { get; set; }
+		public string RawResult { get { return null; } }
+	}
+
+	public static class FB
+	{
+		public static bool IsInitialized { get; private set; }
+		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
+
+		public static void Init(Action onInitComplete = null)
+		{
+			IsInitialized = true;
+			onInitComplete?.Invoke();
+		}
+
+		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+		{
+			Debug.Log("[Facebook] login refused");
+			callback?.Invoke(new Refusal { Error = "Facebook login refused", Cancelled = true });
+		}
+
+		public static void LogOut() { }
+
+		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
+		{
+			callback?.Invoke(new Refusal { Error = "Not logged in to Facebook" });
+		}
+	}
+}
