@@ -34,12 +34,13 @@ public static partial class SceneTable
 	static partial void RegisterResults();
 	static partial void RegisterStore();
 	static partial void RegisterPopups();
+	static partial void RegisterTools();
 
 	public static void Register()
 	{
 		if (s_Scenes.Count > 0) return;
 		AddScene("SplashScene", () => { });
-		RegisterBoot(); RegisterMenus(); RegisterLobby(); RegisterRace(); RegisterResults(); RegisterStore(); RegisterPopups();
+		RegisterBoot(); RegisterMenus(); RegisterLobby(); RegisterRace(); RegisterResults(); RegisterStore(); RegisterPopups(); RegisterTools();
 	}
 
 	public static bool BuildScene(string name)

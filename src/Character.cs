@@ -153,6 +153,7 @@ public class Character
 
     private List<string> _AvailableColors;
 
+    [XmlIgnore]
     public List<string> AvailableColors
     {
         get

@@ -2327,6 +2327,7 @@ public class GameOverScene : Photon.MonoBehaviour
 
                 PodiumData pd = podiumDataList[i];
                 resultItem.m_PlayerName.text = string.IsNullOrEmpty(pd.m_PlayerInfo.m_sPlayerName) ? pd.m_PlayerInfo.m_sCharacterAtlas : pd.m_PlayerInfo.m_sPlayerName;
+                resultItem.m_Username = pd.m_PlayerInfo.m_sUserName;
                 resultItem.ShowFacebookPicture(pd.m_PlayerInfo.m_AvatarURL, pd.m_sPlayerTag == "Player");
 
                 if (GameManager.Instance.m_GameMode == GameMode.Multiplayer)

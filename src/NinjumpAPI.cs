@@ -759,6 +759,7 @@ public static void Init(Action<bool> initCallback) {
 						GetDailyMissions(null);
 						GetAchievementsData(null);
 						GetOfferForHome(null);
+						GetDeviceSettings(null);
 		            }
 					
 					if(null != initCallback) {
@@ -1940,8 +1941,7 @@ public static void AcceptServerGift(string giftId, Action<bool, string, int> cal
 			int giftQuantity = 0;
 			if(CheckAPIResponseStatus(response, Schema.APIResponse.ResultFields.Gift)) {
 				IDictionary<string, object> giftJson = response.Result[Schema.APIResponse.ResultFields.Gift] as IDictionary<string, object>;
-				// A missing "gv" leaves the quantity at 0; a value that is not a boxed int throws
-				// on the cast.
+				// A missing "gv" leaves the quantity at 0.
 				if(giftJson.ContainsKey("ac")) {
 					status = (bool)giftJson["ac"];
 				}
@@ -1949,7 +1949,7 @@ public static void AcceptServerGift(string giftId, Action<bool, string, int> cal
 					gameElementId = (string)giftJson["gt"];
 				}
 				if(giftJson.ContainsKey("gv")) {
-					giftQuantity = (int)giftJson["gv"];
+					giftQuantity = Convert.ToInt32(giftJson["gv"]);
 				}
 
 				if(status && !string.IsNullOrEmpty(gameElementId)) {
@@ -2133,6 +2133,9 @@ public static void GetDeviceSettings(Action<Dictionary<string, DeviceSetting>> c
 					Util.Log("RECEIVED DEVICE SETTINGS"); 
 					if(null != settings && settings.Count > 0) {
 						DeviceSettings.UpdateDeviceSettings(settings); 
+						if(DeviceSettings.PlayerLevelVersion > CURRENT_DATA_VERSION_PLAYER_LEVELS) {
+							CheckPlayerLevelDataUpdates((data) => Data.Persist(data));
+						}
 					} 
 					if(null != callback) { callback(settings); } 
 				});

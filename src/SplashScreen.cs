@@ -16,10 +16,17 @@ public class SplashScreen : MonoBehaviour
 				DestroyImmediate(manager.gameObject);
 			}
 		}
+		// Cached flags are read again from storage (a logout wipes it); a new install gets the defaults.
+		PlayerProfile.Refresh();
+		if (PlayerProfile.IsFirstTime)
+		{
+			PlayerProfile.Initialize();
+		}
 	}
 
 	void Start()
 	{
+		Crashlytics.Initialize();
 		FlurryManager.Instance.Init();
 		PushNotificationManager.CheckIfLaunchedViaNotification();
 		// Runs after GameManager.Start, so Init's new session replaces the one that Start asked for.

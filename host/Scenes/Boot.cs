@@ -7,18 +7,20 @@ public static partial class SceneTable
 {
 	static partial void RegisterBoot()
 	{
+		NoFill.Add("GameManager.m_IngameHumanPlayer");
 		AddPrefab("Prefabs/Items/FriendRequest", FriendRequestTemplate);
 		AddScene("SplashScene", () =>
 		{
 			// GameManager first: its Start asks for a session that SplashScreen's Init then replaces.
-			var gm = Add("GameManager", typeof(AudioSource), typeof(GameManager)).GetComponent<GameManager>();
+			var gm = Add("GameManager", typeof(AudioSource), typeof(GameManager), typeof(JuneNetworking)).GetComponent<GameManager>();
 			gm.m_fGravity = 2400f;
 			gm.m_fRespawnTime = 1.5f;
 			gm.m_fGameFinishTimeThreshold = 10f;
 			gm.m_GameInvitePrefab = gm.m_InRaceGameInvitePrefab = Resources.Load<GameObject>("Prefabs/Items/GameInvite");
 			gm.m_FriendRequestPrefab = Resources.Load<GameObject>("Prefabs/Items/FriendRequest");
 			gm.m_FriendOnlineNotificationPrefab = Resources.Load<GameObject>("Prefabs/Items/FriendOnlineNotification");
-			NoFill.Add("GameManager.m_IngameHumanPlayer");
+			// Kept with GameManager: GameOverScene marks the toasts it showed itself in its list.
+			Add("AchievementMissionToastManager", gm.gameObject, typeof(AchievementMissionToastManager));
 			var assets = Add("AssetManager", typeof(AssetManager)).GetComponent<AssetManager>();
 			assets.m_FrontCharacterSkeletons = CharacterManager.AllCharacters.Select(c => new SkeletonDataAsset { name = c.CharacterAtlas + "FrontSkeletonData" }).ToList();
 			assets.m_Cards = CardManager.AllCards.Select(c => (Texture)new Texture2D { name = c.CardImage }).ToList();

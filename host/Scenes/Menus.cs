@@ -12,6 +12,15 @@ public static partial class SceneTable
 			loading.m_Character = Add("m_Character", loading.gameObject, typeof(SkeletonAnimation));
 		});
 		AddScene("MainMenu", BuildMainMenu);
+		AddPrefab("Prefabs/Items/MissionItem", () =>
+		{
+			GameObject go = Add("MissionItem", typeof(MissionItemPrefab));
+			go.GetComponent<MissionItemPrefab>().m_ClaimButton = Add("ClaimButton", go, typeof(BoxCollider));
+			return go;
+		});
+		AddPrefab("Prefabs/Items/AchievementItem", () => Add("AchievementItem", typeof(AchievementItemPrefab)));
+		AddPrefab("Prefabs/Items/DailyRewardItem", () => Add("DailyRewardItem", typeof(DailyRewardItemPrefab)));
+		AddPrefab("Prefabs/Items/DailyRewardCharacter", () => Add("DailyRewardCharacter", typeof(DailyRewardItemCharacterScript)));
 		// The first commit has no script for Leagues: with no back handler of its own, the back key
 		// falls to GameManager's PopScene instead of MainMenu's left-over one.
 		AddScene("Leagues", () => GameManager.SetBackButtonPressedCallback(null));
@@ -34,6 +43,7 @@ public static partial class SceneTable
 			"m_Loader", "m_PrivacyPolicy", "m_CreditsButton", "m_LogoutButton", "m_RemoveAdsButton", "m_RestorePurchasesButton", "m_LowerButtons");
 		StillTween(settings.AddComponent<TweenPosition>());
 		StillTween(mm.m_LowerButtons.AddComponent<TweenPosition>());
+		StillTween(mm.m_PrivacyPolicy.AddComponent<TweenPosition>());
 		Add("Label", mm.m_GameCenterButton, typeof(UILabel));
 		Add("Icon", mm.m_GameCenterButton, typeof(UISprite));
 
@@ -53,7 +63,16 @@ public static partial class SceneTable
 		mm.m_DailyMissionsPanel = Put(mm, go, "m_DailyMissionsScript");
 		mm.m_DailyMissionsScript.m_DRButton = Put(mm, mm.m_DailyMissionsPanel, "m_DMDailyRewardButton");
 		StillTween(mm.m_DMDailyRewardButton.AddComponent<TweenScale>());
+		DailyMissionsScript missions = mm.m_DailyMissionsScript;
+		missions.m_MissionItemPrefab = Resources.Load<GameObject>("Prefabs/Items/MissionItem");
+		missions.m_AchievementItemPrefab = Resources.Load<GameObject>("Prefabs/Items/AchievementItem");
+		Add("Label", Put(missions, mm.m_DailyMissionsPanel, "m_SenseiMessage"), typeof(UILabel));
+		Put(missions, mm.m_DailyMissionsPanel, "m_AchievementsScroll").AddComponent<UIPanel>();
 		mm.m_DailyRewardsPanel = Put(mm, go, "m_DailyRewardsScript");
+		DailyRewardsScript rewards = mm.m_DailyRewardsScript;
+		rewards.m_DailyRewardItemPrefab = Resources.Load<GameObject>("Prefabs/Items/DailyRewardItem");
+		rewards.m_DRCharacterPrefab = Resources.Load<GameObject>("Prefabs/Items/DailyRewardCharacter");
+		Put(rewards, mm.m_DailyRewardsPanel, "m_CharactersScrollView").AddComponent<UIPanel>();
 
 		// The special offer popup is the HomeSpecialOffer's object: showing the one shows the other.
 		mm.m_SpecialOfferPopup = Put(mm, go, "m_HomeSpecialOffer", "m_SpecialOfferPopupCloseButton", "m_SpecialOfferContent", "m_SpecialOfferPurchaseSuccess");
@@ -62,11 +81,17 @@ public static partial class SceneTable
 		mm.m_SpecialOfferPopupImage.gameObject.AddComponent<ImageDownloader>();
 		mm.m_HomeSpecialOffer.m_OfferImage = mm.m_SpecialOfferPopupImage;
 
+		GameObject friendsCenter = Put(mm, go, "m_FriendsCenter", "m_FriendsPanel", "m_FriendsCenterCloseButton", "m_GameInvitesPopup", "m_FriendsGrid");
+		Put(mm.m_FriendsPanel, mm.m_FriendsPanel.gameObject, "m_RefreshButton").AddComponent<BoxCollider>();
+		mm.m_FriendsPanel.m_AddFriendPopupPrefab = Resources.Load<GameObject>("Prefabs/Items/AddFriendPopup");
+		mm.m_FriendsPanel.m_IsEditable = true;
+
 		foreach (GameObject closed in new[] { settings, mm.m_SpecialOfferPopup, mm.m_SpecialOfferPurchaseSuccess, mm.m_DailyMissionsPanel, mm.m_DailyRewardsPanel, mm.m_Popup.gameObject,
 			Put(mm, go, "m_SpecialOfferButton", "m_SpecialOfferButtonTime", "m_SpecialOfferCharacterIcon"),
 			Put(mm, go, "m_SharePopup", "m_ShareCloseButton", "m_RateButton", "m_ShareFBButton", "m_ShareTwitterButton", "m_ShareSMSButton", "m_ShareEmailButton"),
-			Put(mm, go, "m_FriendsCenter", "m_FriendsPanel", "m_FriendsCenterCloseButton", "m_GameInvitesPopup", "m_FriendsGrid"),
-			Put(mm, go, "PurchaseLoading", "PurchaseLoadingLabel"), Put(mm, go, "m_WatchVideoLoading"), Put(mm, go, "m_LeaguesButton"),
+			friendsCenter,
+			Put(mm, go, "m_InvitesCount", "m_InvitesCountLabel"), Put(mm, go, "m_OnlineFriendsSection", "m_OnlineFriendsCount"),
+			Put(mm, go, "m_DailyMissionsCount", "m_DailyMissionsCountLabel"), Put(mm, go, "PurchaseLoading", "PurchaseLoadingLabel"), Put(mm, go, "m_WatchVideoLoading"), Put(mm, go, "m_LeaguesButton"),
 			Put(mm, go, "m_UserLoginPopup"), Put(mm, go, "m_MapSelector"), Put(mm, go, "m_CoinsTradePopup"),
 			Put(mm, go, "m_MismatchPopup").AddComponent<MismatchPopupScript>().gameObject, Put(mm, go, "m_UpdateNotes").AddComponent<UpdateNotesScript>().gameObject,
 			Put(mm, go, "m_RewardsSpinner").AddComponent<RewardSpinnerScript>().gameObject })

@@ -135,6 +135,7 @@ public static partial class SceneTable
 	{
 		GameObject root = Add("HUD", typeof(UIPanel), typeof(HUDManager));
 		var hud = root.GetComponent<HUDManager>();
+		hud.m_fConsoleWindowDisplayTime = 2f;
 		hud.m_CounterSprite = Add("CounterSprite", root, typeof(UISprite), typeof(TweenScale));
 		TweenScale counter = hud.m_CounterSprite.GetComponent<TweenScale>();
 		counter.enabled = false; counter.duration = 1f;
@@ -147,7 +148,16 @@ public static partial class SceneTable
 		hud.m_ResumeButton = Add("ResumeButton", hud.m_PauseMenu);
 		Add("Label", hud.m_HomeButton, typeof(UILabel));
 		Add("Label", hud.m_ResumeButton, typeof(UILabel));
+		hud.m_PauseMessage = Add("PauseMessage", hud.m_PauseMenu, typeof(UILabel)).GetComponent<UILabel>();
+		hud.m_PauseHeader = Add("PauseHeader", hud.m_PauseMenu, typeof(UILabel)).GetComponent<UILabel>();
+		hud.m_PauseCharacter = Add("PauseCharacter", hud.m_PauseMenu, typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>();
 		hud.m_PauseMenu.SetActive(false);
+		// Shown when needed: the alert, the multiplayer waiting text and the race end count.
+		GameObject popup = Add("PopUpWindow", root), loading = Add("LoadingText", root);
+		hud.m_WaitingText = Add("WaitingText", loading, typeof(UILabel)).GetComponent<UILabel>();
+		hud.m_RaceEndingCounter = Add("RaceEndingCounter", root, typeof(UILabel)).GetComponent<UILabel>();
+		foreach (GameObject hidden in new[] { popup, hud.m_LoadingText = loading, hud.m_RaceEndingCounter.gameObject }) hidden.SetActive(false);
+		hud.m_PopUpWindow = popup.AddComponent<AlertPopupScript>();
 		hud.m_PauseButton = Add("PauseButton", root, typeof(BoxCollider));
 		hud.m_JumpButtonSprite = Add("JumpButton", root, typeof(UISprite)).GetComponent<UISprite>();
 		hud.m_PowerButtonContainer = Add("PowerButton", root);

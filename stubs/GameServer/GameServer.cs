@@ -2,7 +2,7 @@
 // end-point of the game's API client (src/NinjumpDashAPIClient.cs: a JSON POST to /group/action)
 // from what earlier requests stored, in memory. Prices, level rewards, missions and achievements
 // come from the game's data files (src/Resources, copied beside it).
-// Start: dotnet run --project stubs/GameServer -- [port]   (default 8642)
+// Start: dotnet run --project stubs/GameServer -- [port] [app version]   (defaults 8642, 1.0)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		int port = args.Length > 0 ? int.Parse(args[0]) : 8642;
-		new GameServer().Start(port);
+		new GameServer(args.Length > 1 ? args[1] : "1.0").Start(port);
 		Console.WriteLine("Game server stand-in on http://127.0.0.1:" + port + "/");
 		Thread.Sleep(Timeout.Infinite);
 	}
@@ -68,11 +68,12 @@ public class GameServer
 		public JsonObject Doc;
 	}
 
-	// The offer on sale: a bonus crate of cards, bought in the app store.
-	static readonly Dictionary<string, string[]> OfferContents = new Dictionary<string, string[]> { ["OFF-007"] = new[] { "IGD-003" } };
+	// The offers on sale, bought in the app store: a bonus crate of cards, and a character (the home offer).
+	static readonly Dictionary<string, string[]> OfferContents = new Dictionary<string, string[]> { ["OFF-007"] = new[] { "IGD-003" }, ["OFF-001"] = new[] { "IGR-004", "IGL-004-001" } };
 	static readonly byte[] Picture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
 	HttpListener _Listener;
+	readonly string _Version;
 	string _Url;
 	readonly Dictionary<string, Account> _Players = new Dictionary<string, Account>();
 	readonly Dictionary<string, (Account Player, string Device)> _Sessions = new Dictionary<string, (Account, string)>();
@@ -85,8 +86,10 @@ public class GameServer
 	static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 	static long NextMidnight { get { return (Now / 86400 + 1) * 86400; } }
 
-	public GameServer()
+	/// <summary>version: the app version that the server announces as the newest.</summary>
+	public GameServer(string version = "1.0")
 	{
+		_Version = version;
 		_Elements = LoadData("InGameElements", "InGameElements");
 		_Levels = LoadData("PlayerLevel", "PlayerLevel");
 		_MissionPool = LoadData("DailyMissions", "missions");
@@ -94,7 +97,7 @@ public class GameServer
 		_Routes = new Dictionary<string, Func<JsonObject, Account, JsonObject>>
 		{
 			["status/ping"] = (q, a) => Ok(new JsonObject { ["status"] = "OK" }),
-			["status/version"] = (q, a) => Ok(new JsonObject { ["vr"] = "1.0" }),
+			["status/version"] = (q, a) => Ok(new JsonObject { ["vr"] = _Version }),
 			["session/create"] = (q, a) => a == null ? Fail("Player not found.", null, new JsonObject { [NotFound] = true })
 				: Ok(new JsonObject { [SessionId] = NewSession(a, Str(q, "did")), [Player] = a.Doc.DeepClone() }),
 			["session/check"] = (q, a) => Ok(new JsonObject { [Valid] = a != null && a.Session != null && a.Session == Str(q, "sid") }),
@@ -139,9 +142,9 @@ public class GameServer
 			["purchase/make"] = Purchase,
 			["gift/get"] = (q, a) => Ok(new JsonObject { [Gift] = new JsonArray(a.Gifts.Select(g => g.DeepClone()).ToArray()) }),
 			["gift/accept"] = AcceptGift,
-			["offer/get"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offers] = new JsonArray(OfferDoc()) }),
-			["offer/all"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offers] = new JsonArray(OfferDoc()) }),
-			["offer/home"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offer] = OfferDoc() }),
+			["offer/get"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offers] = new JsonArray(OfferDoc(), CharacterOfferDoc()) }),
+			["offer/all"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offers] = new JsonArray(OfferDoc(), CharacterOfferDoc()) }),
+			["offer/home"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offer] = CharacterOfferDoc() }),
 			["hourly/details"] = (q, a) => Ok(new JsonObject { [CurrencyValue] = HourlyCoins, [CurrencyType] = "coin", [ServerTimeStamp] = Now }),
 			["hourly/claim"] = ClaimHourly,
 			["daily/calendar"] = DailyCalendar,
@@ -475,7 +478,7 @@ public class GameServer
 			a.Friends.Add(from);
 			sender.Friends.Add(a.Name);
 		}
-		return Ok(new JsonObject { [Accepted] = found, [AppVersion] = "1.0" });
+		return Ok(new JsonObject { [Accepted] = found, [AppVersion] = _Version });
 	}
 
 	JsonObject RemoveFriend(JsonObject q, Account a)
@@ -776,6 +779,15 @@ public class GameServer
 			["cur"] = "usd", ["pid"] = "com.evvotia.ninjafunrace.offer1", ["img"] = _Url + "img/OFF-007.png", ["th"] = _Url + "img/OFF-007-th.png", ["st"] = true, ["du"] = 86400 };
 	}
 
+	/// <summary>A composed offer of a character, counting down an hour from when it is first seen.</summary>
+	static JsonObject CharacterOfferDoc()
+	{
+		JsonObject item = new JsonObject { ["vis"] = true, ["ic"] = "SamuraiTron", ["lb"] = "Samurai Tron", ["cur"] = "jade", ["v"] = "10" };
+		return new JsonObject { ["id"] = "OFF-001", ["ge"] = "OFF-001", ["tt"] = "Samurai Tron", ["c"] = 0.99, ["cur"] = "usd", ["pid"] = "offer_samurai_tron",
+			["ch"] = "IGR-004", ["cl"] = "IGL-004-001", ["ac"] = true, ["st"] = true, ["du"] = 3600, ["cmp"] = true, ["tpl"] = new JsonObject { ["ds"] = "50% OFF" },
+			["tpd"] = new JsonObject { ["pd"] = new JsonObject { ["ds"] = "50% OFF", ["usd"] = "$0.99", ["v"] = "10", ["cur"] = "jade" }, ["ch"] = item } };
+	}
+
 	JsonObject AcceptGift(JsonObject q, Account a)
 	{
 		JsonObject gift = a.Gifts.FirstOrDefault(g => (string)g[GiftId] == Str(q, "gid"));
@@ -784,8 +796,9 @@ public class GameServer
 			return Fail("Gift not found.");
 		}
 		a.Gifts.Remove(gift);
-		Give(a, (string)gift[GiftType], int.Parse((string)gift[GiftValue]), null);
-		return Ok(new JsonObject { [Gift] = new JsonObject { ["ac"] = true, ["gt"] = (string)gift[GiftType] } });
+		int quantity = int.Parse((string)gift[GiftValue]);
+		Give(a, (string)gift[GiftType], quantity, null);
+		return Ok(new JsonObject { [Gift] = new JsonObject { ["ac"] = true, ["gt"] = (string)gift[GiftType], ["gv"] = quantity } });
 	}
 
 	/// <summary>

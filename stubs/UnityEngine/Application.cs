@@ -18,7 +18,7 @@ namespace UnityEngine
 		public static int loadedLevel { get { return s_Levels.IndexOf(s_Level); } }
 		internal static void SetLevel(string name) { if (!s_Levels.Contains(name)) s_Levels.Add(name); s_Level = name; }
 		public static void LoadLevel(string name) { Engine.RequestLoad(name); }
-		public static AsyncOperation LoadLevelAsync(string name) { return Engine.RequestLoad(name); }
+		public static AsyncOperation LoadLevelAsync(string name) { AsyncOperation op = Engine.RequestLoad(name); op.m_Frames = 30; return op; }
 
 		public static string persistentDataPath
 		{
@@ -30,7 +30,7 @@ namespace UnityEngine
 			}
 		}
 		public static bool isEditor { get { return true; } }
-		public static bool isPlaying { get { return true; } }
+		public static bool isPlaying { get { return EngineHost.IsPlaying; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxEditor; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static int targetFrameRate { get; set; } = -1;

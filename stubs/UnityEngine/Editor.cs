@@ -1,7 +1,7 @@
 // Part of the engine stand-in: the UnityEditor and UnityEngine.SocialPlatforms namespaces that scripts name in using lines.
 namespace UnityEditor
 {
-	public static class EditorApplication { public static bool isPlaying { get { return true; } } }
+	public static class EditorApplication { public static bool isPlaying { get { return UnityEngine.EngineHost.IsPlaying; } } }
 }
 
 namespace UnityEngine.SocialPlatforms

@@ -18,6 +18,8 @@ namespace UnityEngine
 		public static GameObject[] Objects { get { return Engine.s_Objects.ToArray(); } }
 		/// <summary>Set once Application.Quit was called.</summary>
 		public static bool HasQuit { get; internal set; }
+		/// <summary>False while a scene is open as in the editor, not playing (Application.isPlaying).</summary>
+		public static bool IsPlaying = true;
 
 		public static void RunFrames(int n) { for (int i = 0; i < n; i++) RunFrame(); }
 		public static void RunFrame()
@@ -41,7 +43,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in Engine.s_Objects.ToArray()) if (go.transform.parent == null) Engine.DestroyNow(go);
 			Engine.s_Objects.Clear(); Engine.s_Coroutines.Clear(); Engine.s_Invokes.Clear(); Engine.s_Destroys.Clear(); Engine.s_Prefabs.Clear();
-			Engine.s_PendingLoad = null; Engine.s_PendingOp = null; HasQuit = false;
+			Engine.s_PendingLoad = null; Engine.s_PendingOp = null; HasQuit = false; IsPlaying = true;
 			Application.s_Level = ""; Time.Reset(); Input.Reset(); Physics.Reset(); PlayerPrefs.s_Values = null; Random.seed = 0;
 		}
 	}
@@ -268,6 +270,7 @@ namespace UnityEngine
 		{
 			if (s_PendingLoad == null) return;
 			AsyncOperation op = s_PendingOp;
+			if (op.m_Frames > 0) { op.m_Frames--; op.m_Progress = 0.9f * (1 - op.m_Frames / 30f); return; }
 			if (!op.allowSceneActivation) { op.m_Progress = 0.9f; return; }
 			string name = s_PendingLoad;
 			s_PendingLoad = null; s_PendingOp = null;

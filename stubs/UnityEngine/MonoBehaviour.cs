@@ -69,6 +69,7 @@ namespace UnityEngine
 	{
 		internal float m_Progress;
 		internal bool m_Done;
+		internal int m_Frames; // an async load takes this many frames (half a second) before the scene changes
 		public bool isDone { get { return m_Done; } }
 		public float progress { get { return m_Progress; } }
 		public bool allowSceneActivation { get; set; } = true;

@@ -57,7 +57,10 @@ namespace UnityEngine
 				foreach (Component c in go.m_Components)
 					if (type.IsInstanceOfType(c)) r.Add(c);
 			}
-			return r.ToArray();
+			// Typed as asked, as Unity's: the game casts the result with "as Platform[]".
+			var a = (Object[])Array.CreateInstance(type, r.Count);
+			r.CopyTo(a);
+			return a;
 		}
 	}
 

@@ -1,5 +1,5 @@
 // Stands in for the Facebook SDK for Unity (Facebook.Unity: FB, AccessToken, the login and graph
-// results): nobody is logged in, a login is refused and a graph request answers an error.
+// results): nobody is logged in, a login is refused on the next frame and a graph request answers an error.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,7 +8,7 @@ namespace Facebook.Unity
 {
 	public delegate void FacebookDelegate<T>(T result);
 
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET, POST }
 
 	public class AccessToken
 	{
@@ -35,19 +35,14 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
-		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
-		public static void Init(Action onInitComplete = null)
-		{
-			IsInitialized = true;
-			onInitComplete?.Invoke();
-		}
+		public static void Init(Action onInitComplete = null) { onInitComplete?.Invoke(); }
 
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			Debug.Log("[Facebook] login refused");
-			callback?.Invoke(new Refusal { Error = "Facebook login refused", Cancelled = true });
+			Prime31.AbstractManager.Later(() => callback?.Invoke(new Refusal { Error = "Facebook login refused", Cancelled = true }));
 		}
 
 		public static void LogOut() { }

@@ -2,7 +2,8 @@
 // one local client, no server. Connecting succeeds on the next frame (into the lobby), rooms are
 // local (a random join finds none; a room this client made is created and joined as master
 // client), the callbacks reach every active script by SendMessage, and each listed region answers
-// the game's UDP ping on 127.0.0.1 by echoing it back.
+// the game's UDP ping on 127.0.0.1 by echoing it back. The game's own AI players (bot clients,
+// made and answered by the host's hooks) fill an open room that allows bots.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -52,7 +53,7 @@ public class Room
 	public bool visible;
 	public bool autoCleanUp;
 	public Hashtable customProperties = new Hashtable();
-	public int playerCount { get { return PhotonNetwork.room == this ? 1 : 0; } }
+	public int playerCount { get { return PhotonNetwork.room == this ? PhotonNetwork.playerList.Length : 0; } }
 
 	public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
 	{
@@ -85,7 +86,10 @@ public static class PhotonNetwork
 	public static readonly ServerSettings PhotonServerSettings = new ServerSettings();
 	public static readonly NetworkingPeer networkingPeer = new NetworkingPeer();
 	public static readonly PhotonPlayer player = new PhotonPlayer();
-	public static readonly PhotonPlayer[] otherPlayers = new PhotonPlayer[0];
+	/// <summary>A bot client's player (its name and properties), made when a bot joins.</summary>
+	public static Func<PhotonPlayer> BotMaker;
+	/// <summary>Answers an RPC sent to a bot, as that bot's client would.</summary>
+	public static Action<PhotonPlayer, string, object[]> BotRpc;
 	public static int sendRate = 20;
 	public static int sendRateOnSerialize = 10;
 	public static bool autoCleanUpPlayerObjects = true;
@@ -95,7 +99,9 @@ public static class PhotonNetwork
 	static readonly List<UdpClient> s_Echoes = new List<UdpClient>();
 	static readonly Dictionary<string, Room> s_MadeRooms = new Dictionary<string, Room>();
 	static readonly List<GameObject> s_Instantiated = new List<GameObject>();
-	static double s_NextSerialize;
+	static readonly List<PhotonPlayer> s_Bots = new List<PhotonPlayer>();
+	static double s_NextSerialize, s_NextBot;
+	static int s_LastPlayerID = 1;
 
 	public static ClientState connectionStateDetailed { get; private set; }
 	public static Room room { get; private set; }
@@ -120,7 +126,8 @@ public static class PhotonNetwork
 	public static bool insideLobby { get { return connectionStateDetailed == ClientState.JoinedLobby; } }
 	public static bool inRoom { get { return connectionStateDetailed == ClientState.Joined; } }
 	public static bool isMasterClient { get { return inRoom; } }
-	public static PhotonPlayer[] playerList { get { return inRoom ? new[] { player } : new PhotonPlayer[0]; } }
+	public static PhotonPlayer[] otherPlayers { get { return inRoom ? s_Bots.ToArray() : new PhotonPlayer[0]; } }
+	public static PhotonPlayer[] playerList { get { List<PhotonPlayer> all = new List<PhotonPlayer>(otherPlayers); all.Insert(0, player); return inRoom ? all.ToArray() : new PhotonPlayer[0]; } }
 	public static string playerName { get { return player.name; } set { player.name = value; } }
 	/// <summary>The stand-in's clock: seconds since the game started.</summary>
 	public static double time { get { return Time.realtimeSinceStartup; } }
@@ -276,6 +283,7 @@ public static class PhotonNetwork
 			s_Instantiated.Clear();
 		}
 		room = null;
+		s_Bots.Clear();
 	}
 
 	static Region EchoRegion(CloudRegionCode code)
@@ -326,6 +334,16 @@ public static class PhotonNetwork
 		List<KeyValuePair<int, Action>> due = s_Queue.FindAll(q => q.Key < Time.frameCount);
 		s_Queue.RemoveAll(q => q.Key < Time.frameCount);
 		foreach (KeyValuePair<int, Action> q in due) q.Value();
+		// While the room is open to bots ("ba" 1), one joins a second later, and one a second after it, until it is full.
+		if (!inRoom || !room.open || !Equals(room.customProperties["ba"], 1) || playerList.Length >= room.maxPlayers || BotMaker == null) s_NextBot = time + 1;
+		else if (time >= s_NextBot)
+		{
+			PhotonPlayer bot = BotMaker();
+			bot.ID = ++s_LastPlayerID;
+			s_Bots.Add(bot);
+			s_NextBot = time + 1;
+			SendMonoMessage("OnPhotonPlayerConnected", bot);
+		}
 		if (inRoom && time >= s_NextSerialize)
 		{
 			s_NextSerialize = time + 1.0 / sendRateOnSerialize;

@@ -94,6 +94,7 @@ public class PhotonView : Photon.MonoBehaviour
 	public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
 	{
 		if (targetPlayer == PhotonNetwork.player) ExecuteRpc(methodName, parameters);
+		else if (PhotonNetwork.BotRpc != null) PhotonNetwork.BotRpc(targetPlayer, methodName, parameters);
 	}
 
 	/// <summary>Calls each [PunRPC] method of that name on the object's scripts, adding the PhotonMessageInfo when it is declared last.</summary>

@@ -7,32 +7,24 @@ using UnityEngine;
 
 public class GoogleSkuInfo
 {
-	public string title, price, type, description, productId, priceCurrencyCode;
+	public string productId, price, priceCurrencyCode;
 	public long priceAmountMicros;
 }
 
 public class GooglePurchase
 {
-	public string packageName, orderId, productId, developerPayload, type, purchaseToken, signature, originalJson;
-	public long purchaseTime;
-	public int purchaseState;
+	public string productId, originalJson;
 }
 
 public class GoogleIABManager : Prime31.AbstractManager
 {
-	public static event Action billingSupportedEvent;
 	public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
 	public static event Action<GooglePurchase> purchaseSucceededEvent;
 	public static event Action<string, int> purchaseFailedEvent;
-	public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
-	public static event Action<string> consumePurchaseFailedEvent;
 
-	internal static void Supported() { billingSupportedEvent?.Invoke(); }
 	internal static void Inventory(List<GooglePurchase> p, List<GoogleSkuInfo> s) { queryInventorySucceededEvent?.Invoke(p, s); }
 	internal static void Bought(GooglePurchase p) { purchaseSucceededEvent?.Invoke(p); }
 	internal static void NotBought(string error, int response) { purchaseFailedEvent?.Invoke(error, response); }
-	internal static void Consumed(GooglePurchase p) { consumePurchaseSucceededEvent?.Invoke(p); }
-	internal static void NotConsumed(string error) { consumePurchaseFailedEvent?.Invoke(error); }
 }
 
 public static class GoogleIAB
@@ -46,14 +38,13 @@ public static class GoogleIAB
 	public static void init(string publicKey)
 	{
 		Debug.Log("[GoogleIAB] init");
-		Prime31.AbstractManager.Later(GoogleIABManager.Supported);
 	}
 
 	public static void queryInventory(string[] skus)
 	{
 		Debug.Log("[GoogleIAB] queryInventory " + string.Join(",", skus));
 		var infos = new List<GoogleSkuInfo>();
-		foreach (string sku in skus) infos.Add(new GoogleSkuInfo { productId = sku, title = sku, type = "inapp" });
+		foreach (string sku in skus) infos.Add(new GoogleSkuInfo { productId = sku });
 		var owned = new List<GooglePurchase>(s_Owned);
 		Prime31.AbstractManager.Later(() => GoogleIABManager.Inventory(owned, infos));
 	}
@@ -67,8 +58,7 @@ public static class GoogleIAB
 			return;
 		}
 		string order = "TEST." + Guid.NewGuid().ToString("N");
-		var p = new GooglePurchase { orderId = order, productId = sku, developerPayload = developerPayload, type = "inapp", purchaseToken = order, signature = string.Empty, purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
-		p.originalJson = System.Text.Json.JsonSerializer.Serialize(new Dictionary<string, object> { { "orderId", order }, { "productId", sku }, { "purchaseTime", p.purchaseTime }, { "purchaseState", 0 }, { "developerPayload", developerPayload }, { "purchaseToken", order } });
+		var p = new GooglePurchase { productId = sku, originalJson = System.Text.Json.JsonSerializer.Serialize(new Dictionary<string, object> { { "orderId", order }, { "productId", sku }, { "purchaseTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { "purchaseState", 0 }, { "developerPayload", developerPayload }, { "purchaseToken", order } }) };
 		s_Owned.Add(p);
 		Prime31.AbstractManager.Later(() => GoogleIABManager.Bought(p));
 	}
@@ -76,8 +66,6 @@ public static class GoogleIAB
 	public static void consumeProduct(string sku)
 	{
 		Debug.Log("[GoogleIAB] consumeProduct " + sku);
-		GooglePurchase p = s_Owned.Find(o => o.productId == sku);
-		if (p != null) s_Owned.Remove(p);
-		Prime31.AbstractManager.Later(() => { if (p != null) GoogleIABManager.Consumed(p); else GoogleIABManager.NotConsumed("Item not owned: " + sku); });
+		s_Owned.RemoveAll(o => o.productId == sku);
 	}
 }
