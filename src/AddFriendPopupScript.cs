@@ -43,6 +43,8 @@ public class AddFriendPopupScript : MonoBehaviour
 	public void CloseButtonOnTap(GameObject go)
 	{
 		gameObject.SetActive(false);
+		// The friends panel hid itself while this was up; a message reaches only an active object.
+		m_Target.SetActive(true);
 		m_Target.SendMessage("AddFriendPopupOnClose");
 	}
 }

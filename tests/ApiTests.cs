@@ -18,8 +18,7 @@ public class ApiTests
 		NinjumpDashAPIClient.SessionCreate(name, "another-device", "android", "1.0", r => taken = r.Result.ContainsKey("session_id"));
 		Assert.True(TestGame.RunUntil(() => taken));
 		NinjumpAPI.GetPlayer(null);
-		Assert.True(TestGame.RunUntil(() => EtceteraAndroid.CurrentAlert != null));
-		Assert.Equal(Messeges.DISCONNECTED, EtceteraAndroid.CurrentAlert[0]);
+		Assert.True(TestGame.RunUntil(() => EtceteraAndroid.CurrentAlert?[0] == Messeges.DISCONNECTED));
 		Assert.False(NinjumpAPI.IsSessionValid);
 		GameHost.Execute("alert " + Messeges.Connect);
 		Assert.True(TestGame.RunUntil(() => NinjumpAPI.IsSessionValid && Application.loadedLevelName == "MainMenu"));
@@ -31,8 +30,8 @@ public class ApiTests
 	public void APurchaseBeyondTheCoinsIsRefusedAndSpendsNothing()
 	{
 		TestGame.StartRegistered(NewName());
-		int coins = NinjumpAPI.Player.PlayerStat.Coins, cards = NinjumpAPI.Player.Cards.TotalCardCount;
-		Assert.Equal(500, coins);
+		int cards = NinjumpAPI.Player.Cards.TotalCardCount;
+		Assert.Equal(500, PlayerProfile.Coins);
 		bool? bought = null;
 		NinjumpAPI.PurchaseItem("IGR-003", "coin", (ok, msg) => bought = ok);
 		Assert.True(TestGame.RunUntil(() => bought != null) && bought.Value);

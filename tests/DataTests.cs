@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -10,29 +9,17 @@ public class DataTests
 	[Fact]
 	public void PurchaseNeedsTheBalanceAndTheOwnedCharacter()
 	{
-		string dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR"), tmp = Path.Combine(Path.GetTempPath(), "ut-data-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", tmp);
-		EngineHost.Reset();
-		NinjumpAPI.Logout();
-		try
-		{
-			LocalStorage.Instance.SetInt("coins", 500);
-			LocalStorage.Instance.SetInt("jades", 3);
-			Assert.True(CharacterManager.GetCharacterById("IGR-003").CanPurchase);
-			Assert.False(CharacterManager.GetCharacterById("IGR-004").CanPurchase);
-			CharacterColor blue = CharacterManager.GetCharacterById("IGR-002").GetCharacterColourById("IGL-002-002");
-			Assert.False(blue.CanPurchase);
-			Assert.Empty(CharacterManager.PurchasedCharacters);
-			LocalStorage.Instance.SetBool("purchased_IGR-002", true);
-			Assert.True(blue.CanPurchase);
-			Assert.Equal("Ninja Girl", Assert.Single(CharacterManager.PurchasedCharacters).Name);
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
-			EngineHost.Reset();
-			Directory.Delete(tmp, true);
-		}
+		TestGame.Start();
+		LocalStorage.Instance.SetInt("coins", 500);
+		LocalStorage.Instance.SetInt("jades", 3);
+		Assert.True(CharacterManager.GetCharacterById("IGR-003").CanPurchase);
+		Assert.False(CharacterManager.GetCharacterById("IGR-004").CanPurchase);
+		CharacterColor blue = CharacterManager.GetCharacterById("IGR-002").GetCharacterColourById("IGL-002-002");
+		Assert.False(blue.CanPurchase);
+		Assert.Empty(CharacterManager.PurchasedCharacters);
+		LocalStorage.Instance.SetBool("purchased_IGR-002", true);
+		Assert.True(blue.CanPurchase);
+		Assert.Equal("Ninja Girl", Assert.Single(CharacterManager.PurchasedCharacters).Name);
 	}
 
 	[Fact]

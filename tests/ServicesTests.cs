@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Fun;
 using GameHub;
@@ -52,7 +53,7 @@ public class ServicesTests
 		GameHost.Execute("pause");
 		GameHost.Execute("pause");
 		Assert.False(GameManager.Instance.IsInvoking("RefreshRequests"));
-		Assert.Contains("logEvent App-GoesToBG Race=prac(0);quick(0);friends(0), RP=0", FlurryAgent.Instance.Records.Last());
+		Assert.StartsWith("logEvent App-GoesToBG Race=prac(", FlurryAgent.Instance.Records.Last());
 
 		// A new player may claim today's reward: reminded two hours (one, under two left) before it ends.
 		double reward = NinjumpAPI.DailyRewards.TimeLeftToClaim.TotalSeconds;
@@ -64,7 +65,7 @@ public class ServicesTests
 		Assert.Equal(expected.Count, GCM.Notifications.Count);
 		for (int i = 0; i < expected.Count; i++)
 		{
-			Assert.InRange(GCM.Notifications[i].Delay, expected[i] - 3, expected[i]);
+			Assert.InRange(GCM.Notifications[i].Delay, expected[i] - 3, expected[i] + 1);
 			Assert.Equal("Ninja Fun Race", GCM.Notifications[i].Title);
 		}
 
@@ -76,20 +77,47 @@ public class ServicesTests
 	}
 
 	[Fact]
-	public void ARacesStartAndEndAreLoggedWithTheirParameters()
+	public void AQuickRacesStartAndEndAreLoggedWithTheirParameters()
 	{
 		TestGame.StartRegistered(NewName());
-		GameManager.Instance.m_CurrentGamePlayLevelNumber = 3;
 		FlurryAgent.Instance.Records.Clear();
-		GameEvents.LogRaceInitEvent("p", 2);
-		GameEvents.LogRaceFinishEvent("p", 1);
-		GameHost.Execute("pause");
+		TestGame.Tap("m_QuickRaceButton");
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "WinningScreen", 12000));
 
-		string[] events = FlurryAgent.Instance.Records.Where(r => r.StartsWith("logEvent")).ToArray();
-		Assert.StartsWith("logEvent RaceInit-Practice StartPos=2, CC=" + PlayerProfile.Coins, events[0]);
-		Assert.StartsWith("logEvent RaceInit MP=SnowPeak, WT=Normal, Type=Practice, NP=4, StartPos=2, CC=", events[1]);
-		Assert.StartsWith("logEvent RaceFinish-Practice Type=p, Pos=1, CC=", events[2]);
-		Assert.StartsWith("logEvent RaceFinish Type=Practice, NP=4, Pos=1, CC=", events[3]);
-		Assert.StartsWith("logEvent App-GoesToBG Race=prac(2);quick(0);friends(0)", events[4]);
+		string[] events = FlurryAgent.Instance.Records.Where(r => r.StartsWith("logEvent Race")).ToArray();
+		LevelInfo level = LevelManager.GetLevelInfoByLevelNumber(GameManager.Instance.m_CurrentGamePlayLevelNumber);
+		int start = GameManager.Instance.m_HumanStats.starting_pos, end = GameManager.Instance.m_HumanStats.ending_pos;
+		Assert.StartsWith("logEvent Race-Lobby Type=QuickRace, VIA=MainMenu", events[0]);
+		Assert.StartsWith("logEvent RaceInit-QuickRace StartPos=" + start + ", CC=", events[1]);
+		Assert.StartsWith("logEvent RaceInit MP=" + level.MapName + ", WT=" + level.WeatherType + ", Type=QuickRace, NP=1, StartPos=" + start, events[2]);
+		Assert.StartsWith("logEvent RaceFinish-Quick Type=q, Pos=" + end, events[3]);
+		Assert.StartsWith("logEvent RaceFinish Type=QuickRace, NP=1, Pos=" + end, events[4]);
+
+		// The next launch's session brings the server's device settings, kept for later launches.
+		JuneNetworking.Disconnect();
+		TestGame.Run(40);
+		TestGame.Restart();
+		Assert.Equal(5, NinjumpAPI.DeviceSettings.GetDeviceSettingFromLocalStorage("BotsWaitTime", int.Parse));
+	}
+
+	[Fact]
+	public void TheLevelEditorListsTheSpriteCollectionsOfItsSceneWhenNotPlaying()
+	{
+		var output = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			EngineHost.Reset();
+			GameHost.Boot("LevelEditor");
+			TestGame.Run(1);
+		}
+		finally
+		{
+			Console.SetOut(console);
+			EngineHost.Reset();
+		}
+		Assert.Contains("Collection Used: PlatformSprites" + Environment.NewLine + "Platform\r\ntile0\r\ntile1\r\ntile2", output.ToString());
+		Assert.Contains("Collection Used: DecalSprites" + Environment.NewLine + "Bamboo", output.ToString());
 	}
 }

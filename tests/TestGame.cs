@@ -76,6 +76,8 @@ public static class TestGame
 		June.SceneManager.VIA_SCENE = string.Empty;
 		GameManager.StoreType = string.Empty;
 		GameManager.m_PlayerStats = new PlayerStats();
+		typeof(EtceteraAndroid).GetProperty("CurrentAlert").SetValue(null, null);
+		Etcetera.m_IsShowingNativePopup = false;
 		GameHost.Boot("SplashScene");
 		if (!RunUntil(() => Application.loadedLevelName == "MainMenu"))
 			throw new InvalidOperationException("The game did not reach MainMenu from SplashScene");

@@ -19,8 +19,6 @@ public static partial class SceneTable
 			gm.m_GameInvitePrefab = gm.m_InRaceGameInvitePrefab = Resources.Load<GameObject>("Prefabs/Items/GameInvite");
 			gm.m_FriendRequestPrefab = Resources.Load<GameObject>("Prefabs/Items/FriendRequest");
 			gm.m_FriendOnlineNotificationPrefab = Resources.Load<GameObject>("Prefabs/Items/FriendOnlineNotification");
-			// Kept with GameManager: GameOverScene marks the toasts it showed itself in its list.
-			Add("AchievementMissionToastManager", gm.gameObject, typeof(AchievementMissionToastManager));
 			var assets = Add("AssetManager", typeof(AssetManager)).GetComponent<AssetManager>();
 			assets.m_FrontCharacterSkeletons = CharacterManager.AllCharacters.Select(c => new SkeletonDataAsset { name = c.CharacterAtlas + "FrontSkeletonData" }).ToList();
 			assets.m_Cards = CardManager.AllCards.Select(c => (Texture)new Texture2D { name = c.CardImage }).ToList();

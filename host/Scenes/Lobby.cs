@@ -50,7 +50,8 @@ public static partial class SceneTable
 		// The card row: a card of each power (its column as the controller places it), a toggle that calls the controller.
 		Put(nc, go, "m_SpecialPowersScroll", "m_SpecialPowersScrollContent");
 		StillTween(nc.m_SpecialPowersScrollContent.AddComponent<TweenPosition>());
-		Put(nc, Put(nc, nc.m_SpecialPowersScrollContent, "m_BoostCardPanel", "m_BoostGridLeftArrow"), "m_BoostCardGrid");
+		Put(nc, nc.m_SpecialPowersScrollContent, "m_BoostGridLeftArrow");
+		Put(nc, nc.m_SpecialPowersScrollContent, "m_BoostCardGrid");
 		GameObject card = Resources.Load<GameObject>("Prefabs/Items/LobbyCardItem");
 		nc.m_SpecialPowers = new[] { PowerUpType.Shuriken, PowerUpType.Shield, PowerUpType.Trap, PowerUpType.SuperRun, PowerUpType.PortalGun, PowerUpType.HomingRocket,
 			PowerUpType.Doubler, PowerUpType.Tripler, PowerUpType.Fourplay }.Select(p =>
@@ -73,7 +74,7 @@ public static partial class SceneTable
 			{
 				m_Index = i, m_PlayerName = Add("PlayerName", seat, typeof(UILabel)).GetComponent<UILabel>(), m_PlayerCharacter = Add("Character", seat, typeof(SkeletonAnimation)),
 				m_Particles = Add("Particles", seat, typeof(ParticleSystem)), m_SpawnParticlesParent = Add("SpawnParticles", seat), m_MyIndicator = Add("MyIndicator", seat),
-				m_PowerBase = Add("PowerBase", seat, typeof(UISprite)).GetComponent<UISprite>(), m_fbPic = Add("Picture", seat, typeof(PicSetter)).GetComponent<PicSetter>(),
+				m_fbPic = Add("Picture", seat, typeof(PicSetter)).GetComponent<PicSetter>(),
 				m_SpeechBubble = ((GameObject)Object.Instantiate(bubble)).GetComponent<LobbySpeechBubble>()
 			};
 			w.m_SpeechBubble.transform.SetParent(seat.transform, false);
@@ -101,7 +102,5 @@ public static partial class SceneTable
 		lt.m_GreetingsTauntButton = nc.m_GreetingsTauntButton; lt.m_BragTauntButton = nc.m_BragTauntButton; lt.m_InsultTauntButton = nc.m_InsultTauntButton;
 		lt.m_FarewellTauntButton = nc.m_FarewellTauntButton; lt.m_Panel = nc.m_Panel; lt.m_CardsSection = nc.m_SpecialPowersScroll;
 		lt.m_FriendsSection = nc.m_FriendsSelectionContent; lt.m_MapNameSection = nc.m_MapNameAnchor; lt.m_CoinsHud = nc.m_CoinsHud.gameObject;
-		lt.m_MainPlayerContainer = nc.m_MainPlayerContainer = Add("m_MainPlayerContainer", go);
-		lt.m_MainPlayerSpeechBubble = nc.m_MainPlayerSpeechBubble = Add("m_MainPlayerSpeechBubble", go);
 	}
 }

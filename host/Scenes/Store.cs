@@ -16,7 +16,7 @@ public static partial class SceneTable
 
 	static void BuildStore()
 	{
-		GameObject go = Add("StoreScene", Add("UI Root", typeof(UIPanel), typeof(UICamera)), typeof(AudioSource), typeof(StoreScene));
+		GameObject go = Add("StoreScene", Add("UI Root", typeof(UIPanel)), typeof(AudioSource), typeof(StoreScene));
 		var s = go.GetComponent<StoreScene>();
 		s.m_AudioSource = go.GetComponent<AudioSource>();
 		Put(s, go, "m_BackgroundTexture");
@@ -63,17 +63,15 @@ public static partial class SceneTable
 		Add("Tab", s.m_AutoTabButton, typeof(UISprite));
 		Put(s, Put(s, taunts, "m_TauntsPanel"), "m_TauntsScroll", "m_TauntsGrid");
 		s.m_TauntItemPrefab = Resources.Load<GameObject>("Prefabs/Items/TauntItem");
-		s.m_TauntPackItemPrefab = Resources.Load<GameObject>("Prefabs/Items/TauntPackItem");
 		s.m_ManualTauntPacks = Items(Put(s, taunts, "m_ManualTauntPacksContent"), "ManualPack", TauntPackManager.ManualPacks.Count, "Prefabs/Items/TauntPackItem");
 		s.m_AutoTauntPacks = Items(Put(s, taunts, "m_AutoTauntPacksContent"), "AutoPack", TauntPackManager.AutoPacks.Count, "Prefabs/Items/TauntPackItem");
 		s.m_AutoTauntPacksContent.SetActive(false);
 
 		// Offers: the list, one offer's details (a picture or a composed offer), loading and success panels.
-		GameObject offers = Put(s, go, "m_SpecialOffersScreen", "m_SpecialOffersScrollPanel", "m_SpecialOfferContent", "m_SpecialOfferComposableContent",
-			"m_SpecialOfferCharacterPanel", "m_SpecialOfferLoadingPanel", "m_SpecialOfferSuccessPanel", "m_NoOffersScreen");
+		Put(s, go, "m_SpecialOffersScreen", "m_SpecialOffersScrollPanel", "m_SpecialOfferContent", "m_SpecialOfferCharacterPanel", "m_SpecialOfferLoadingPanel", "m_SpecialOfferSuccessPanel", "m_NoOffersScreen");
 		Put(s, s.m_SpecialOffersScrollPanel.gameObject, "m_SpecialOffersScrollView", "m_SpecialOffersGrid");
 		Put(s, s.m_SpecialOfferContent, "m_SpecialOfferImageOverlay", "m_SpecialOfferImage", "m_SpecialOfferBuyButton", "m_SpecialOfferCancelButton", "m_SpecialOfferTitle",
-			"m_SpecialOfferTitleBG", "m_SpecialOfferPrice", "m_SpecialOfferPriceIcon");
+			"m_SpecialOfferTitleBG", "m_SpecialOfferPrice", "m_SpecialOfferPriceIcon", "m_SpecialOfferComposableContent");
 		s.m_SpecialOfferImage.gameObject.AddComponent<ImageDownloader>();
 		s.m_SpecialOfferComposableContent.AddComponent<ComposableOfferScript>().m_TargetStore = s;
 		Put(s, s.m_SpecialOfferCharacterPanel, "m_SpecialOfferCharacter");
@@ -85,7 +83,7 @@ public static partial class SceneTable
 		s.m_SpecialOfferItemPrefab = Resources.Load<GameObject>("Prefabs/Items/SpecialOfferItem");
 		s.m_SpecialOfferObjects = new List<GameObject>();
 
-		// My cards: one card a card of the data, its texture named after the card's image.
+		// My cards: one entry per card of the data, its texture named after the card's image.
 		GameObject myCards = Put(s, go, "m_MyCardsScreen", "m_MyCardDetails", "m_MyCardLabelDetails", "m_MyCardsBuyButton");
 		Put(s, s.m_MyCardDetails, "m_MyCard", "m_MyCardLabel");
 		s.m_MyCards = Items(myCards, "MyCard", CardManager.AllCards.Count, "Prefabs/Items/MyCardItem");

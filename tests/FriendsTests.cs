@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using Xunit;
+
+public class FriendsTests
+{
+	/// <summary>A call of the other player's phone to the server stand-in; its result.</summary>
+	static JsonNode Api(string path, JsonObject fields)
+	{
+		using var client = new HttpClient();
+		string url = Environment.GetEnvironmentVariable("GAME_API_URL") + path;
+		return JsonNode.Parse(client.PostAsync(url, new StringContent(fields.ToJsonString())).Result.Content.ReadAsStringAsync().Result)["result"];
+	}
+
+	static string Rows()
+	{
+		return string.Join("|", UnityEngine.Object.FindObjectsOfType<FriendsPlayItemPrefab>().Where(i => i.gameObject.activeInHierarchy).Select(i => i.m_Name.text + ": " + i.m_Status.text));
+	}
+
+	/// <summary>The game's player, registered through the game, and another registered by the test; the other's session.</summary>
+	static string StartWithAnotherPlayer(out string me, out string other)
+	{
+		me = "fr" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		other = me + "b";
+		TestGame.StartRegistered(me);
+		return (string)Api("player/register", new JsonObject { ["un"] = other, ["nm"] = other, ["did"] = "other" })["session_id"];
+	}
+
+	[Fact]
+	public void AFriendRequestAcceptedInTheFriendsCenterMakesBothPlayersFriends()
+	{
+		string sid = StartWithAnotherPlayer(out string me, out string other);
+		Api("request/addfriend", new JsonObject { ["un"] = other, ["sid"] = sid, ["nm"] = other, ["to"] = me, ["sg"] = "s1" });
+
+		TestGame.Tap("m_FriendInvitesButton");
+		Assert.True(TestGame.RunUntil(() => Rows() == other + ": Friend request"), Rows());
+		TestGame.Tap("m_AcceptButton");
+		Assert.True(TestGame.RunUntil(() => Rows() == other + ": Offline"), Rows());
+		Assert.True(NinjumpAPI.Friends.IsFriendsWith(other));
+		Assert.Empty(GameManager.Instance.RequestManagerInstance.FriendRequests);
+		Assert.Equal(me, (string)Api("friend/all", new JsonObject { ["un"] = other, ["sid"] = sid })["friends"][0]["un"]);
+
+		// The add-friend popup answers oneself, a friend and an unknown name with the game's messages.
+		TestGame.Tap("m_AddFriendsButton");
+		TestGame.Send("AddFriendPopup", "OnUsernameSubmit", me);
+		Assert.Equal("Cannot add yourself to your friends list.", TestGame.Label("m_Message"));
+		TestGame.Send("AddFriendPopup", "OnUsernameSubmit", other);
+		Assert.Equal("This user is already your friend.", TestGame.Label("m_Message"));
+		TestGame.Send("AddFriendPopup", "OnUsernameSubmit", other + "x");
+		Assert.True(TestGame.RunUntil(() => TestGame.Label("m_Message") == "No player has this username."));
+
+		TestGame.Tap("AddFriendPopup/m_CloseButton");
+		TestGame.Tap("m_RemoveButton");
+		Assert.True(TestGame.RunUntil(() => Rows() == ""), Rows());
+		Assert.Empty(Api("friend/all", new JsonObject { ["un"] = other, ["sid"] = sid })["friends"].AsArray());
+	}
+
+	static Request Req(string type, string from, long created, string signature, string room = null)
+	{
+		return new Request(new Dictionary<string, object> { ["un"] = from, ["ct"] = created, ["sg"] = signature, ["rm"] = room }, type);
+	}
+
+	[Fact]
+	public void RequestManagerDropsCopiesAndDismissedAndKeepsTheNewest()
+	{
+		var manager = new RequestManager(null);
+		var shown = new List<string>();
+		manager.OnNewFriendRequest += r => shown.Add(r.SenderUsername);
+		manager.OnNewRaceInviteRequest += r => shown.Add(r.RoomName);
+		manager.UpdateRequests(new List<Request> { Req("friend", "bob", 100, "f1"), Req("friend", "carl", 300, "f2"), Req("race", "bob", 200, "r1", "room1") });
+		// One notice per type, for the newest; the chat's copy of a known request adds nothing.
+		Assert.Equal(new[] { "carl", "room1" }, shown);
+		manager.UpdateRequests(new List<Request> { Req("friend", "bob", 100, "f1-chat") });
+		Assert.Equal(new[] { "carl", "bob" }, manager.FriendRequests.Select(r => r.SenderUsername));
+		Assert.Equal("carl", manager.LatestFriendRequest.SenderUsername);
+
+		// A dismissed request stays away when fetched again; a new one from the sender comes in.
+		manager.RemoveRequestBySignature("f2");
+		manager.UpdateRequests(new List<Request> { Req("friend", "carl", 300, "f2") });
+		Assert.Equal("bob", manager.LatestFriendRequest.SenderUsername);
+		manager.UpdateRequests(new List<Request> { Req("friend", "carl", 400, "f3") });
+		Assert.Equal("carl", manager.LatestFriendRequest.SenderUsername);
+
+		// A sender's newer race invite replaces the older; the chat's repeat of it shows it again.
+		manager.UpdateRequests(new List<Request> { Req("race", "bob", 500, "r2", "room2") });
+		Assert.Equal("room2", Assert.Single(manager.RaceInviteRequests).RoomName);
+		manager.UpdateRequests(new List<Request> { Req("race", "bob", 500, "r2", "room2") }, true);
+		Assert.Equal(new[] { "carl", "room1", "carl", "room2", "room2" }, shown);
+		manager.RemoveRaceRequestByRoomName("room2");
+		Assert.Equal(2, manager.NewRequestCount);
+	}
+
+	[Fact]
+	public void ALeaguesRankFollowsItsPlayersMedals()
+	{
+		string sid = StartWithAnotherPlayer(out string me, out string rival);
+		Api("league/create", new JsonObject { ["un"] = rival, ["sid"] = sid });
+		Api("race/end", new JsonObject { ["un"] = rival, ["sid"] = sid, ["pos"] = 1 });
+		League league = null;
+		NinjumpAPI.CreateLeague(l => league = l);
+		Assert.True(TestGame.RunUntil(() => league != null));
+		List<string> names = league.Players.Select(p => p.Username).ToList();
+		Assert.True(names.IndexOf(rival) < names.IndexOf(me));
+		Assert.Equal(names.IndexOf(me) + 1, league.OwnerRank);
+
+		// My race's medals reach my row; a racer with as many medals does not rank above me, one with more does.
+		league.UpdateOwnerStats(new PlayerStat(new Dictionary<string, object> { ["md"] = 3L }));
+		int rank = league.UpdatedMedalsAndGetRank(new[] { me });
+		Assert.Equal((3, 3), (league.Owner.Medals, league.Players.Find(p => p.Username == rival).Medals));
+		Assert.Equal(rank + 1, league.UpdatedMedalsAndGetRank(new[] { "someone", rival, me }));
+		Assert.Equal(5, league.Players.Find(p => p.Username == rival).Medals);
+	}
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>A multiplayer race through the Lobby on the Photon stand-in, whose bot clients are the game's own AI players.</summary>
+public class LobbyTests : IDisposable
+{
+	/// <summary>The next test starts as a new launch does: disconnected, no room, no room exit pending.</summary>
+	public void Dispose() { JuneNetworking.Disconnect(); TestGame.Run(40); }
+
+	static void StartInLobby(string button)
+	{
+		TestGame.StartRegistered("lb" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		TestGame.Tap(button);
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.inRoom));
+	}
+
+	static int BotsWait { get { return NinjumpAPI.DeviceSettings.BotsWaitTime > 0 ? NinjumpAPI.DeviceSettings.BotsWaitTime : 10; } }
+
+	[Fact]
+	public void AQuickRaceCreatesARoomThatBotsFillAndRunsToTheResults()
+	{
+		StartInLobby("m_QuickRaceButton");
+		Assert.True(PhotonNetwork.isMasterClient);
+		Assert.Equal(Messeges.WAITING_FOR_PLAYERS_TO_JOIN, TestGame.Label("m_Status"));
+		string map = LevelManager.GetLevelInfoByLevelNumber(NetManager.instance.GetCurrentLevelNumberFromRoom()).MapName;
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.playerList.Length == 4, (BotsWait + 4) * 60));
+
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == map, 1200));
+		Assert.Equal(3, NetManager.instance.m_PlayerControllerList.OfType<AINetworkedPlayerController>().Count());
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "WinningScreen", 9000));
+		Assert.True(GameManager.Instance.m_IngameHumanPlayer.FinishedRace);
+		Assert.True(TestGame.RunUntil(() => PlayerProfile.RacesTotal == 1 && !PhotonNetwork.inRoom));
+	}
+
+	[Fact]
+	public void BotsJoinAQuickRaceRoomAfterTheWaitButNeverAFriendsRoom()
+	{
+		StartInLobby("m_FBRaceButton");
+		string friendsRoom = PhotonNetwork.room.name;
+		TestGame.Run((BotsWait + 3) * 60);
+		Assert.Single(PhotonNetwork.playerList);
+
+		// Go alone: the friends room is left for a quick race's.
+		TestGame.Tap("m_StartGameButton");
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.inRoom && PhotonNetwork.room.name != friendsRoom));
+		Assert.Equal("q", GameManager.Instance.m_RaceType);
+		TestGame.Run(BotsWait * 60 - 10);
+		Assert.Single(PhotonNetwork.playerList);
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.playerList.Length == 4, 240));
+		Assert.False(PhotonNetwork.room.open);
+		Assert.StartsWith("Game Starting in", TestGame.Label("m_Status"));
+	}
+
+	[Fact]
+	public void LeavingTheLobbyOrARaceLeavesTheRoomAndReturnsToMainMenu()
+	{
+		StartInLobby("m_QuickRaceButton");
+		TestGame.Tap("m_BackButton");
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "MainMenu" && PhotonNetwork.insideLobby));
+		Assert.Null(GameObject.Find("NetManager"));
+
+		// Back while the room is being made: the join that completes after it is left again.
+		TestGame.Run(60);
+		TestGame.Tap("m_QuickRaceButton");
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.connectionStateDetailed == ClientState.Joining));
+		TestGame.Run(1);
+		TestGame.Tap("m_BackButton");
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.inRoom));
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.insideLobby, 60));
+
+		TestGame.Run(60);
+		TestGame.Tap("m_QuickRaceButton");
+		Assert.True(TestGame.RunUntil(() => CameraControl.instance != null && CameraControl.instance.m_RaceStarted, (BotsWait + 25) * 60));
+		TestGame.Tap("PauseButton");
+		TestGame.Tap("HomeButton");
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "MainMenu"));
+		Assert.False(PhotonNetwork.inRoom);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<PlayerController>());
+	}
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class StoreTests
+{
+	/// <summary>A new player (500 coins, 15 jade on the server) in the store opened from MainMenu's button.</summary>
+	static StoreScene OpenStore()
+	{
+		TestGame.StartRegistered("st" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		TestGame.Tap("m_StoreButton");
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "Store"));
+		TestGame.Run(60);
+		return UnityEngine.Object.FindObjectOfType<StoreScene>();
+	}
+
+	/// <summary>The player as the server keeps it.</summary>
+	static Player ServerPlayer()
+	{
+		Player player = null;
+		NinjumpAPI.GetPlayerByUsername(PlayerProfile.Username, p => player = p);
+		Assert.True(TestGame.RunUntil(() => player != null));
+		return player;
+	}
+
+	static string Alert() { return EtceteraAndroid.CurrentAlert?[0]; }
+
+	[Fact]
+	public void BuyingACharacterWithEnoughCoinsSpendsThemOnTheServerAndMarksItBought()
+	{
+		StoreScene store = OpenStore();
+		TestGame.Tap("m_CostumesButton");
+		store.m_CharacterDragablePanel.Drag(new Vector3(-400, 0, 0));
+		TestGame.Run(1);
+		Assert.Equal("Dinosaur", TestGame.Label("m_CharacterName"));
+		Assert.Equal("500", TestGame.Label("m_SelectButtonPrice"));
+
+		TestGame.Tap("m_CharacterSelectButton");
+		Assert.True(TestGame.RunUntil(() => PlayerProfile.CurrentCharacter.Id == "IGR-003"));
+		TestGame.Run(5);
+		Assert.True(CharacterManager.GetCharacterById("IGR-003").IsPurchased);
+		Assert.Equal(Messeges.SELECTED, TestGame.Label("m_SelectButtonText"));
+		Assert.False(store.PurchaseLoading.activeSelf);
+		Assert.Equal("0", TestGame.Label("m_Coins"));
+		Player server = ServerPlayer();
+		Assert.Equal(0, server.PlayerStat.Coins);
+		Assert.Contains("IGR-003", server.UnlockedContent);
+	}
+
+	[Fact]
+	public void TooFewCoinsOffersJadeForCoinsWhichBuysThePackOnlyWhenAccepted()
+	{
+		OpenStore();
+		TestGame.Tap("m_CardsButton");
+		TestGame.Tap("m_CardPack6CoinsButton");
+		TestGame.Run(10);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<CardsAnimation>());
+		Assert.Equal(6, NinjumpAPI.Player.Cards.TotalCardCount);
+		Assert.Equal("250", TestGame.Label("m_Coins"));
+		TestGame.Run(600);
+
+		TestGame.Tap("m_CardPack9CoinsButton");
+		TestGame.Run(1);
+		Assert.Equal(Messeges.NOT_ENOUGH_COINS, TestGame.Label("m_HeaderMessage"));
+		Assert.Equal("5", TestGame.Label("m_CurrencyAmount"));
+		TestGame.Tap("m_CloseButton");
+		Assert.Equal(250, ServerPlayer().PlayerStat.Coins);
+
+		TestGame.Tap("m_CardPack9CoinsButton");
+		TestGame.Run(1);
+		TestGame.Tap("m_BuyButton");
+		TestGame.Run(10);
+		Player server = ServerPlayer();
+		Assert.Equal(250 + 500 - 350, server.PlayerStat.Coins);
+		Assert.Equal(15 - 5, server.PlayerStat.Jade);
+		Assert.Equal(15, NinjumpAPI.Player.Cards.TotalCardCount);
+		Assert.Equal("400", TestGame.Label("m_Coins"));
+	}
+
+	[Fact]
+	public void InAppPurchasesRefusedByTheBillingShowTheFailureAndGrantNothing()
+	{
+		OpenStore();
+		TestGame.Tap("m_CoinsButton");
+		TestGame.Tap("CoinItem3");
+		Assert.Equal(Messeges.NOT_ENOUGH_JADE, Alert());
+		GameHost.Execute("alert YES");
+		TestGame.Run(5);
+		Assert.Equal(Messeges.PURCHASE_FAILED_HEADER, Alert());
+		GameHost.Execute("alert OK");
+
+		TestGame.Tap("m_BackButton");
+		TestGame.Tap("m_SpecialOfferButton");
+		TestGame.Run(5);
+		TestGame.Tap("SpecialOfferItem(Clone)");
+		TestGame.Tap("m_SpecialOfferBuyButton");
+		TestGame.Run(5);
+		Assert.Equal(Messeges.PURCHASE_FAILED_HEADER, Alert());
+		GameHost.Execute("alert OK");
+
+		Player server = ServerPlayer();
+		Assert.Equal(500, server.PlayerStat.Coins);
+		Assert.Equal(15, server.PlayerStat.Jade);
+		Assert.DoesNotContain("IGR-004", server.UnlockedContent);
+	}
+
+	[Fact]
+	public void OffersDisappearOnceTheirTimeHasRunOut()
+	{
+		OpenStore();
+		TestGame.Tap("m_SpecialOfferButton");
+		TestGame.Run(5);
+		var item = UnityEngine.Object.FindObjectOfType<SpecialOfferItemPrefab>();
+		Assert.Equal("OFF-001", item.OfferItem.Id);
+		Assert.StartsWith("59m", TestGame.Label("m_Time"));
+		item.OfferItem.SetOfferTimestamp(DateTime.Now.AddHours(-1));
+		TestGame.Run(2);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<SpecialOfferItemPrefab>());
+
+		TestGame.Tap("m_BackButton");
+		TestGame.Tap("m_BackButton");
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "MainMenu"));
+		TestGame.Run(60);
+		GameObject homeButton = GameObject.Find("m_SpecialOfferButton");
+		Assert.NotNull(homeButton);
+		TimeLimitedOffer.CurrentOffer.Save();
+		TestGame.Run(1);
+		Assert.False(homeButton.activeSelf);
+	}
+
+	[Fact]
+	public void ACharacterTrialRunsForTheServersTrialTimeAndThenOnlyATrialOfferReopensIt()
+	{
+		TestGame.StartRegistered("st" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		TestGame.Restart();
+		Character samurai = CharacterManager.GetCharacterById("IGR-004");
+		bool started = false;
+		NinjumpAPI.UpdateTrialCharacter(samurai.Id, ok => started = ok);
+		Assert.True(TestGame.RunUntil(() => started));
+		int now = CharacterTrial.SERVER_TIME_STAMP, end = CharacterTrial.CHARACTER_TRIAL_TIME[samurai.Id];
+		Assert.Equal(NinjumpAPI.DeviceSettings.DefaulyCharacterTrialTime, end - now);
+
+		CharacterTrial.UpdateCharacterTrialTimes(end + 1, null);
+		Assert.False(samurai.IsTrialAvailable);
+		var offer = new SimpleJson.JsonObject { ["character"] = samurai.Id, ["start_time"] = end, ["end_time"] = end + 60 };
+		CharacterTrial.UpdateCharacterTrialOffers(new Dictionary<string, object> { ["server_time_stamp"] = end + 1, ["character_trial_offers"] = new SimpleJson.JsonArray { offer } });
+		Assert.True(samurai.IsTrialAvailable);
+		CharacterTrial.UpdateCharacterTrialTimes(end + 61, null);
+		Assert.False(samurai.IsTrialAvailable);
+		CharacterTrial.CHARACTER_TRIAL_TIME.Clear();
+		CharacterTrial.CHARACTER_OFFER_TRIAL_TIME.Clear();
+	}
+}
