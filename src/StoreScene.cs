@@ -2730,7 +2730,7 @@ public class StoreScene : MonoBehaviour
             go.transform.localPosition = Vector3.zero;
             go.transform.localScale = Vector3.one * 1.5f;
             
-            UIEventListener.Get(m_MyCharacterPrefab).onClick += this.OnCharacterSelect;
+            UIEventListener.Get(go).onClick += this.OnCharacterSelect;
 
             PopulateMyCharacters(current, go);
 

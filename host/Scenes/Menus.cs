@@ -6,6 +6,8 @@ public static partial class SceneTable
 {
 	static partial void RegisterMenus()
 	{
+		// Unused by MainMenu's code: a blank child would shadow the coins HUD's button of that name.
+		NoFill.Add("MainMenu.m_AddCurrencyButton");
 		AddScene("Loading", () =>
 		{
 			var loading = Add("Loading", Add("UI Root", typeof(UIPanel)), typeof(Loading)).GetComponent<Loading>();
@@ -76,8 +78,8 @@ public static partial class SceneTable
 
 		// The special offer popup is the HomeSpecialOffer's object: showing the one shows the other.
 		mm.m_SpecialOfferPopup = Put(mm, go, "m_HomeSpecialOffer", "m_SpecialOfferPopupCloseButton", "m_SpecialOfferContent", "m_SpecialOfferPurchaseSuccess");
-		Put(mm, mm.m_SpecialOfferContent, "m_SpecialOfferPopupImage", "m_SpecialOfferBuyButton", "m_SpecialOfferCancelButton");
-		Put(mm, mm.m_SpecialOfferPurchaseSuccess, "m_SpecialOfferPurchaseSuccessOkButton", "m_SpecialOfferPurchaseSuccessCharacter");
+		foreach (string f in new[] { "m_SpecialOfferPopupImage", "m_SpecialOfferBuyButton", "m_SpecialOfferCancelButton" }) Put(mm, mm.m_SpecialOfferContent, f);
+		foreach (string f in new[] { "m_SpecialOfferPurchaseSuccessOkButton", "m_SpecialOfferPurchaseSuccessCharacter" }) Put(mm, mm.m_SpecialOfferPurchaseSuccess, f);
 		mm.m_SpecialOfferPopupImage.gameObject.AddComponent<ImageDownloader>();
 		mm.m_HomeSpecialOffer.m_OfferImage = mm.m_SpecialOfferPopupImage;
 

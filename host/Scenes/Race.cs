@@ -73,7 +73,7 @@ public static partial class SceneTable
 
 	static GameObject Portal()
 	{
-		GameObject portal = Add("Portal", typeof(AudioSource), typeof(BoxCollider), typeof(PortalBase));
+		GameObject portal = Add("Portal", typeof(AudioSource), typeof(BoxCollider), typeof(PhotonView), typeof(PortalBase));
 		Trigger(portal, new Vector3(100f, 150f, 1000f));
 		return portal;
 	}
