@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Named broadcasts to listeners with 0 to 3 typed arguments. On each scene load (through
+/// Named broadcasts to listeners with no or one typed argument. On each scene load (through
 /// MessengerHelper) a listener is removed unless its event was marked permanent or its object is
 /// still alive, so the listeners of the scene that was left go while those that the new scene's
 /// objects added as they woke stay.
@@ -12,11 +12,9 @@ public static class Messenger
 {
 	private static readonly Dictionary<string, Delegate> _EventTable = new Dictionary<string, Delegate>();
 	private static readonly List<string> _PermanentMessages = new List<string>();
-	private static GameObject _MessengerHelper;
 
 	public static void AssignMessengerHelper(GameObject helper)
 	{
-		_MessengerHelper = helper;
 	}
 
 	public static void MarkAsPermanent(string eventType)
@@ -47,13 +45,8 @@ public static class Messenger
 
 	public static void AddListener(string eventType, Action handler) { Add(eventType, handler); }
 	public static void AddListener<T>(string eventType, Action<T> handler) { Add(eventType, handler); }
-	public static void AddListener<T, U>(string eventType, Action<T, U> handler) { Add(eventType, handler); }
-	public static void AddListener<T, U, V>(string eventType, Action<T, U, V> handler) { Add(eventType, handler); }
 
 	public static void RemoveListener(string eventType, Action handler) { Remove(eventType, handler); }
-	public static void RemoveListener<T>(string eventType, Action<T> handler) { Remove(eventType, handler); }
-	public static void RemoveListener<T, U>(string eventType, Action<T, U> handler) { Remove(eventType, handler); }
-	public static void RemoveListener<T, U, V>(string eventType, Action<T, U, V> handler) { Remove(eventType, handler); }
 
 	public static void Broadcast(string eventType)
 	{
@@ -65,18 +58,6 @@ public static class Messenger
 	{
 		Action<T> handler = Listeners(eventType) as Action<T>;
 		if (handler != null) handler(arg1);
-	}
-
-	public static void Broadcast<T, U>(string eventType, T arg1, U arg2)
-	{
-		Action<T, U> handler = Listeners(eventType) as Action<T, U>;
-		if (handler != null) handler(arg1, arg2);
-	}
-
-	public static void Broadcast<T, U, V>(string eventType, T arg1, U arg2, V arg3)
-	{
-		Action<T, U, V> handler = Listeners(eventType) as Action<T, U, V>;
-		if (handler != null) handler(arg1, arg2, arg3);
 	}
 
 	private static void Add(string eventType, Delegate handler)

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// A racer in a multiplayer race. The owning client sets it up with SetPlayer; the other clients
 /// get a Ghost copy in OnPhotonInstantiate. Both live on into the map scene.

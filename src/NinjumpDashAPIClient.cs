@@ -16,10 +16,7 @@ public class NinjumpDashAPIClient
 	public static string BaseURL {
 		get {
 			string url = Environment.GetEnvironmentVariable("GAME_API_URL");
-			if(string.IsNullOrEmpty(url)) {
-				url = "http://127.0.0.1:8642/";
-			}
-			return url.EndsWith("/") ? url : url + "/";
+			return string.IsNullOrEmpty(url) ? "http://127.0.0.1:8642/" : url;
 		}
 	}
 

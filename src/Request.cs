@@ -9,8 +9,6 @@ using SimpleJson;
 /// </summary>
 public class Request : BaseModel
 {
-	public event Action<Request> OnRequestDismissed;
-
 	public Request(IDictionary<string, object> doc, string type) : base(doc)
 	{
 		Type = type;
@@ -59,10 +57,6 @@ public class Request : BaseModel
 	public void RaiseOnRequestDismissed()
 	{
 		IsDismissed = true;
-		if (null != OnRequestDismissed)
-		{
-			OnRequestDismissed(this);
-		}
 	}
 
 	/// <summary>

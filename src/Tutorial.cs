@@ -27,9 +27,6 @@ public class Tutorial
         set { LocalStorage.Instance.SetBool("tutorial_add_friend_shown", value); }
     }
 
-    /// <summary>
-    /// The XP of the tutorial's first race.
-    /// </summary>
     public static int Race1XP
     {
         get { return LocalStorage.Instance.GetIntOrDefault("tutorial_race1_xp"); }

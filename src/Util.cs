@@ -260,22 +260,16 @@ public static class Util
 
 	#region UI
 	/// <summary>
-	/// The colour of a hex code "RRGGBB" or "RRGGBBAA" (a leading '#' is allowed); white when it
-	/// does not parse.
+	/// The colour of a hex code "RRGGBB"; white when it does not parse.
 	/// </summary>
 	public static Color GetColorByCode(string code)
 	{
 		uint value;
-		code = (code ?? string.Empty).TrimStart('#');
-		if ((code.Length != 6 && code.Length != 8) || !uint.TryParse(code, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value))
+		if (code == null || code.Length != 6 || !uint.TryParse(code, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value))
 		{
 			return Color.white;
 		}
-		if (code.Length == 6)
-		{
-			value = (value << 8) | 0xFF;
-		}
-		return new Color((value >> 24) / 255f, ((value >> 16) & 0xFF) / 255f, ((value >> 8) & 0xFF) / 255f, (value & 0xFF) / 255f);
+		return new Color((value >> 16) / 255f, ((value >> 8) & 0xFF) / 255f, (value & 0xFF) / 255f);
 	}
 
 	/// <summary>

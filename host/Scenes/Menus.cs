@@ -17,12 +17,22 @@ public static partial class SceneTable
 		AddPrefab("Prefabs/Items/MissionItem", () =>
 		{
 			GameObject go = Add("MissionItem", typeof(MissionItemPrefab));
-			go.GetComponent<MissionItemPrefab>().m_ClaimButton = Add("ClaimButton", go, typeof(BoxCollider));
+			go.GetComponent<MissionItemPrefab>().m_ClaimButton = Add("m_ClaimButton", go, typeof(BoxCollider));
 			return go;
 		});
 		AddPrefab("Prefabs/Items/AchievementItem", () => Add("AchievementItem", typeof(AchievementItemPrefab)));
 		AddPrefab("Prefabs/Items/DailyRewardItem", () => Add("DailyRewardItem", typeof(DailyRewardItemPrefab)));
-		AddPrefab("Prefabs/Items/DailyRewardCharacter", () => Add("DailyRewardCharacter", typeof(DailyRewardItemCharacterScript)));
+		AddPrefab("Prefabs/Items/DailyRewardCharacter", () =>
+		{
+			// A claimed character hides its button and its price's parent.
+			GameObject go = Add("DailyRewardCharacter", typeof(DailyRewardItemCharacterScript));
+			var item = go.GetComponent<DailyRewardItemCharacterScript>();
+			Put(item, go, "m_Button", "m_ButtonLabel", "m_ButtonPrice", "m_ButtonPriceIcon");
+			GameObject price = Add("Price", go);
+			Put(item, price, "m_Price");
+			Put(item, price, "m_PriceIcon");
+			return go;
+		});
 		// The first commit has no script for Leagues: with no back handler of its own, the back key
 		// falls to GameManager's PopScene instead of MainMenu's left-over one.
 		AddScene("Leagues", () => GameManager.SetBackButtonPressedCallback(null));
@@ -69,7 +79,12 @@ public static partial class SceneTable
 		missions.m_MissionItemPrefab = Resources.Load<GameObject>("Prefabs/Items/MissionItem");
 		missions.m_AchievementItemPrefab = Resources.Load<GameObject>("Prefabs/Items/AchievementItem");
 		Add("Label", Put(missions, mm.m_DailyMissionsPanel, "m_SenseiMessage"), typeof(UILabel));
-		Put(missions, mm.m_DailyMissionsPanel, "m_AchievementsScroll").AddComponent<UIPanel>();
+		// Each tab's rows under its own content, which the tabs show in turn; each count under its badge.
+		Put(missions, mm.m_DailyMissionsPanel, "m_MissionsContent", "m_MissionsGrid", "m_MissionsCompleted", "m_MissionsLoading");
+		Put(missions, mm.m_DailyMissionsPanel, "m_AchievementsContent", "m_AchievementsCompleted", "m_AchievementLoading");
+		Put(missions, missions.m_AchievementsContent, "m_AchievementsScroll", "m_AchievementsGrid").AddComponent<UIPanel>();
+		Put(missions, mm.m_DailyMissionsPanel, "m_MissionsCount", "m_MissionsCountLabel");
+		Put(missions, mm.m_DailyMissionsPanel, "m_AchievementsCount", "m_AchievementsCountLabel");
 		mm.m_DailyRewardsPanel = Put(mm, go, "m_DailyRewardsScript");
 		DailyRewardsScript rewards = mm.m_DailyRewardsScript;
 		rewards.m_DailyRewardItemPrefab = Resources.Load<GameObject>("Prefabs/Items/DailyRewardItem");

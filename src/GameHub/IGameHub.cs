@@ -14,7 +14,6 @@ namespace GameHub
         private Func<string> _FetchId;
 
         public event Action<bool, string> OnLogin;
-        public event Action OnLogout;
 
         public abstract GameHubType Type { get; }
         public abstract string Id { get; }
@@ -125,7 +124,6 @@ namespace GameHub
 
         protected void RaiseOnLogout()
         {
-            if (OnLogout != null) { OnLogout(); }
         }
 
         #endregion //Game Hub Functions

@@ -43,7 +43,7 @@ public class GameServer
 	class Account
 	{
 		public JsonObject Doc;
-		public string Password = "", Session, Device, GameCenterId, GooglePlayId;
+		public string Password = "", Session, Device, GameCenterId, GooglePlayId, GameCircleId;
 		public List<string> Friends = new List<string>();
 		public long HourlyClaimed, DailyClaimed, MissionsEnd;
 		public int DailyDay, LeagueMedals;
@@ -117,10 +117,10 @@ public class GameServer
 			["player/getbyfacebook"] = (q, a) => Lookup(p => Has(p, "fbid") && (string)p.Doc["fbid"] == Str(q, "id")),
 			["player/getbygamecenter"] = (q, a) => Lookup(p => p.GameCenterId != null && p.GameCenterId == Str(q, "id")),
 			["player/getbygoogleplay"] = (q, a) => Lookup(p => p.GooglePlayId != null && p.GooglePlayId == Str(q, "id")),
-			["player/getbygamecircle"] = (q, a) => Lookup(p => p.GooglePlayId != null && p.GooglePlayId == Str(q, "id")),
+			["player/getbygamecircle"] = (q, a) => Lookup(p => p.GameCircleId != null && p.GameCircleId == Str(q, "id")),
 			["player/updategamecenter"] = (q, a) => { a.GameCenterId = Str(q, "id"); return Ok(new JsonObject { [Updated] = true }); },
 			["player/updategoogleplay"] = (q, a) => { a.GooglePlayId = Str(q, "id"); return Ok(new JsonObject { [Updated] = true }); },
-			["player/updategamecircle"] = (q, a) => { a.GooglePlayId = Str(q, "id"); return Ok(new JsonObject { [Updated] = true }); },
+			["player/updategamecircle"] = (q, a) => { a.GameCircleId = Str(q, "id"); return Ok(new JsonObject { [Updated] = true }); },
 			["player/randomusername"] = (q, a) => Ok(new JsonObject { [Username] = RandomUsername() }),
 			["leaderboard/global"] = (q, a) => Leaderboard(_Players.Values, q),
 			["leaderboard/friends"] = (q, a) => Leaderboard(a.Friends.Select(f => _Players[f]).Append(a), q),
@@ -182,11 +182,6 @@ public class GameServer
 		_Listener.Prefixes.Add(_Url);
 		_Listener.Start();
 		new Thread(Serve) { IsBackground = true }.Start();
-	}
-
-	public void Stop()
-	{
-		_Listener.Close();
 	}
 
 	void Serve()
@@ -664,6 +659,14 @@ public class GameServer
 	}
 
 	/// <summary>
+	/// An element's first price: {"c": currency, "v": value}.
+	/// </summary>
+	JsonObject Price(string id)
+	{
+		return (JsonObject)Element(id)["cur"][0];
+	}
+
+	/// <summary>
 	/// Gives a quantity of an element, as the game accepts a gift: coins or jade add to the
 	/// balance, cards to the cards owned, a card pack gives its count of random cards, an offer
 	/// its contents, anything else is owned.
@@ -775,17 +778,20 @@ public class GameServer
 
 	JsonObject OfferDoc()
 	{
-		return new JsonObject { ["id"] = "OFF-007", ["ge"] = "OFF-007", ["tt"] = "Bonus Pack", ["ds"] = "A crate of nine power cards", ["c"] = 0.99,
-			["cur"] = "usd", ["pid"] = "com.evvotia.ninjafunrace.offer1", ["img"] = _Url + "img/OFF-007.png", ["th"] = _Url + "img/OFF-007-th.png", ["st"] = true, ["du"] = 86400 };
+		JsonObject price = Price("OFF-007");
+		return new JsonObject { ["id"] = "OFF-007", ["ge"] = "OFF-007", ["tt"] = "Bonus Pack", ["ds"] = "A crate of nine power cards", ["c"] = (double)price["v"],
+			["cur"] = (string)price["c"], ["pid"] = "com.evvotia.ninjafunrace.offer1", ["img"] = _Url + "img/OFF-007.png", ["th"] = _Url + "img/OFF-007-th.png", ["st"] = true, ["du"] = 86400 };
 	}
 
 	/// <summary>A composed offer of a character, counting down an hour from when it is first seen.</summary>
-	static JsonObject CharacterOfferDoc()
+	JsonObject CharacterOfferDoc()
 	{
-		JsonObject item = new JsonObject { ["vis"] = true, ["ic"] = "SamuraiTron", ["lb"] = "Samurai Tron", ["cur"] = "jade", ["v"] = "10" };
+		JsonObject price = Price("IGR-004");
+		string value = ((double)price["v"]).ToString(), currency = (string)price["c"];
+		JsonObject item = new JsonObject { ["vis"] = true, ["ic"] = "SamuraiTron", ["lb"] = "Samurai Tron", ["cur"] = currency, ["v"] = value };
 		return new JsonObject { ["id"] = "OFF-001", ["ge"] = "OFF-001", ["tt"] = "Samurai Tron", ["c"] = 0.99, ["cur"] = "usd", ["pid"] = "offer_samurai_tron",
 			["ch"] = "IGR-004", ["cl"] = "IGL-004-001", ["ac"] = true, ["st"] = true, ["du"] = 3600, ["cmp"] = true, ["tpl"] = new JsonObject { ["ds"] = "50% OFF" },
-			["tpd"] = new JsonObject { ["pd"] = new JsonObject { ["ds"] = "50% OFF", ["usd"] = "$0.99", ["v"] = "10", ["cur"] = "jade" }, ["ch"] = item } };
+			["tpd"] = new JsonObject { ["pd"] = new JsonObject { ["ds"] = "50% OFF", ["usd"] = "$0.99", ["v"] = value, ["cur"] = currency }, ["ch"] = item } };
 	}
 
 	JsonObject AcceptGift(JsonObject q, Account a)

@@ -29,12 +29,10 @@ namespace UnityEngine
 				return dir;
 			}
 		}
-		public static bool isEditor { get { return true; } }
 		public static bool isPlaying { get { return EngineHost.IsPlaying; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxEditor; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static string version { get { return "1.0"; } }
 		public static void RegisterLogCallback(LogCallback handler) { s_LogCallback = handler; }
 		internal static void Log(string condition, string stackTrace, LogType type) { s_LogCallback?.Invoke(condition, stackTrace, type); }
 		public static void OpenURL(string url) { Console.WriteLine("OpenURL: " + url); }
@@ -45,20 +43,18 @@ namespace UnityEngine
 		}
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxEditor = 16 }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+	public enum LogType { Error, Warning, Log, Exception }
 
 	public static class Time
 	{
 		const float Step = 1f / 60f;
-		internal static float s_LevelLoadTime;
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
-		public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 		internal static void NextFrame()
@@ -69,7 +65,7 @@ namespace UnityEngine
 			deltaTime = Step * timeScale;
 			time += deltaTime;
 		}
-		internal static void Reset() { time = deltaTime = unscaledDeltaTime = unscaledTime = s_LevelLoadTime = 0; frameCount = 0; timeScale = 1; }
+		internal static void Reset() { time = deltaTime = unscaledDeltaTime = unscaledTime = 0; frameCount = 0; timeScale = 1; }
 	}
 
 	public static class Debug
@@ -81,36 +77,27 @@ namespace UnityEngine
 			Application.Log(text, stack, type);
 		}
 		public static void Log(object message) { Write("", message, LogType.Log, ""); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Write("Warning: ", message, LogType.Warning, ""); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Write("Error: ", message, LogType.Error, ""); }
-		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception)
 		{
 			string at = exception.StackTrace?.Split('\n').FirstOrDefault()?.Trim() ?? "";
 			Write("Error: ", exception.GetType().Name + ": " + exception.Message + " " + at, LogType.Exception, exception.StackTrace ?? "");
 		}
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
 	}
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Pause = 19, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Menu = 319, Mouse0 = 323, Mouse1, Mouse2
+		Return = 13, Escape = 27, Space = 32
 	}
 
 	public static class Input
 	{
 		internal static HashSet<KeyCode> s_Pending = new HashSet<KeyCode>();
-		static HashSet<KeyCode> s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
-		internal static void NextFrame() { s_Up = s_Down; s_Down = s_Pending; s_Pending = new HashSet<KeyCode>(); }
-		internal static void Reset() { s_Pending.Clear(); s_Down.Clear(); s_Up.Clear(); }
+		static HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
+		internal static void NextFrame() { s_Down = s_Pending; s_Pending = new HashSet<KeyCode>(); }
+		internal static void Reset() { s_Pending.Clear(); s_Down.Clear(); }
 		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
-		public static bool GetKey(KeyCode key) { return s_Down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
 	}
 
 	public static class Screen

@@ -9,25 +9,13 @@ namespace UnityEngine
 	{
 		internal byte[] m_Bytes = new byte[0];
 		public string text { get { return System.Text.Encoding.UTF8.GetString(m_Bytes); } }
-		public byte[] bytes { get { return m_Bytes; } }
-		public override string ToString() { return text; }
 	}
 
-	public class ScriptableObject : Object
-	{
-		public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-	}
+	public class ScriptableObject : Object { }
 
-	public class AudioClip : Object { public float length { get { return 0; } } }
+	public class AudioClip : Object { }
 	public class Mesh : Object { }
-	public class Material : Object
-	{
-		public Material() { }
-		public Material(Material source) { name = source.name; mainTexture = source.mainTexture; color = source.color; }
-		public Texture mainTexture { get; set; }
-		public Color color { get; set; } = Color.white;
-	}
+	public class Material : Object { }
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
@@ -38,7 +26,6 @@ namespace UnityEngine
 		public Texture2D() { }
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 		public bool LoadImage(byte[] data) { return data != null && data.Length > 3 && (data[0] == 0x89 && data[1] == (byte)'P' || data[0] == 0xFF && data[1] == 0xD8); }
-		public void Apply() { }
 	}
 
 	public static class Resources
@@ -76,6 +63,5 @@ namespace UnityEngine
 	{
 		internal readonly Type[] m_Types;
 		public RequireComponent(Type requiredComponent) { m_Types = new[] { requiredComponent }; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Types = new[] { requiredComponent, requiredComponent2 }; }
 	}
 }

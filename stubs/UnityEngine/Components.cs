@@ -18,18 +18,14 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		public bool isPlaying { get; private set; }
-		public bool loop { get; set; }
 		public bool enableEmission { get; set; } = true;
 		public float emissionRate { get; set; } = 10;
 		public int maxParticles { get; set; } = 1000;
 		public int particleCount { get { return 0; } }
-		public float duration { get; set; } = 5;
 		public void Play() { Play(true); }
 		public void Play(bool withChildren) { isPlaying = true; }
 		public void Stop() { Stop(true); }
 		public void Stop(bool withChildren) { isPlaying = false; }
-		public void Clear() { }
-		public bool IsAlive() { return IsAlive(true); }
 		public bool IsAlive(bool withChildren) { return false; }
 	}
 
@@ -41,22 +37,18 @@ namespace UnityEngine
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
 		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 
 	public class AudioListener : Behaviour
 	{
 		public static bool pause { get; set; }
-		public static float volume { get; set; } = 1;
 	}
 
 	public class Camera : Behaviour
 	{
 		public static Camera main { get { return Array.Find(Object.FindObjectsOfType<Camera>(), c => c.CompareTag("MainCamera")); } }
 		public float orthographicSize { get; set; } = 5;
-		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public Vector3 WorldToViewportPoint(Vector3 p)
 		{
@@ -66,13 +58,8 @@ namespace UnityEngine
 		}
 	}
 
-
 	public sealed class AndroidJavaObject : IDisposable
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
-		public void Call(string methodName, params object[] args) { }
-		public T Call<T>(string methodName, params object[] args) { return default(T); }
-		public T Get<T>(string fieldName) { return default(T); }
 		public void Dispose() { }
 	}
 
@@ -80,7 +67,6 @@ namespace UnityEngine
 	{
 		public AndroidJavaClass(string className) { }
 		public void CallStatic(string methodName, params object[] args) { }
-		public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
 		public T GetStatic<T>(string fieldName) { return default(T); }
 		public void Dispose() { }
 	}

@@ -151,14 +151,14 @@ namespace UnityEngine
 				{
 					if (!mb.m_OnEnabled || mb.m_Started || mb.m_Destroyed) continue;
 					mb.m_Started = any = true;
-					if (Call(mb, "Start") is IEnumerator e && mb.gameObject.activeInHierarchy) Start(mb, e, "Start");
+					if (Call(mb, "Start") is IEnumerator e && mb.gameObject.activeInHierarchy) Start(mb, e);
 				}
 			}
 		}
 
-		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string name)
+		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
 		{
-			var c = new Coroutine { m_Owner = owner, m_Routine = routine, m_Name = name };
+			var c = new Coroutine { m_Owner = owner, m_Routine = routine };
 			s_Coroutines.Add(c);
 			Step(c);
 			return c;
@@ -172,7 +172,7 @@ namespace UnityEngine
 			if (c.m_Done) return;
 			if (!more) { c.Stop(); return; }
 			object y = c.m_Routine.Current;
-			if (y is IEnumerator e2) y = Start(c.m_Owner, e2, null);
+			if (y is IEnumerator e2) y = Start(c.m_Owner, e2);
 			c.m_Wait = y;
 			c.m_Frame = Time.frameCount;
 			if (y is WaitForSeconds w) c.m_Until = Time.time + w.m_Seconds;
@@ -186,7 +186,6 @@ namespace UnityEngine
 			if (w is Coroutine n) return n.m_Done;
 			if (w is WaitForSeconds) return Time.time >= c.m_Until;
 			if (w is AsyncOperation a) return a.isDone;
-			if (w is WWW www) return www.isDone;
 			return true;
 		}
 
@@ -284,27 +283,18 @@ namespace UnityEngine
 			if (!found) { Debug.LogError("Scene '" + name + "' is not in the host's scene table"); return; }
 			foreach (GameObject go in old) DestroyNow(go);
 			Application.SetLevel(name);
-			Time.s_LevelLoadTime = Time.time;
 			foreach (GameObject go in s_Objects.ToArray()) if (go.transform.parent == null) Refresh(go);
 			SendAll("OnLevelWasLoaded", Application.loadedLevel);
 		}
 
-		internal static Object Clone(Object original, Transform parent, bool place = false, Vector3 position = default, Quaternion rotation = default)
+		internal static Object Clone(Object original, bool place = false, Vector3 position = default, Quaternion rotation = default)
 		{
-			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
-			if (src == null)
-			{
-				var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-				CopyFields(original, copy, new Dictionary<Object, Object>(), 0);
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
+			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<Object, Object>();
 			GameObject root = CloneTree(src, map);
 			root.name = src.name + "(Clone)";
 			foreach (var pair in map) if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map, 0);
-			Transform p = parent ?? (src.m_InScene ? src.transform.parent : null);
-			if (p != null) root.transform.SetParent(p, false);
+			if (src.m_InScene && src.transform.parent != null) root.transform.SetParent(src.transform.parent, false);
 			if (place) { root.transform.position = position; root.transform.rotation = rotation; }
 			Refresh(root);
 			return map[original];

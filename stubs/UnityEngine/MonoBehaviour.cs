@@ -19,7 +19,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
 			}
-			return Engine.Start(this, routine, null);
+			return Engine.Start(this, routine);
 		}
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value)
@@ -28,18 +28,14 @@ namespace UnityEngine
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
 			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
 			if (!gameObject.activeInHierarchy) return StartCoroutine(routine);
-			return Engine.Start(this, routine, methodName);
+			return Engine.Start(this, routine);
 		}
-		public void StopCoroutine(IEnumerator routine) { Engine.s_Coroutines.Where(c => c.m_Owner == this && c.m_Routine == routine).ToList().ForEach(c => c.Stop()); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_Owner == this) routine.Stop(); }
-		public void StopCoroutine(string methodName) { Engine.s_Coroutines.Where(c => c.m_Owner == this && c.m_Name == methodName).ToList().ForEach(c => c.Stop()); }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
 		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.s_Invokes.Add(new Engine.Invocation { m_Owner = this, m_Name = methodName, m_Time = Time.time + time, m_Repeat = repeatRate }); }
 		public void CancelInvoke() { Engine.s_Invokes.RemoveAll(i => i.m_Owner == this); }
 		public void CancelInvoke(string methodName) { Engine.s_Invokes.RemoveAll(i => i.m_Owner == this && i.m_Name == methodName); }
-		public bool IsInvoking() { return Engine.s_Invokes.Any(i => i.m_Owner == this); }
 		public bool IsInvoking(string methodName) { return Engine.s_Invokes.Any(i => i.m_Owner == this && i.m_Name == methodName); }
 	}
 
@@ -49,7 +45,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour m_Owner;
 		internal IEnumerator m_Routine;
-		internal string m_Name;
 		internal object m_Wait;
 		internal int m_Frame;
 		internal float m_Until;

@@ -23,16 +23,9 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public static implicit operator bool(Object o) { return !IsNull(o); }
 
-		public static Object Instantiate(Object original) { return Engine.Clone(original, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object c = Engine.Clone(original, null, true, position, rotation);
-			return c;
-		}
-		public static Object Instantiate(Object original, Transform parent) { return Engine.Clone(original, parent); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, true, position, rotation); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent); }
 
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { if (obj) Engine.DestroyLater(obj, t); }
@@ -63,5 +56,4 @@ namespace UnityEngine
 			return a;
 		}
 	}
-
 }

@@ -29,14 +29,6 @@ namespace UnityEngine
 		internal override Vector3 Center { get { return center; } }
 	}
 
-	public class SphereCollider : Collider
-	{
-		public Vector3 center;
-		public float radius = 0.5f;
-		internal override Vector3 Size { get { return Vector3.one * radius * 2; } }
-		internal override Vector3 Center { get { return center; } }
-	}
-
 	public class CapsuleCollider : Collider
 	{
 		public Vector3 center;
@@ -47,7 +39,6 @@ namespace UnityEngine
 
 	public class CharacterController : CapsuleCollider
 	{
-		public CharacterController() { radius = 0.5f; height = 2; }
 		public bool isGrounded { get; private set; }
 		public Vector3 velocity { get; private set; }
 		public CollisionFlags Move(Vector3 motion)
@@ -58,8 +49,8 @@ namespace UnityEngine
 		}
 	}
 
-	[Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+	public enum CollisionFlags { None }
+	public enum ForceMode { Force }
 
 	public class Rigidbody : Component
 	{
@@ -73,9 +64,6 @@ namespace UnityEngine
 	public struct LayerMask
 	{
 		static readonly List<string> s_Names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
-		public int value;
-		public static implicit operator int(LayerMask m) { return m.value; }
-		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
 		public static int NameToLayer(string layerName)
 		{
 			if (!s_Names.Contains(layerName)) s_Names.Add(layerName);

@@ -8,7 +8,7 @@ namespace Facebook.Unity
 {
 	public delegate void FacebookDelegate<T>(T result);
 
-	public enum HttpMethod { GET, POST }
+	public enum HttpMethod { GET }
 
 	public class AccessToken
 	{

@@ -1,4 +1,4 @@
-// Stands in for Facebook.MiniJSON (Json.Serialize / Json.Deserialize): handed on to System.Text.Json
+// Stands in for Facebook.MiniJSON (Json.Deserialize): handed on to System.Text.Json
 // through the SimpleJson stand-in. Objects come back as Dictionary<string,object>, arrays as
 // List<object>, whole numbers as long, others as double; input that is not JSON gives null.
 using System.Collections.Generic;
@@ -14,7 +14,5 @@ namespace Facebook.MiniJSON
 			try { return SimpleJson.SimpleJson.Parse(json, () => new Dictionary<string, object>(), () => new List<object>()); }
 			catch (JsonException) { return null; }
 		}
-
-		public static string Serialize(object obj) { return SimpleJson.SimpleJson.Write(obj); }
 	}
 }

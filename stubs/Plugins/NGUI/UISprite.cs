@@ -1,7 +1,7 @@
 // Stand-in for NGUI's UISprite: keeps its sprite name, fill amount and flip.
 public class UISprite : UIWidget
 {
-	public enum Flip { Nothing, Horizontally, Vertically, Both }
+	public enum Flip { Nothing, Horizontally }
 
 	public string spriteName;
 	public float fillAmount = 1f;

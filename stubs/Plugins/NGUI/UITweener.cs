@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace AnimationOrTween
 {
-	public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
+	public enum Direction { Reverse = -1, Forward = 1 }
 }
 
 public abstract class UITweener : MonoBehaviour
@@ -84,5 +84,4 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void AddOnFinished(EventDelegate.Callback callback) { EventDelegate.Add(onFinished, callback); }
-	public void SetOnFinished(EventDelegate.Callback callback) { onFinished.Clear(); AddOnFinished(callback); }
 }

@@ -13,8 +13,8 @@ using UnityEngine;
 
 public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting }
 public enum ClientState { PeerCreated, ConnectingToMasterserver, JoinedLobby, Joining, Joined, Leaving, Disconnecting, Disconnected }
-public enum DisconnectCause { DisconnectByServer, DisconnectByClientTimeout }
-public enum CloudRegionCode { eu, us, asia, jp, none }
+public enum DisconnectCause { }
+public enum CloudRegionCode { eu, us, none }
 
 public class Region
 {
@@ -53,7 +53,6 @@ public class Room
 	public bool visible;
 	public bool autoCleanUp;
 	public Hashtable customProperties = new Hashtable();
-	public int playerCount { get { return PhotonNetwork.room == this ? PhotonNetwork.playerList.Length : 0; } }
 
 	public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
 	{

@@ -15,7 +15,7 @@ namespace Photon
 
 public class PunRPC : Attribute { }
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+public enum PhotonTargets { All, Others, MasterClient, OthersBuffered }
 
 public struct PhotonMessageInfo
 {

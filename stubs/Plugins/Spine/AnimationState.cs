@@ -38,12 +38,6 @@ namespace Spine
 
 		Dictionary<int, TrackEntry> m_Tracks = new Dictionary<int, TrackEntry>();
 
-		public TrackEntry GetCurrent(int trackIndex)
-		{
-			TrackEntry entry;
-			return m_Tracks.TryGetValue(trackIndex, out entry) ? entry : null;
-		}
-
 		public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
 		{
 			TrackEntry entry = new TrackEntry { Animation = new Animation { Name = animationName }, Loop = loop };

@@ -1,5 +1,5 @@
 // Stand-in for the Spine runtime's Skeleton, Slot and Attachment: named slots, each showing the attachment of its name,
-// with a colour; FindSlot makes a slot that the blank data does not name.
+// with a colour.
 using System.Collections.Generic;
 
 namespace Spine
@@ -12,13 +12,6 @@ namespace Spine
 		{
 			if (data != null)
 				foreach (string name in data.slotNames) slots.Add(new Slot(name));
-		}
-
-		public Slot FindSlot(string name)
-		{
-			Slot slot = slots.Find(s => s.Name == name);
-			if (slot == null) slots.Add(slot = new Slot(name));
-			return slot;
 		}
 	}
 

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class iTween : MonoBehaviour
 {
-	public enum EaseType { linear, easeOutCubic }
+	public enum EaseType { easeOutCubic }
 
 	Hashtable m_Args;
 	Vector3 m_From, m_To;
@@ -49,7 +49,6 @@ public class iTween : MonoBehaviour
 
 	float Ease(float t)
 	{
-		bool cubic = m_Args["easetype"] is EaseType e && e == EaseType.easeOutCubic;
-		return cubic ? 1f - (1f - t) * (1f - t) * (1f - t) : t;
+		return m_Args["easetype"] is EaseType ? 1f - (1f - t) * (1f - t) * (1f - t) : t;
 	}
 }

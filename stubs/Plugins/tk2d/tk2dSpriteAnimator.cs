@@ -28,15 +28,11 @@ public class tk2dSpriteAnimator : MonoBehaviour
 	public tk2dSpriteAnimation Library { get; set; }
 	public tk2dSpriteAnimationClip CurrentClip { get; private set; }
 
-	public bool IsPlaying(string name) { return CurrentClip != null && CurrentClip.name == name; }
-
 	public void Play(string name)
 	{
 		CurrentClip = (Library != null ? Library.GetClipByName(name) : null) ?? new tk2dSpriteAnimationClip { name = name };
 		m_Time = 0f;
 	}
-
-	public void Stop() { CurrentClip = null; }
 
 	void Update()
 	{
