@@ -930,7 +930,7 @@ public static void CheckIfUsernameAndDeviceExists(string username, Action<bool, 
 	});
 }
 
-public static void Login(string username, string password, Action<bool, Player> callback) {
+public static void Login(string username, string password, Action<bool, Player, string> callback) {
 	NinjumpDashAPIClient.PlayerVerifyCredentials(username.ToLower(), password, SystemInfo.deviceUniqueIdentifier, DEVICE_TYPE, (response) => {
 		bool isValid = false;
 		// Valid, session id and player must all be present, or the login counts as failed even
@@ -946,7 +946,7 @@ public static void Login(string username, string password, Action<bool, Player> 
 			}
 		}
 		if(null != callback) {
-			callback(isValid, Player);
+			callback(isValid, Player, null != response ? response.Message : null);
 		}
 	});
 }

@@ -79,12 +79,13 @@ public class Offer : BaseModel
     }
 
     /// <summary>
-    /// When the offer was first seen and how long it runs from then; null before it was seen.
+    /// When the offer was first seen and how long it runs from then; now while no stamp is stored
+    /// (before it is first seen, or once logout has cleared the stamps).
     /// </summary>
     public OfferSeenTimestamp GetOfferTimestamp()
     {
         int shown = LocalStorage.Instance.GetIntOrDefault(TimestampKey(Id));
-        return shown == 0 ? null : new OfferSeenTimestamp(new DateTime(1970, 1, 1).AddSeconds(shown), TimeSpan.FromSeconds(GetInt("du")));
+        return new OfferSeenTimestamp(shown == 0 ? DateTime.Now : new DateTime(1970, 1, 1).AddSeconds(shown), TimeSpan.FromSeconds(GetInt("du")));
     }
 
     /// <summary>
@@ -92,7 +93,7 @@ public class Offer : BaseModel
     /// </summary>
     public void SetOfferTimestamp()
     {
-        if (GetOfferTimestamp() == null)
+        if (LocalStorage.Instance.GetIntOrDefault(TimestampKey(Id)) == 0)
         {
             SetOfferTimestamp(DateTime.Now);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -127,6 +128,31 @@ public class StoreTests
 		TimeLimitedOffer.CurrentOffer.Save();
 		TestGame.Run(1);
 		Assert.False(homeButton.activeSelf);
+	}
+
+	[Fact]
+	public void LoggingOutWithTheHomeOfferOpenLogsNoException()
+	{
+		TestGame.StartRegistered("st" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		TestGame.Tap("m_SpecialOfferButton");
+		Assert.True(TestGame.RunUntil(() => TestGame.Label("m_SpecialOfferTime") != null));
+		TestGame.Tap("m_SettingsButton");
+		TestGame.Run(60);
+		TestGame.Tap("m_LogoutButton");
+		GameHost.Execute("alert " + Messeges.OK);
+		var output = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			GameHost.Execute("alert " + Messeges.LOGOUT);
+			Assert.True(TestGame.RunUntil(() => TestGame.Label("m_Title") == "Welcome, ninja!"));
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.DoesNotContain("Exception", output.ToString());
 	}
 
 	[Fact]

@@ -113,6 +113,11 @@ public static partial class SceneTable
 			Put(mm, go, "m_MismatchPopup").AddComponent<MismatchPopupScript>().gameObject, Put(mm, go, "m_UpdateNotes").AddComponent<UpdateNotesScript>().gameObject,
 			Put(mm, go, "m_RewardsSpinner").AddComponent<RewardSpinnerScript>().gameObject })
 			closed.SetActive(false);
+
+		// The welcome screen's buttons besides its OK button, with their texts.
+		foreach (string[] button in new[] { new[] { "m_ExistingUserButton", "Existing user" }, new[] { "m_ForgotPasswordButton", "Forgot password" },
+			new[] { "m_FacebookLoginButton", "Facebook" }, new[] { "m_GooglePlayLoginButton", "Google Play" }, new[] { "m_BackButton", "Back" } })
+			Add("Label", Put(mm.m_UserLoginPopup, mm.m_UserLoginPopup.gameObject, button[0]), typeof(UILabel)).GetComponent<UILabel>().text = button[1];
 	}
 
 	/// <summary>
