@@ -1794,42 +1794,11 @@ public class GameOverScene : Photon.MonoBehaviour
 
     public void PopulatePlayer(LeaguePlayer player, GameObject go, int index)
     {
-        WinningLeagueItemPrefab obj = go.GetComponent<WinningLeagueItemPrefab>();
-        string bgSpriteName = "Brown";
-        // Ranks 1 to 3 use green and ranks 10 and below use red; the rest use brown. The owner's
-        // row gets the selected version of the same color.
-        if (index <= 3)
-        {
-            bgSpriteName = "Green";
-        }
-        else if (index >= 10)
-        {
-            bgSpriteName = "Red";
-        }
-
         if (player.IsOwner)
         {
-            bgSpriteName = string.Format("{0}_Selected", bgSpriteName);
             Rank = index;
-            obj.m_YouIcon.SetActive(true);
-            obj.m_PlayerName.color = Util.GetColorByCode("F3D9C1");
-            obj.m_PlayerName.effectStyle = UILabel.Effect.Outline;
-            obj.m_PlayerName.effectColor = Util.GetColorByCode("610000");
-            obj.m_PlayerName.effectDistance = new Vector2(1.5f, 1.5f);
         }
-        else
-        {
-            obj.m_YouIcon.SetActive(false);
-        }
-
-        obj.m_Rank.text = index.ToString();
-        obj.m_BG.spriteName = bgSpriteName;
-        obj.m_PlayerName.text = player.PlayerStat.Name;
-        obj.m_LeaguePlayer = player;
-        obj.m_LeagueIcon.spriteName = player.PlayerStat.ShieldType.ToLower();
-        obj.m_Medals.text = string.Format(ScriptLocalization.Get("{0}"), player.Medals);
-        obj.m_RewardsIcon.spriteName = string.Format("{0}_icon", player.RewardType);
-        obj.m_Rewards.text = (player.RewardValue).ToString();
+        go.GetComponent<WinningLeagueItemPrefab>().Populate(player, index);
     }
 
     private void AlignPlayersDragpanel()

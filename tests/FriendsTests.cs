@@ -113,4 +113,40 @@ public class FriendsTests
 		Assert.Equal(rank + 1, league.UpdatedMedalsAndGetRank(new[] { "someone", rival, me }));
 		Assert.Equal(5, league.Players.Find(p => p.Username == rival).Medals);
 	}
+
+	[Fact]
+	public void TheLeaguesSceneOffersToJoinThenShowsTheLeagueInRankOrder()
+	{
+		string sid = StartWithAnotherPlayer(out string me, out string rival);
+		Api("league/create", new JsonObject { ["un"] = rival, ["sid"] = sid });
+		Api("race/end", new JsonObject { ["un"] = rival, ["sid"] = sid, ["pos"] = 1 });
+		// Level 4 unlocks leagues: MainMenu shows its button on the next start.
+		Api("race/end", new JsonObject { ["un"] = me, ["pos"] = 4, ["xp"] = 500 });
+		TestGame.Restart();
+		Assert.True(TestGame.RunUntil(() => UnityEngine.GameObject.Find("m_LeaguesButton") != null));
+
+		TestGame.Tap("m_LeaguesButton");
+		Assert.True(TestGame.RunUntil(() => TestGame.Label("m_Title") == "Join a league"));
+		TestGame.Key(UnityEngine.KeyCode.Escape);
+		// MainMenu's buttons answer half a second after it starts.
+		Assert.True(TestGame.RunUntil(() => UnityEngine.Application.loadedLevelName == "MainMenu"));
+		TestGame.Run(60);
+
+		TestGame.Tap("m_LeaguesButton");
+		Assert.True(TestGame.RunUntil(() => TestGame.Label("m_Title") == "Join a league"));
+		TestGame.Tap("m_JoinButton");
+		Assert.True(TestGame.RunUntil(() => TestGame.Label("m_LeagueTitle") == "BRONZE LEAGUE"));
+		string rows = string.Join("|", UnityEngine.Object.FindObjectOfType<LeaguesScene>().m_PlayersGrid.transform.Cast<UnityEngine.Transform>()
+			.Select(t => t.GetComponent<WinningLeagueItemPrefab>()).Select(r => r.m_Rank.text + " " + r.m_PlayerName.text + " " + r.m_Medals.text + " " + r.m_YouIcon.activeSelf));
+		// Other tests' players share the league: the rows are the server's standings, my rival's above mine.
+		JsonArray standings = Api("league/get", new JsonObject { ["un"] = me })["league"]["pl"].AsArray();
+		Assert.Equal(string.Join("|", standings.Select((p, i) => (i + 1) + " " + p["ps"]["nm"] + " " + p["md"] + " " + ((string)p["un"] == me))), rows);
+		Assert.Matches(" " + rival + " 3 False\\|.* " + me + " 0 True$", rows);
+		TestGame.Run(1);
+		Assert.StartsWith("11h : 5", TestGame.Label("m_TimeRemaining"));
+		Assert.Null(TestGame.Label("m_Title"));
+
+		TestGame.Tap("m_BackButton");
+		Assert.True(TestGame.RunUntil(() => UnityEngine.Application.loadedLevelName == "MainMenu"));
+	}
 }

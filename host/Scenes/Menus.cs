@@ -1,5 +1,5 @@
 // Part of the host: the menu scenes Loading, MainMenu (its panels under their openers, closed ones
-// inactive) and Leagues.
+// inactive) and Leagues (its join popup closed).
 using UnityEngine;
 
 public static partial class SceneTable
@@ -33,9 +33,17 @@ public static partial class SceneTable
 			Put(item, price, "m_PriceIcon");
 			return go;
 		});
-		// The first commit has no script for Leagues: with no back handler of its own, the back key
-		// falls to GameManager's PopScene instead of MainMenu's left-over one.
-		AddScene("Leagues", () => GameManager.SetBackButtonPressedCallback(null));
+		AddScene("Leagues", () =>
+		{
+			GameObject go = Add("Leagues", Add("UI Root", typeof(UIPanel)), typeof(LeaguesScene));
+			var leagues = go.GetComponent<LeaguesScene>();
+			// The timer and the ended text show once a league is shown.
+			Put(leagues, go, "m_TimerControl", "m_TimeRemaining").SetActive(false);
+			Put(leagues, go, "m_LeagueEndedText").SetActive(false);
+			leagues.m_WinningLeagueItemPrefab = Resources.Load<GameObject>("Prefabs/Items/WinningLeagueItem");
+			leagues.m_JoinLeaguePopup = Item<JoinLeaguePopup>("Prefabs/JoinLeaguePopup", go);
+			leagues.m_JoinLeaguePopup.gameObject.SetActive(false);
+		});
 	}
 
 	static void BuildMainMenu()
