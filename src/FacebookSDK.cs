@@ -89,6 +89,14 @@ public class FacebookSDK
 	}
 
 	/// <summary>
+	/// Shares a link with a message; the callback gets why it was not shared, or null.
+	/// </summary>
+	public void ShareLink(string url, string message, Action<string> callback)
+	{
+		FB.ShareLink(new Uri(url), string.Empty, message, null, (result) => callback(result.Cancelled && string.IsNullOrEmpty(result.Error) ? "cancelled" : result.Error));
+	}
+
+	/// <summary>
 	/// Reads the user's profile (id, name); the callback gets null when it cannot be read.
 	/// </summary>
 	public void LoadUserProfile(Action<IDictionary<string, object>> callback)

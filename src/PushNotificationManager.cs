@@ -12,12 +12,31 @@ public class PushNotificationManager
 	public static string LaunchSceneName;
 	public static string LaunchSceneSection;
 
+	private static string _Token;
+
 	/// <summary>
-	/// Sends the device's push token to the server (skipped there without a session).
+	/// Keeps the device's push token and sends it to the server now, or once a session is received.
 	/// </summary>
 	public static void Register()
 	{
-		Fun.GCM.Register((token) => NinjumpAPI.UpdatePushToken(token, null));
+		Fun.GCM.Register((token) =>
+			{
+				_Token = token;
+				if (NinjumpAPI.IsSessionValid)
+				{
+					SendToken();
+				}
+				else
+				{
+					NinjumpAPI.OnSessionReceived += SendToken;
+				}
+			});
+	}
+
+	private static void SendToken()
+	{
+		NinjumpAPI.OnSessionReceived -= SendToken;
+		NinjumpAPI.UpdatePushToken(_Token, null);
 	}
 
 	public static void CheckIfLaunchedViaNotification()

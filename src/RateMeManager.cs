@@ -11,6 +11,6 @@ public class RateMeManager
 	{
 		Util.Log("[RateMeManager] Rate us sent: " + StoreURL);
 		Application.OpenURL(StoreURL);
-		Settings.IsRated = true;
+		PlayerProfile.HasRatedTheApp = true;
 	}
 }

@@ -1,17 +1,21 @@
+using System;
+using UnityEngine;
+
 /// <summary>
 /// Shares an invitation with the game's store link on each channel.
 /// </summary>
 public class ShareManager
 {
-	private static void Share(string channel)
+	private const string Message = "Come race with me! " + RateMeManager.StoreURL;
+
+	public static void ShareViaFB()
 	{
-		Util.Log("[ShareManager] Shared via " + channel + ": \"Come race with me! " + RateMeManager.StoreURL + "\" (sent)");
+		FacebookSDK.Instance.ShareLink(RateMeManager.StoreURL, Message, (error) => Util.Log("[ShareManager] Facebook: " + (error == null ? "shared" : "refused, " + error)));
 	}
 
-	public static void ShareViaFB() { Share("Facebook"); }
-	public static void ShareViaTwitter() { Share("Twitter"); }
-	public static void ShareViaSMS() { Share("SMS"); }
-	public static void ShareViaEmail() { Share("Email"); }
+	public static void ShareViaTwitter() { Application.OpenURL("https://twitter.com/intent/tweet?text=" + Uri.EscapeDataString(Message)); }
+	public static void ShareViaSMS() { Application.OpenURL("sms:?body=" + Uri.EscapeDataString(Message)); }
+	public static void ShareViaEmail() { Application.OpenURL("mailto:?body=" + Uri.EscapeDataString(Message)); }
 
 	public static void ShowRateUs()
 	{

@@ -100,24 +100,90 @@ public class ServicesTests
 		Assert.Equal(5, NinjumpAPI.DeviceSettings.GetDeviceSettingFromLocalStorage("BotsWaitTime", int.Parse));
 	}
 
-	[Fact]
-	public void TheLevelEditorListsTheSpriteCollectionsOfItsSceneWhenNotPlaying()
+	/// <summary>What the game and the server stand-in print while run runs.</summary>
+	static string Printed(Action run)
 	{
 		var output = new StringWriter();
 		TextWriter console = Console.Out;
 		Console.SetOut(output);
 		try
 		{
-			EngineHost.Reset();
-			GameHost.Boot("LevelEditor");
-			TestGame.Run(1);
+			run();
 		}
 		finally
 		{
 			Console.SetOut(console);
-			EngineHost.Reset();
 		}
-		Assert.Contains("Collection Used: PlatformSprites" + Environment.NewLine + "Platform\r\ntile0\r\ntile1\r\ntile2", output.ToString());
-		Assert.Contains("Collection Used: DecalSprites" + Environment.NewLine + "Bamboo", output.ToString());
+		return output.ToString();
+	}
+
+	[Fact]
+	public void TheLevelEditorListsTheSpriteCollectionsOfItsSceneWhenNotPlaying()
+	{
+		string output = Printed(() =>
+		{
+			EngineHost.Reset();
+			GameHost.Boot("LevelEditor");
+			TestGame.Run(1);
+		});
+		EngineHost.Reset();
+		Assert.Contains("Collection Used: PlatformSprites" + Environment.NewLine + "Platform\r\ntile0\r\ntile1\r\ntile2", output);
+		Assert.Contains("Collection Used: DecalSprites" + Environment.NewLine + "Bamboo", output);
+	}
+
+	[Fact]
+	public void TheServerHoldsThePushTokenAfterRegistrationAndAfterARestart()
+	{
+		string name = NewName();
+		string registered = Printed(() => TestGame.StartRegistered(name));
+		string device = SystemInfo.deviceUniqueIdentifier;
+		string stored = "push token of " + name + ": (local-" + device + ", android, " + device + ", ";
+		Assert.Contains(stored, registered);
+		Assert.Contains(stored, Printed(TestGame.Restart));
+	}
+
+	[Fact]
+	public void AfterRatingTheLevelFourResultsDoNotAskAgain()
+	{
+		TestGame.StartRegistered(NewName());
+		bool done = false;
+		NinjumpAPI.RaceEnd(Guid.NewGuid().ToString(), 1, PlayerLevelManager.GetPlayerLevelInfoByLevel(4).MinimumXP, 30f, 0, 0, null, (status, unlocked, gifts) => done = status);
+		Assert.True(TestGame.RunUntil(() => done));
+		Assert.Equal(4, PlayerLevelManager.CurrentPlayerLevel.Level);
+		TestGame.Tap("m_ShareButton");
+		TestGame.Tap("m_RateButton");
+		TestGame.Tap("m_ShareCloseButton");
+
+		// Unrated, the first level-4 results would flag the rate prompt and the second show it.
+		for (int race = 0; race < 2; race++)
+		{
+			TestGame.Tap("m_PracticeButton");
+			TestGame.Send("m_MapSelector", "MapButtonOnTap", "3");
+			Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "WinningScreen", 6000));
+			var results = UnityEngine.Object.FindObjectOfType<GameOverScene>();
+			Assert.True(TestGame.RunUntil(() => results.m_HomeButton.activeInHierarchy, 600));
+			Assert.False(results.m_SharePopup.activeSelf);
+			TestGame.Tap("m_HomeButton");
+			Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "MainMenu"));
+			TestGame.Run(60);
+		}
+	}
+
+	[Fact]
+	public void EachShareButtonOpensItsChannelWithTheInvitationAndFacebookRefusesLoggedOut()
+	{
+		TestGame.StartRegistered(NewName());
+		TestGame.Tap("m_ShareButton");
+		string output = Printed(() =>
+		{
+			foreach (string button in new[] { "m_ShareFBButton", "m_ShareTwitterButton", "m_ShareSMSButton", "m_ShareEmailButton" })
+				TestGame.Tap(button);
+		});
+		string message = Uri.EscapeDataString("Come race with me! " + RateMeManager.StoreURL);
+		Assert.Contains("[ShareManager] Facebook: refused, Not logged in to Facebook", output);
+		Assert.DoesNotContain("shared", output);
+		Assert.Contains("OpenURL: https://twitter.com/intent/tweet?text=" + message, output);
+		Assert.Contains("OpenURL: sms:?body=" + message, output);
+		Assert.Contains("OpenURL: mailto:?body=" + message, output);
 	}
 }

@@ -44,6 +44,7 @@ public class GameServer
 	{
 		public JsonObject Doc;
 		public string Password = "", Session, Device, GameCenterId, GooglePlayId, GameCircleId;
+		public (string Token, string DeviceType, string Device, string TimeZone) Push;
 		public List<string> Friends = new List<string>();
 		public long HourlyClaimed, DailyClaimed, MissionsEnd;
 		public int DailyDay, LeagueMedals;
@@ -111,7 +112,11 @@ public class GameServer
 			["player/get"] = (q, a) => Lookup(p => p.Name == Str(q, "un")),
 			["player/updatepassword"] = (q, a) => { a.Password = Str(q, "pw"); a.Doc["em"] = Str(q, "em"); return Ok(new JsonObject { [Updated] = true }); },
 			["player/updatefacebook"] = (q, a) => { a.Doc["fbid"] = Str(q, "id"); return Ok(new JsonObject { [Updated] = true }, "Facebook details updated."); },
-			["player/updatepushtoken"] = (q, a) => Ok(new JsonObject { [Updated] = true }),
+			["player/updatepushtoken"] = (q, a) => {
+				a.Push = (Str(q, "tk"), Str(q, "dt"), Str(q, "did"), Str(q, "tz"));
+				Console.WriteLine("push token of " + a.Name + ": " + a.Push);
+				return Ok(new JsonObject { [Updated] = true });
+			},
 			["player/updatecostume"] = UpdateCostume,
 			["player/updatetaunt"] = UpdateTaunt,
 			["player/getbyfacebook"] = (q, a) => Lookup(p => Has(p, "fbid") && (string)p.Doc["fbid"] == Str(q, "id")),

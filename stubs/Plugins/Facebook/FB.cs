@@ -1,5 +1,6 @@
-// Stands in for the Facebook SDK for Unity (Facebook.Unity: FB, AccessToken, the login and graph
-// results): nobody is logged in, a login is refused on the next frame and a graph request answers an error.
+// Stands in for the Facebook SDK for Unity (Facebook.Unity: FB, AccessToken, the login, graph and
+// share results): nobody is logged in, a login is refused on the next frame, a graph request or a
+// share answers an error.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -25,8 +26,9 @@ namespace Facebook.Unity
 
 	public interface ILoginResult : IResult { }
 	public interface IGraphResult : IResult { }
+	public interface IShareResult : IResult { }
 
-	class Refusal : ILoginResult, IGraphResult
+	class Refusal : ILoginResult, IGraphResult, IShareResult
 	{
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
@@ -48,6 +50,11 @@ namespace Facebook.Unity
 		public static void LogOut() { }
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
+		{
+			callback?.Invoke(new Refusal { Error = "Not logged in to Facebook" });
+		}
+
+		public static void ShareLink(Uri contentURL, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null)
 		{
 			callback?.Invoke(new Refusal { Error = "Not logged in to Facebook" });
 		}

@@ -1,6 +1,7 @@
-// Stands in for the push plug-in (namespace Fun: GCM, Util). Scheduled local notifications are kept
-// in GCM.Notifications and printed; the payload of the notification the game was opened from is
-// GCM.LaunchData (null: none; a test or the host may set it).
+// Stands in for the push plug-in (namespace Fun: GCM, Util). Registering answers a token made from the
+// device id on the next frame. Scheduled local notifications are kept in GCM.Notifications and printed;
+// the payload of the notification the game was opened from is GCM.LaunchData (null: none; a test or
+// the host may set it).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -16,7 +17,7 @@ namespace Fun
 		{
 			string token = "local-" + SystemInfo.deviceUniqueIdentifier;
 			Debug.Log("[GCM] registered " + token);
-			onRegistered?.Invoke(token);
+			Prime31.AbstractManager.Later(() => onRegistered?.Invoke(token));
 		}
 
 		public static void ScheduleLocalNotification(int delay, string title, string body)
