@@ -1,4 +1,4 @@
-// Part of the host: boots the game and runs the typed commands (frames, wait, tap, send, key, alert, pause, resume, show, quit).
+// Part of the host: boots the game and runs the typed commands (frames, wait, tap, send, key, alert, pause, resume, notify, show, quit).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -7,9 +7,12 @@ using UnityEngine;
 
 public static class GameHost
 {
+	static bool s_Paused;
+
 	public static void Boot(string scene = "SplashScene")
 	{
 		SceneTable.Register();
+		s_Paused = false;
 		EngineHost.SceneBuilder = SceneTable.BuildScene;
 		EngineHost.PrefabProvider = SceneTable.BuildPrefab;
 		Application.LoadLevel(scene);
@@ -32,6 +35,8 @@ public static class GameHost
 			case "tap":
 				GameObject go = Target(arg);
 				if (go == null) break;
+				Collider collider = go.GetComponent<Collider>();
+				if (collider != null && !collider.enabled) { Console.WriteLine("No touch: the collider of " + arg + " is disabled"); break; }
 				UIEventListener l = go.GetComponent<UIEventListener>();
 				if (l != null && l.onPress != null) { l.onPress(go, true); l.onPress(go, false); }
 				if (l != null && l.onClick != null) l.onClick(go);
@@ -47,8 +52,15 @@ public static class GameHost
 				break;
 			case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
 			case "alert": if (!EtceteraAndroid.PressAlertButton(line.Trim().Substring(6))) Console.WriteLine("No open alert with a button " + arg); break;
-			case "pause": EngineHost.PauseApplication(true); break;
-			case "resume": EngineHost.PauseApplication(false); break;
+			case "pause": EngineHost.PauseApplication(s_Paused = true); break;
+			case "resume": EngineHost.PauseApplication(s_Paused = false); break;
+			case "notify":
+				// The tapped notification's payload is the launch data; before the first scene starts the game starts with it, else it comes back to the foreground.
+				Fun.GCM.LaunchData = line.Trim().Substring(7).Split(';').Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
+				if (Time.frameCount <= 1) break;
+				if (!s_Paused) EngineHost.PauseApplication(true);
+				EngineHost.PauseApplication(s_Paused = false);
+				break;
 			case "show":
 				Console.WriteLine("Scene: " + Application.loadedLevelName);
 				foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>()) if (label.enabled) Console.WriteLine(label.name + ": " + label.text);
@@ -62,16 +74,25 @@ public static class GameHost
 
 	static GameObject Target(string name)
 	{
-		GameObject go = name == null ? null : GameObject.Find(name);
+		GameObject go = name == null ? null : Find(name);
 		if (go == null) Console.WriteLine("No active object " + name);
 		return go;
+	}
+
+	/// <summary>GameObject.Find, and NAME#N: the N-th active object named NAME, in the order they were made (the clones of a list).</summary>
+	static GameObject Find(string name)
+	{
+		int hash = name.LastIndexOf('#');
+		if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int n)) return GameObject.Find(name);
+		return EngineHost.Objects.Where(g => g != null && g.name == name.Substring(0, hash) && g.activeInHierarchy).ElementAtOrDefault(n - 1);
 	}
 
 	static object Convert(string a, Type t)
 	{
 		if (t.IsEnum) return Enum.Parse(t, a, true);
-		if (t == typeof(GameObject)) return GameObject.Find(a);
-		if (typeof(Component).IsAssignableFrom(t)) return GameObject.Find(a)?.GetComponent(t);
+		if (t == typeof(GameObject)) return Find(a);
+		if (typeof(Component).IsAssignableFrom(t)) return Find(a)?.GetComponent(t);
+		if (t == typeof(Vector3)) { float[] v = a.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray(); return new Vector3(v[0], v[1], v[2]); }
 		return System.Convert.ChangeType(a, t, CultureInfo.InvariantCulture);
 	}
 }

@@ -32,6 +32,22 @@ public class LobbyTests : IDisposable
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "WinningScreen", 9000));
 		Assert.True(GameManager.Instance.m_IngameHumanPlayer.FinishedRace);
 		Assert.True(TestGame.RunUntil(() => PlayerProfile.RacesTotal == 1 && !PhotonNetwork.inRoom));
+
+		// Race again: back in the Lobby, a new room that bots fill takes the player to a new race.
+		TestGame.Tap("m_MultiplayerReplayButton");
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "Lobby" && PhotonNetwork.inRoom));
+		Assert.True(TestGame.RunUntil(() => CameraControl.instance != null && CameraControl.instance.m_RaceStarted, (BotsWait + 25) * 60));
+	}
+
+	[Fact]
+	public void ARaceInviteNotificationOpensTheLobbyToJoinTheFriendsRoom()
+	{
+		TestGame.StartRegistered("lb" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		GameHost.Execute("notify rm=friendsroom;un=friend");
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "Lobby" && PhotonNetwork.inRoom));
+		// No other client holds the friend's room on the stand-in: joining it fails and the player's own friends room opens.
+		Assert.StartsWith("Game was closed", TestGame.Label("m_Status"));
+		Assert.Equal("f", GameManager.Instance.m_RaceType);
 	}
 
 	[Fact]

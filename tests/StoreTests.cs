@@ -5,10 +5,14 @@ using Xunit;
 
 public class StoreTests
 {
-	/// <summary>A new player (500 coins, 15 jade on the server) in the store opened from MainMenu's button.</summary>
-	static StoreScene OpenStore()
+	/// <summary>A new player (500 coins, 15 jade on the server) in the store opened from MainMenu's button; with level2, first
+	/// raised to level 2, where cards and offers unlock, by a last-place race (6 coins, then level 2's 100 coins and three cards).</summary>
+	static StoreScene OpenStore(bool level2 = false)
 	{
 		TestGame.StartRegistered("st" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		bool done = !level2;
+		if (level2) NinjumpAPI.RaceEnd(Guid.NewGuid().ToString(), 4, PlayerLevelManager.GetPlayerLevelInfoByLevel(2).MinimumXP, 30f, 0, 0, null, (ok, unlocked, gifts) => done = ok);
+		Assert.True(TestGame.RunUntil(() => done));
 		TestGame.Tap("m_StoreButton");
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "Store"));
 		TestGame.Run(60);
@@ -31,7 +35,7 @@ public class StoreTests
 	{
 		StoreScene store = OpenStore();
 		TestGame.Tap("m_CostumesButton");
-		store.m_CharacterDragablePanel.Drag(new Vector3(-400, 0, 0));
+		TestGame.Send("m_CharacterDragablePanel", "Drag", "-400,0,0");
 		TestGame.Run(1);
 		Assert.Equal("Dinosaur", TestGame.Label("m_CharacterName"));
 		Assert.Equal("500", TestGame.Label("m_SelectButtonPrice"));
@@ -49,39 +53,53 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void CardsAndOffersStayLockedBelowTheirLevel()
+	{
+		StoreScene store = OpenStore();
+		TestGame.Tap("m_CardsButton");
+		TestGame.Tap("m_SpecialOfferButton");
+		TestGame.Run(5);
+		Assert.False(store.m_CardsScreen.activeSelf);
+		Assert.False(store.m_SpecialOffersScreen.activeSelf);
+		Assert.Equal("Lv 2", TestGame.Label("m_CardsLockedButtonText"));
+		Assert.Equal("Lv 2", TestGame.Label("m_OffersLockedButtonText"));
+	}
+
+	[Fact]
 	public void TooFewCoinsOffersJadeForCoinsWhichBuysThePackOnlyWhenAccepted()
 	{
-		OpenStore();
+		OpenStore(true);
+		int cards = NinjumpAPI.Player.Cards.TotalCardCount;
 		TestGame.Tap("m_CardsButton");
-		TestGame.Tap("m_CardPack6CoinsButton");
+		TestGame.Tap("m_CardPack9CoinsButton");
 		TestGame.Run(10);
 		Assert.NotNull(UnityEngine.Object.FindObjectOfType<CardsAnimation>());
-		Assert.Equal(6, NinjumpAPI.Player.Cards.TotalCardCount);
-		Assert.Equal("250", TestGame.Label("m_Coins"));
-		TestGame.Run(600);
+		Assert.Equal(cards + 9, NinjumpAPI.Player.Cards.TotalCardCount);
+		Assert.Equal("256", TestGame.Label("m_Coins"));
+		TestGame.Run(900);
 
 		TestGame.Tap("m_CardPack9CoinsButton");
 		TestGame.Run(1);
 		Assert.Equal(Messeges.NOT_ENOUGH_COINS, TestGame.Label("m_HeaderMessage"));
 		Assert.Equal("5", TestGame.Label("m_CurrencyAmount"));
 		TestGame.Tap("m_CloseButton");
-		Assert.Equal(250, ServerPlayer().PlayerStat.Coins);
+		Assert.Equal(256, ServerPlayer().PlayerStat.Coins);
 
 		TestGame.Tap("m_CardPack9CoinsButton");
 		TestGame.Run(1);
 		TestGame.Tap("m_BuyButton");
 		TestGame.Run(10);
 		Player server = ServerPlayer();
-		Assert.Equal(250 + 500 - 350, server.PlayerStat.Coins);
+		Assert.Equal(256 + 500 - 350, server.PlayerStat.Coins);
 		Assert.Equal(15 - 5, server.PlayerStat.Jade);
-		Assert.Equal(15, NinjumpAPI.Player.Cards.TotalCardCount);
-		Assert.Equal("400", TestGame.Label("m_Coins"));
+		Assert.Equal(cards + 18, NinjumpAPI.Player.Cards.TotalCardCount);
+		Assert.Equal("406", TestGame.Label("m_Coins"));
 	}
 
 	[Fact]
 	public void InAppPurchasesRefusedByTheBillingShowTheFailureAndGrantNothing()
 	{
-		OpenStore();
+		OpenStore(true);
 		TestGame.Tap("m_CoinsButton");
 		TestGame.Tap("CoinItem3");
 		Assert.Equal(Messeges.NOT_ENOUGH_JADE, Alert());
@@ -100,7 +118,7 @@ public class StoreTests
 		GameHost.Execute("alert OK");
 
 		Player server = ServerPlayer();
-		Assert.Equal(500, server.PlayerStat.Coins);
+		Assert.Equal(500 + 6 + 100, server.PlayerStat.Coins);
 		Assert.Equal(15, server.PlayerStat.Jade);
 		Assert.DoesNotContain("IGR-004", server.UnlockedContent);
 	}
@@ -108,7 +126,7 @@ public class StoreTests
 	[Fact]
 	public void OffersDisappearOnceTheirTimeHasRunOut()
 	{
-		OpenStore();
+		OpenStore(true);
 		TestGame.Tap("m_SpecialOfferButton");
 		TestGame.Run(5);
 		var item = UnityEngine.Object.FindObjectOfType<SpecialOfferItemPrefab>();

@@ -65,6 +65,7 @@ public static partial class SceneTable
 		Put(gos, gos.m_ButtonBase, "m_HomeButton", "m_ShopButton");
 		gos.m_HomeButton.SetActive(false);
 		gos.m_ShopButton.SetActive(false);
+		// Race again is active, as in the scene: GameOverScene only ever shows it again.
 		gos.m_MultiplayerReplayButton.AddComponent<BoxCollider>();
 		Put(gos, go, "m_TauntsGrid", "m_TauntButtons");
 		StillTween(gos.m_TauntsGrid.AddComponent<TweenPosition>());
@@ -123,7 +124,7 @@ public static partial class SceneTable
 		foreach (GameObject toast in new[] { gos.m_MissionToast, gos.m_AchievementToast }) toast.transform.SetParent(go.transform, false);
 		// Toasts of missions completed here; GameOverScene marks the ones it showed itself.
 		Add("ToastManager", go, typeof(AchievementMissionToastManager)).GetComponent<AchievementMissionToastManager>().m_ToastParentTransform = go.transform;
-		foreach (GameObject closed in new[] { gos.m_RaceOnlineLabel.gameObject, gos.m_MultiplayerReplayButton, gos.m_LevelUpParticle.gameObject, firstCard, gos.m_FirstPlaceCardParticle.gameObject,
+		foreach (GameObject closed in new[] { gos.m_RaceOnlineLabel.gameObject, gos.m_LevelUpParticle.gameObject, firstCard, gos.m_FirstPlaceCardParticle.gameObject,
 			offers, levelUp, boost, buy, cardPack, intro, league, gos.m_LeagueSensei, callToAction, sensei, tutorialEnd, gos.m_MissionToast, gos.m_AchievementToast,
 			Put(gos, go, "m_SinglePlayerResults"), Put(gos, go, "m_SenseiMessageRaceOnline"),
 			Put(gos, go, "m_WatchVideoReward", "m_WatchVideoRewardTexture", "m_WatchVideoRewardCoins", "m_WatchVideoRewardCoinsIcon", "m_WatchVideoRewardButton"),
