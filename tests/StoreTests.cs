@@ -1,14 +1,22 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class StoreTests
 {
+	static string NewName() { return "st" + Guid.NewGuid().ToString("N").Substring(0, 8); }
+
 	/// <summary>A new player (500 coins, 15 jade on the server) in the store opened from MainMenu's button.</summary>
 	static StoreScene OpenStore()
 	{
-		TestGame.StartRegistered("st" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		TestGame.StartRegistered(NewName());
+		return EnterStore();
+	}
+
+	static StoreScene EnterStore()
+	{
 		TestGame.Tap("m_StoreButton");
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "Store"));
 		TestGame.Run(60);
@@ -25,6 +33,24 @@ public class StoreTests
 	}
 
 	static string Alert() { return EtceteraAndroid.CurrentAlert?[0]; }
+
+	/// <summary>A race ended fourth with the XP of level 2, which unlocks its cards (and the store's cards and offers).</summary>
+	static void ReachLevelTwo()
+	{
+		bool done = false;
+		NinjumpAPI.RaceEnd(Guid.NewGuid().ToString(), 4, PlayerLevelManager.GetPlayerLevelInfoByLevel(2).MinimumXP, 30f, 0, 0, null, (status, unlocked, gifts) => done = status);
+		Assert.True(TestGame.RunUntil(() => done));
+	}
+
+	/// <summary>MainMenu's carousel moved on by steps, then its action button: the character shown is bought for its price.</summary>
+	static void BuyInCarousel(int steps)
+	{
+		for (int i = 0; i < steps; i++) TestGame.Tap("m_NextButton");
+		string character = TestGame.Label("m_CharacterName");
+		TestGame.Tap("m_ActionButton");
+		Assert.True(TestGame.RunUntil(() => CharacterManager.AllCharacters.First(c => c.Name == character).IsPurchased));
+		TestGame.Run(5);
+	}
 
 	[Fact]
 	public void BuyingACharacterWithEnoughCoinsSpendsThemOnTheServerAndMarksItBought()
@@ -51,31 +77,36 @@ public class StoreTests
 	[Fact]
 	public void TooFewCoinsOffersJadeForCoinsWhichBuysThePackOnlyWhenAccepted()
 	{
-		OpenStore();
+		TestGame.StartRegistered(NewName());
+		ReachLevelTwo();
+		EnterStore();
+		int coins = PlayerProfile.Coins;
 		TestGame.Tap("m_CardsButton");
-		TestGame.Tap("m_CardPack6CoinsButton");
+		TestGame.Tap("m_CardPack9CoinsButton");
 		TestGame.Run(10);
 		Assert.NotNull(UnityEngine.Object.FindObjectOfType<CardsAnimation>());
-		Assert.Equal(6, NinjumpAPI.Player.Cards.TotalCardCount);
-		Assert.Equal("250", TestGame.Label("m_Coins"));
-		TestGame.Run(600);
+		Assert.Equal(9, NinjumpAPI.Player.Cards.TotalCardCount);
+		Assert.Equal((coins - 350).ToString(), TestGame.Label("m_Coins"));
+		TestGame.Run(900);
 
 		TestGame.Tap("m_CardPack9CoinsButton");
 		TestGame.Run(1);
 		Assert.Equal(Messeges.NOT_ENOUGH_COINS, TestGame.Label("m_HeaderMessage"));
 		Assert.Equal("5", TestGame.Label("m_CurrencyAmount"));
 		TestGame.Tap("m_CloseButton");
-		Assert.Equal(250, ServerPlayer().PlayerStat.Coins);
+		Assert.Equal(coins - 350, ServerPlayer().PlayerStat.Coins);
 
 		TestGame.Tap("m_CardPack9CoinsButton");
 		TestGame.Run(1);
 		TestGame.Tap("m_BuyButton");
 		TestGame.Run(10);
 		Player server = ServerPlayer();
-		Assert.Equal(250 + 500 - 350, server.PlayerStat.Coins);
+		Assert.Equal(coins - 350 + 500 - 350, server.PlayerStat.Coins);
 		Assert.Equal(15 - 5, server.PlayerStat.Jade);
-		Assert.Equal(15, NinjumpAPI.Player.Cards.TotalCardCount);
-		Assert.Equal("400", TestGame.Label("m_Coins"));
+		Assert.Equal((coins - 200).ToString(), TestGame.Label("m_Coins"));
+		Assert.Equal(18, NinjumpAPI.Player.Cards.TotalCardCount);
+		// Both packs dealt only the cards that level 2 unlocked.
+		Assert.All(NinjumpAPI.Player.Cards, c => Assert.Contains(c.Id, PlayerLevelManager.GetPlayerLevelInfoByLevel(2).UnlockItems));
 	}
 
 	[Fact]
@@ -116,7 +147,7 @@ public class StoreTests
 		Assert.StartsWith("59m", TestGame.Label("m_Time"));
 		item.OfferItem.SetOfferTimestamp(DateTime.Now.AddHours(-1));
 		TestGame.Run(2);
-		Assert.Null(UnityEngine.Object.FindObjectOfType<SpecialOfferItemPrefab>());
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<SpecialOfferItemPrefab>(), i => i.OfferItem.Id == "OFF-001");
 
 		TestGame.Tap("m_BackButton");
 		TestGame.Tap("m_BackButton");
@@ -130,9 +161,52 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void AnOwnedCharacterIsNotOfferedAndTheJadeOfferIsGrantedForItsJade()
+	{
+		TestGame.StartRegistered(NewName());
+		BuyInCarousel(3);
+		// The next start fetches the offers again: Samurai Tron, now owned, is not among them.
+		TestGame.Restart();
+		ReachLevelTwo();
+		EnterStore();
+		TestGame.Tap("m_SpecialOfferButton");
+		TestGame.Run(5);
+		Assert.Equal("OFF-002", Assert.Single(UnityEngine.Object.FindObjectsOfType<SpecialOfferItemPrefab>()).OfferItem.Id);
+		TestGame.Tap("SpecialOfferItem(Clone)");
+		TestGame.Run(5);
+		Assert.Equal("4", TestGame.Label("m_SpecialOfferPrice"));
+		TestGame.Tap("m_SpecialOfferBuyButton");
+		Assert.True(TestGame.RunUntil(() => CharacterManager.GetCharacterById("IGR-003").IsPurchased));
+		Assert.Equal("1", TestGame.Label("m_Jades"));
+		Player server = ServerPlayer();
+		Assert.Equal(15 - 10 - 4, server.PlayerStat.Jade);
+		Assert.Contains("IGR-003", server.UnlockedContent);
+	}
+
+	[Fact]
+	public void TooLittleJadeForTheHomeOfferShowsNotEnoughJadeAndGrantsNothing()
+	{
+		TestGame.StartRegistered(NewName());
+		BuyInCarousel(3);
+		BuyInCarousel(1);
+		// Samurai Tron and Panda took all 15 jade; the next start brings the jade offer home.
+		TestGame.Restart();
+		TestGame.Tap("m_SpecialOfferButton");
+		TestGame.Run(5);
+		Assert.Equal("Dinosaur", TestGame.Label("m_Title"));
+		TestGame.Tap("m_SpecialOfferBuyButton");
+		TestGame.Run(5);
+		Assert.Equal(Messeges.NOT_ENOUGH_JADE, Alert());
+		GameHost.Execute("alert NO");
+		Player server = ServerPlayer();
+		Assert.Equal(0, server.PlayerStat.Jade);
+		Assert.DoesNotContain("IGR-003", server.UnlockedContent);
+	}
+
+	[Fact]
 	public void ACharacterTrialRunsForTheServersTrialTimeAndThenOnlyATrialOfferReopensIt()
 	{
-		TestGame.StartRegistered("st" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		TestGame.StartRegistered(NewName());
 		TestGame.Restart();
 		Character samurai = CharacterManager.GetCharacterById("IGR-004");
 		bool started = false;

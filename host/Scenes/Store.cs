@@ -67,10 +67,12 @@ public static partial class SceneTable
 		s.m_AutoTauntPacks = Items(Put(s, taunts, "m_AutoTauntPacksContent"), "AutoPack", TauntPackManager.AutoPacks.Count, "Prefabs/Items/TauntPackItem");
 		s.m_AutoTauntPacksContent.SetActive(false);
 
-		// Offers: the list, one offer's details (a picture or a composed offer), loading and success panels.
-		Put(s, go, "m_SpecialOffersScreen", "m_SpecialOffersScrollPanel", "m_SpecialOfferContent", "m_SpecialOfferCharacterPanel", "m_SpecialOfferLoadingPanel", "m_SpecialOfferSuccessPanel", "m_NoOffersScreen");
+		// Offers: the list, one offer's details (a picture, which loads before the details open, or a composed offer),
+		// loading and success panels.
+		Put(s, go, "m_SpecialOffersScreen", "m_SpecialOffersScrollPanel", "m_SpecialOfferContent", "m_SpecialOfferImage", "m_SpecialOfferCharacterPanel", "m_SpecialOfferLoadingPanel",
+			"m_SpecialOfferSuccessPanel", "m_NoOffersScreen");
 		Put(s, s.m_SpecialOffersScrollPanel.gameObject, "m_SpecialOffersScrollView", "m_SpecialOffersGrid");
-		Put(s, s.m_SpecialOfferContent, "m_SpecialOfferImageOverlay", "m_SpecialOfferImage", "m_SpecialOfferBuyButton", "m_SpecialOfferCancelButton", "m_SpecialOfferTitle",
+		Put(s, s.m_SpecialOfferContent, "m_SpecialOfferImageOverlay", "m_SpecialOfferBuyButton", "m_SpecialOfferCancelButton", "m_SpecialOfferTitle",
 			"m_SpecialOfferTitleBG", "m_SpecialOfferPrice", "m_SpecialOfferPriceIcon", "m_SpecialOfferComposableContent");
 		s.m_SpecialOfferImage.gameObject.AddComponent<ImageDownloader>();
 		s.m_SpecialOfferComposableContent.AddComponent<ComposableOfferScript>().m_TargetStore = s;

@@ -49,7 +49,7 @@ public class GameServer
 		public int DailyDay, LeagueMedals;
 		public JsonArray Missions;
 		public JsonObject Achievements = new JsonObject(), Trials = new JsonObject();
-		public HashSet<string> Races = new HashSet<string>();
+		public HashSet<string> Races = new HashSet<string>(), OffersBought = new HashSet<string>();
 		public List<JsonObject> Gifts = new List<JsonObject>();
 		public LeagueRoom League;
 		public string Name { get { return (string)Doc["un"]; } }
@@ -68,8 +68,10 @@ public class GameServer
 		public JsonObject Doc;
 	}
 
-	// The offers on sale, bought in the app store: a bonus crate of cards, and a character (the home offer).
-	static readonly Dictionary<string, string[]> OfferContents = new Dictionary<string, string[]> { ["OFF-007"] = new[] { "IGD-003" }, ["OFF-001"] = new[] { "IGR-004", "IGL-004-001" } };
+	// The offers on sale and what each gives: a bonus crate of cards and Samurai Tron (the home offer) bought in the
+	// app store, Dinosaur bought in jade.
+	static readonly Dictionary<string, string[]> OfferContents = new Dictionary<string, string[]> { ["OFF-007"] = new[] { "IGD-003" },
+		["OFF-001"] = new[] { "IGR-004", "IGL-004-001" }, ["OFF-002"] = new[] { "IGR-003", "IGL-003-001" } };
 	static readonly byte[] Picture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
 	HttpListener _Listener;
@@ -142,9 +144,9 @@ public class GameServer
 			["purchase/make"] = Purchase,
 			["gift/get"] = (q, a) => Ok(new JsonObject { [Gift] = new JsonArray(a.Gifts.Select(g => g.DeepClone()).ToArray()) }),
 			["gift/accept"] = AcceptGift,
-			["offer/get"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offers] = new JsonArray(OfferDoc(), CharacterOfferDoc()) }),
-			["offer/all"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offers] = new JsonArray(OfferDoc(), CharacterOfferDoc()) }),
-			["offer/home"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offer] = CharacterOfferDoc() }),
+			["offer/get"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offers] = new JsonArray(OffersFor(a).ToArray()) }),
+			["offer/all"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offers] = new JsonArray(OffersFor(a).ToArray()) }),
+			["offer/home"] = (q, a) => Ok(new JsonObject { [TimeStamp] = Now, [Offer] = OffersFor(a).FirstOrDefault(o => o["ch"] != null) }),
 			["hourly/details"] = (q, a) => Ok(new JsonObject { [CurrencyValue] = HourlyCoins, [CurrencyType] = "coin", [ServerTimeStamp] = Now }),
 			["hourly/claim"] = ClaimHourly,
 			["daily/calendar"] = DailyCalendar,
@@ -668,8 +670,8 @@ public class GameServer
 
 	/// <summary>
 	/// Gives a quantity of an element, as the game accepts a gift: coins or jade add to the
-	/// balance, cards to the cards owned, a card pack gives its count of random cards, an offer
-	/// its contents, anything else is owned.
+	/// balance, cards to the cards owned, a card pack gives its count of random cards of those the
+	/// player has unlocked, an offer its contents (and is bought), anything else is owned.
 	/// </summary>
 	void Give(Account a, string id, int quantity, JsonArray cardsGiven)
 	{
@@ -683,7 +685,7 @@ public class GameServer
 		{
 			if (type == "cardpacks")
 			{
-				List<string> cards = _Elements.OfType<JsonObject>().Where(e => (string)e["tp"] == "card").Select(e => (string)e["id"]).ToList();
+				List<string> cards = List(a, "cu");
 				for (int i = 0; i < Value(id) && cards.Count > 0; i++)
 				{
 					Give(a, cards[_Random.Next(cards.Count)], 1, cardsGiven);
@@ -695,9 +697,10 @@ public class GameServer
 				Unlock(a, id);
 				cardsGiven?.Add(id);
 			}
-			else if (type == "offer")
+			else if (OfferContents.ContainsKey(id))
 			{
-				foreach (string part in OfferContents.GetValueOrDefault(id, new string[0]))
+				a.OffersBought.Add(id);
+				foreach (string part in OfferContents[id])
 				{
 					Buy(a, part, cardsGiven);
 				}
@@ -734,8 +737,9 @@ public class GameServer
 
 	/// <summary>
 	/// An in-app item is given when the store's receipt came with it. Each in-game item is paid
-	/// in its coin or jade price and refused when the player has too little; results are keyed
-	/// "1", "2", ... in the order sent.
+	/// in its coin or jade price (an offer flagged "ofr" in the price of the offer on sale to the
+	/// player) and refused when the player has too little; results are keyed "1", "2", ... in the
+	/// order sent.
 	/// </summary>
 	JsonObject Purchase(JsonObject q, Account a)
 	{
@@ -759,7 +763,9 @@ public class GameServer
 		foreach (JsonObject item in (q["items"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
 		{
 			string currency = Str(item, "cur");
-			JsonNode price = (Element(Str(item, "ge"))?["cur"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(c => (string)c["c"] == currency)?["v"];
+			JsonObject offer = (bool?)item["ofr"] == true ? OffersFor(a).FirstOrDefault(o => (string)o["id"] == Str(item, "ge")) : null;
+			JsonArray prices = offer != null ? new JsonArray(new JsonObject { ["c"] = (string)offer["cur"], ["v"] = offer["c"].DeepClone() }) : Element(Str(item, "ge"))?["cur"] as JsonArray;
+			JsonNode price = prices?.OfType<JsonObject>().FirstOrDefault(c => (string)c["c"] == currency)?["v"];
 			int cost = price == null ? 0 : (int)Math.Ceiling(price.GetValue<double>());
 			bool paid = price != null && (currency == "coin" || currency == "jade") && Stat(a, currency) >= cost;
 			if (paid)
@@ -774,6 +780,14 @@ public class GameServer
 			success[(index++).ToString()] = paid;
 		}
 		return Ok(new JsonObject { [InApp] = inApp, [InGame] = new JsonObject { [Success] = success }, [Cards] = cards, [PlayerStats] = Stats(a) }, message);
+	}
+
+	/// <summary>
+	/// The offers on sale to the player: none that he has bought, none of a character he owns.
+	/// </summary>
+	IEnumerable<JsonObject> OffersFor(Account a)
+	{
+		return new[] { OfferDoc(), CharacterOfferDoc(), DinosaurOfferDoc() }.Where(o => !a.OffersBought.Contains((string)o["id"]) && !Owns(a, (string)o["ch"]));
 	}
 
 	JsonObject OfferDoc()
@@ -792,6 +806,13 @@ public class GameServer
 		return new JsonObject { ["id"] = "OFF-001", ["ge"] = "OFF-001", ["tt"] = "Samurai Tron", ["c"] = 0.99, ["cur"] = "usd", ["pid"] = "offer_samurai_tron",
 			["ch"] = "IGR-004", ["cl"] = "IGL-004-001", ["ac"] = true, ["st"] = true, ["du"] = 3600, ["cmp"] = true, ["tpl"] = new JsonObject { ["ds"] = "50% OFF" },
 			["tpd"] = new JsonObject { ["pd"] = new JsonObject { ["ds"] = "50% OFF", ["usd"] = "$0.99", ["v"] = value, ["cur"] = currency }, ["ch"] = item } };
+	}
+
+	/// <summary>Dinosaur for jade, shown running.</summary>
+	JsonObject DinosaurOfferDoc()
+	{
+		return new JsonObject { ["id"] = "OFF-002", ["ge"] = "OFF-002", ["tt"] = "Dinosaur", ["ds"] = "The Dinosaur for 4 jade", ["c"] = 4.0, ["cur"] = "jade", ["ch"] = "IGR-003",
+			["cl"] = "IGL-003-001", ["ac"] = true, ["img"] = _Url + "img/OFF-002.png", ["th"] = _Url + "img/OFF-002-th.png", ["st"] = true, ["du"] = 3600 };
 	}
 
 	JsonObject AcceptGift(JsonObject q, Account a)
