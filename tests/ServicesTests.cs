@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Fun;
 using GameHub;
@@ -100,27 +99,10 @@ public class ServicesTests
 		Assert.Equal(5, NinjumpAPI.DeviceSettings.GetDeviceSettingFromLocalStorage("BotsWaitTime", int.Parse));
 	}
 
-	/// <summary>What the game and the server stand-in print while run runs.</summary>
-	static string Printed(Action run)
-	{
-		var output = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(output);
-		try
-		{
-			run();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return output.ToString();
-	}
-
 	[Fact]
 	public void TheLevelEditorListsTheSpriteCollectionsOfItsSceneWhenNotPlaying()
 	{
-		string output = Printed(() =>
+		string output = TestGame.Printed(() =>
 		{
 			EngineHost.Reset();
 			GameHost.Boot("LevelEditor");
@@ -135,11 +117,11 @@ public class ServicesTests
 	public void TheServerHoldsThePushTokenAfterRegistrationAndAfterARestart()
 	{
 		string name = NewName();
-		string registered = Printed(() => TestGame.StartRegistered(name));
+		string registered = TestGame.Printed(() => TestGame.StartRegistered(name));
 		string device = SystemInfo.deviceUniqueIdentifier;
 		string stored = "push token of " + name + ": (local-" + device + ", android, " + device + ", ";
 		Assert.Contains(stored, registered);
-		Assert.Contains(stored, Printed(TestGame.Restart));
+		Assert.Contains(stored, TestGame.Printed(TestGame.Restart));
 	}
 
 	[Fact]
@@ -174,7 +156,7 @@ public class ServicesTests
 	{
 		TestGame.StartRegistered(NewName());
 		TestGame.Tap("m_ShareButton");
-		string output = Printed(() =>
+		string output = TestGame.Printed(() =>
 		{
 			foreach (string button in new[] { "m_ShareFBButton", "m_ShareTwitterButton", "m_ShareSMSButton", "m_ShareEmailButton" })
 				TestGame.Tap(button);

@@ -112,6 +112,23 @@ public static class TestGame
 		return UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.enabled && l.name == name).Select(l => l.text).FirstOrDefault();
 	}
 
+	/// <summary>What the game and the server stand-in print while run runs.</summary>
+	public static string Printed(Action run)
+	{
+		var output = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			run();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return output.ToString();
+	}
+
 	static FieldInfo Private(Type type, string name) { return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static); }
 
 	static string Active(string name)
