@@ -47,7 +47,8 @@ public class FriendsPlayItemPrefab : FriendsTableItem
 		}
 		else
 		{
-			m_Status.text = row.m_CurrentOnlineStatus.ToString();
+			// A row made after the friend's last status change shows the friend's known status.
+			m_Status.text = (null == row.m_FriendObject ? row.m_CurrentOnlineStatus : row.m_FriendObject.Status).ToString();
 		}
 	}
 

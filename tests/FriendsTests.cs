@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
+using ExitGames.Client.Photon.Chat;
 using Xunit;
 
 public class FriendsTests
@@ -56,6 +57,54 @@ public class FriendsTests
 		TestGame.Tap("m_RemoveButton");
 		Assert.True(TestGame.RunUntil(() => Rows() == ""), Rows());
 		Assert.Empty(Api("friend/all", new JsonObject { ["un"] = other, ["sid"] = sid })["friends"].AsArray());
+	}
+
+	/// <summary>The other player's game on the chat relay: online once connected, keeping what reaches it.</summary>
+	class OtherChat : IChatClientListener
+	{
+		public readonly ChatClient Client;
+		public readonly List<IDictionary<string, object>> Messages = new List<IDictionary<string, object>>();
+		public OtherChat(string user) { Client = new ChatClient(this); Client.Connect("", "1.0", user); }
+		public void OnConnected() { Client.SetOnlineStatus(1); }
+		public void OnDisconnected() { }
+		public void OnPrivateMessage(string sender, object message, string channelName) { Messages.Add(message as IDictionary<string, object>); }
+		public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { }
+	}
+
+	[Fact]
+	public void AFriendsPresenceAndInvitesTravelOverTheChat()
+	{
+		string sid = StartWithAnotherPlayer(out string me, out string other);
+		Api("request/addfriend", new JsonObject { ["un"] = other, ["sid"] = sid, ["nm"] = other, ["to"] = me, ["sg"] = "s1" });
+		Api("request/updatefriend", new JsonObject { ["un"] = me, ["sid"] = NinjumpAPI.SessionId, ["from"] = other, ["ac"] = true });
+		// A registered game's start connects the chat; the other game, still closed, is offline there.
+		TestGame.Restart();
+		TestGame.Tap("m_FriendInvitesButton");
+		Assert.True(TestGame.RunUntil(() => Rows() == other + ": Offline"), Rows());
+
+		// The other game starts: my list shows it online and the notice appears; its chat invite reaches my requests.
+		var chat = new OtherChat(other);
+		Assert.True(TestGame.RunUntil(() => { chat.Client.Service(); return Rows() == other + ": Online"; }), Rows());
+		Assert.Equal(other + " is online", Assert.Single(UnityEngine.Object.FindObjectsOfType<FriendOnlineNotificationPrefab>()).m_Message.text);
+		chat.Client.SendPrivateMessage(me, new Dictionary<string, object> { ["ty"] = "race", ["un"] = other, ["rm"] = "room-b", ["sg"] = "s2", ["ct"] = 1L });
+		Assert.True(TestGame.RunUntil(() => GameManager.Instance.RequestManagerInstance.LatestRaceInviteRequest?.RoomName == "room-b"));
+
+		// The other game quits: it shows offline.
+		chat.Client.Disconnect();
+		Assert.True(TestGame.RunUntil(() => Rows() == other + ": Offline"), Rows());
+
+		// It starts again: my friends lobby shows it online, and my race invite reaches it by chat and by the server.
+		chat.Client.Connect("", "1.0", other);
+		Assert.True(TestGame.RunUntil(() => { chat.Client.Service(); return Rows() == other + ": Online"; }), Rows());
+		TestGame.Tap("m_CloseButton");
+		TestGame.Tap("m_FBRaceButton");
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.inRoom && Rows() == other + ": Online"), Rows());
+		TestGame.Tap("m_InviteButton");
+		string room = PhotonNetwork.room.name;
+		Assert.True(TestGame.RunUntil(() => { chat.Client.Service(); return chat.Messages.Any(m => (string)m["ty"] == "race" && (string)m["rm"] == room); }));
+		Assert.True(TestGame.RunUntil(() => Api("request/race", new JsonObject { ["un"] = other, ["sid"] = sid })["requests"].AsArray().Any(r => (string)r["rm"] == room)));
+		JuneNetworking.Disconnect();
+		TestGame.Run(40);
 	}
 
 	static Request Req(string type, string from, long created, string signature, string room = null)

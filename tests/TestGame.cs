@@ -8,9 +8,10 @@ using System.Reflection;
 using UnityEngine;
 
 /// <summary>
-/// The shared fixture of the job tests: the server stand-in once per test process on a free port, a
-/// fresh data folder for each new player, the engine and the game's static state reset as on a new
-/// launch, the game booted from SplashScene until MainMenu has started, and the host's typed commands.
+/// The shared fixture of the job tests: the server stand-in and its chat relay once per test process
+/// on free ports, a fresh data folder for each new player, the engine and the game's static state
+/// reset as on a new launch, the game booted from SplashScene until MainMenu has started, and the
+/// host's typed commands.
 /// </summary>
 public static class TestGame
 {
@@ -47,13 +48,13 @@ public static class TestGame
 	{
 		if (s_Server == null)
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			int port = FreePort();
 			s_Server = new GameServer();
 			s_Server.Start(port);
 			Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:" + port + "/");
+			port = FreePort();
+			new ChatRelay().Start(port);
+			Environment.SetEnvironmentVariable("GAME_CHAT_ADDRESS", "127.0.0.1:" + port);
 		}
 		EngineHost.Reset();
 		// What a new process would not have: the open database, the cached flags and name of the last
@@ -110,6 +111,15 @@ public static class TestGame
 	public static string Label(string name)
 	{
 		return UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.enabled && l.name == name).Select(l => l.text).FirstOrDefault();
+	}
+
+	static int FreePort()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
 	}
 
 	static FieldInfo Private(Type type, string name) { return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static); }

@@ -3,6 +3,7 @@
 // from what earlier requests stored, in memory. Prices, level rewards, missions and achievements
 // come from the game's data files (src/Resources, copied beside it).
 // Start: dotnet run --project stubs/GameServer -- [port] [app version]   (defaults 8642, 1.0)
+// The same program runs the chat relay (ChatRelay.cs) on the next port.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +19,8 @@ public static class Program
 	{
 		int port = args.Length > 0 ? int.Parse(args[0]) : 8642;
 		new GameServer(args.Length > 1 ? args[1] : "1.0").Start(port);
-		Console.WriteLine("Game server stand-in on http://127.0.0.1:" + port + "/");
+		new ChatRelay().Start(port + 1);
+		Console.WriteLine("Game server stand-in on http://127.0.0.1:" + port + "/, chat relay on 127.0.0.1:" + (port + 1));
 		Thread.Sleep(Timeout.Infinite);
 	}
 }
