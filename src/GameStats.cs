@@ -110,8 +110,8 @@ public class GameStats
 
 	/// <summary>
 	/// Ends a race: the human racer's XP from the level's XP rates, the coins, medals and trophies
-	/// of the player's level for the finishing position, the device totals, then missions and
-	/// achievements.
+	/// of the player's level for the finishing position, the device totals, the first tutorial
+	/// race's place and XP, then missions and achievements.
 	/// </summary>
 	public static void HandleGameOver(List<GameStats> raceStats)
 	{
@@ -143,6 +143,11 @@ public class GameStats
 			LocalStorage.Instance.Increment(TOTAL_RACES_WON_KEY);
 		}
 		LocalStorage.Instance.SetInt(TOTAL_DEATHS_KEY, TotalDeaths + stats.num_of_deaths);
+		if (!Tutorial.IsComplete && TotalRaces == 1)
+		{
+			Tutorial.Race1Position = stats.ending_pos;
+			Tutorial.Race1XP = stats.xp_earned_in_race;
+		}
 
 		Util.Log("[GameStats] Race over, position " + stats.ending_pos + " XP " + stats.xp_earned_in_race);
 		MissionManager.UpdateStatus(stats);

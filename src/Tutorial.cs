@@ -27,8 +27,15 @@ public class Tutorial
         set { LocalStorage.Instance.SetBool("tutorial_add_friend_shown", value); }
     }
 
+    public static int Race1Position
+    {
+        get { return LocalStorage.Instance.GetIntOrDefault("tutorial_race1_pos"); }
+        set { LocalStorage.Instance.SetInt("tutorial_race1_pos", value); }
+    }
+
     public static int Race1XP
     {
         get { return LocalStorage.Instance.GetIntOrDefault("tutorial_race1_xp"); }
+        set { LocalStorage.Instance.SetInt("tutorial_race1_xp", value); }
     }
 }

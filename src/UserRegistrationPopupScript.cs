@@ -98,7 +98,7 @@ public class UserRegistrationPopupScript : MonoBehaviour
 				m_Message.text = USERNAME_TAKEN_MESSAGE;
 				return;
 			}
-			NinjumpAPI.Register(username, username, 0, Tutorial.Race1XP, 0, 0, PlayerProfile.LocalRacesTotal, this.VerifyCallback<bool>(created => {
+			NinjumpAPI.Register(username, username, Tutorial.Race1Position, Tutorial.Race1XP, 0, 0, PlayerProfile.LocalRacesTotal, this.VerifyCallback<bool>(created => {
 				m_IsRegistering = false;
 				if (!created)
 				{

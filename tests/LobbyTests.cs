@@ -29,6 +29,17 @@ public class LobbyTests : IDisposable
 
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == map, 1200));
 		Assert.Equal(3, NetManager.instance.m_PlayerControllerList.OfType<AINetworkedPlayerController>().Count());
+
+		// A portal the runner fires (in its Update) onto a bot just ahead sends that bot back.
+		Assert.True(TestGame.RunUntil(() => GameManager.Instance.m_IngameHumanPlayer != null && GameManager.Instance.m_IngameHumanPlayer.canControl, 900));
+		PlayerController human = GameManager.Instance.m_IngameHumanPlayer;
+		PlayerController bot = NetManager.instance.m_PlayerControllerList.OfType<AINetworkedPlayerController>().First();
+		bot.transform.position = human.transform.position + Vector3.right * 150f;
+		human.AssignNewPower(new Power(PowerUpType.PortalGun));
+		TestGame.Key(KeyCode.Return);
+		Assert.True(TestGame.RunUntil(() => bot.m_sPlayerState == sPlayerState.Portalized, 30));
+		Assert.Equal(1, GameManager.Instance.m_HumanStats.portal_hit);
+
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "WinningScreen", 9000));
 		Assert.True(GameManager.Instance.m_IngameHumanPlayer.FinishedRace);
 		Assert.True(TestGame.RunUntil(() => PlayerProfile.RacesTotal == 1 && !PhotonNetwork.inRoom));

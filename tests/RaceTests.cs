@@ -63,6 +63,27 @@ public class RaceTests
 	}
 
 	[Fact]
+	public void ANewPlayersTutorialRaceCountsOnTheAccountRegisteredAfterIt()
+	{
+		TestGame.Start();
+		TestGame.Tap("m_OkButton");
+		TestGame.Tap("m_OkButton");
+		RunUntilRaceStarts();
+		// The runner is moved well ahead, to win the race.
+		Place(Human, 3000f);
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "WinningScreen", 6000));
+		GameStats race = GameManager.Instance.m_HumanStats;
+		Assert.True(race.xp_earned_in_race > 0 && race.ending_pos == 1);
+		Assert.True(TestGame.RunUntil(() => GameObject.Find("m_MultiplayerReplayButton") != null, 900));
+		TestGame.Tap("m_MultiplayerReplayButton");
+		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "MainMenu" && TestGame.Label("m_OkButtonLabel") == "Register"));
+		TestGame.Send("m_UserLoginPopup", "OnUsernameSubmit", NewName());
+		TestGame.Tap("m_OkButton");
+		Assert.True(TestGame.RunUntil(() => NinjumpAPI.IsSessionValid));
+		Assert.Equal((race.xp_earned_in_race, 1), (PlayerProfile.XP, NinjumpAPI.Player.PlayerStat.RacesWon));
+	}
+
+	[Fact]
 	public void TrapsPortalsAndShieldsApplyTheirReactionsToTheRacerHit()
 	{
 		TestGame.Start();
@@ -128,7 +149,18 @@ public class RaceTests
 		PlayerLevelInfo level2 = PlayerLevelManager.GetPlayerLevelInfoByLevel(2);
 		Assert.Equal(threshold, PlayerProfile.XP);
 		Assert.Equal(level2.UnlockItems, GameManager.Instance.m_RaceEndUnlockedItems);
-		Assert.Equal(coins + PlayerLevelManager.GetPlayerLevelInfoByLevel(1).Coins(1) + level2.RewardItems.Where(r => r.Id == "IGC-000").Sum(r => r.Quantity), PlayerProfile.Coins);
+		Assert.Equal(coins + PlayerLevelManager.GetPlayerLevelInfoByLevel(1).Coins(1), PlayerProfile.Coins);
+
+		// BOOST CARDS follows the sensei, after the first online race's last tip; then BUY FREE shows
+		// the level's reward cards, which the player now owns.
+		TestGame.Tap("m_SenseiTutorialHideButton");
+		TestGame.Tap("m_SenseiTutorialHideButton");
+		Assert.True(TestGame.RunUntil(() => results.m_BoostCards.activeInHierarchy));
+		TestGame.Tap("m_BoostCardsOkButton");
+		TestGame.Tap("m_BuyCardsOkButton");
+		Assert.Equal("NEXT", results.m_BuyCardsOkButton.GetComponentInChildren<UILabel>().text);
+		Assert.Equal(level2.RewardItems.Select(r => r.Quantity.ToString()), new[] { "m_BCCard1Count", "m_BCCard2Count", "m_BCCard3Count" }.Select(TestGame.Label));
+		Assert.All(level2.RewardItems, r => Assert.Equal(r.Quantity, PlayerProfile.GetCardCount(CardManager.CardIdList[r.Id].Name)));
 	}
 
 	/// <summary>The server's RaceEnd of a multiplayer race won by the player with xp, then its results screen.</summary>

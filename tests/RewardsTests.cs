@@ -118,7 +118,6 @@ public class RewardsTests
 		Assert.Equal((1, 2, 2), (PlayerLevelManager.GetPlayerLevelInfoByXP(99).Level, PlayerLevelManager.GetPlayerLevelInfoByXP(100).Level, PlayerLevelManager.GetPlayerLevelInfoByXP(249).Level));
 		Assert.True(PlayerLevelManager.HasLeveledUp(99, 100));
 		Assert.False(PlayerLevelManager.HasLeveledUp(100, 249));
-		PlayerLevelRewardItem reward = Assert.Single(PlayerLevelManager.GetPlayerLevelInfoByLevel(2).RewardItems);
-		Assert.Equal(("IGC-000", 100), (reward.Id, reward.Quantity));
+		Assert.Equal(new[] { ("IGA-001", 1), ("IGA-002", 1), ("IGA-003", 1) }, PlayerLevelManager.GetPlayerLevelInfoByLevel(2).RewardItems.Select(r => (r.Id, r.Quantity)));
 	}
 }

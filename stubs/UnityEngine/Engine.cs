@@ -28,11 +28,11 @@ namespace UnityEngine
 			Time.NextFrame();
 			Engine.RunStarts();
 			if (Time.timeScale > 0) Engine.CallAll("FixedUpdate");
+			Physics.Step();
 			Engine.CallAll("Update");
 			Engine.StepCoroutines(false);
 			Engine.RunInvokes();
 			Engine.CallAll("LateUpdate");
-			Physics.Step();
 			Engine.StepCoroutines(true);
 			Engine.RunDestroys();
 			Engine.LoadPending();
