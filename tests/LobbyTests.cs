@@ -30,8 +30,12 @@ public class LobbyTests : IDisposable
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == map, 1200));
 		Assert.Equal(3, NetManager.instance.m_PlayerControllerList.OfType<AINetworkedPlayerController>().Count());
 
-		// A portal the runner fires (in its Update) onto a bot just ahead sends that bot back.
-		Assert.True(TestGame.RunUntil(() => GameManager.Instance.m_IngameHumanPlayer != null && GameManager.Instance.m_IngameHumanPlayer.canControl, 900));
+		// A portal the runner fires (in its Update) onto a bot just ahead sends that bot back; the bots
+		// fire nothing meanwhile.
+		Assert.True(TestGame.RunUntil(() => GameManager.Instance.m_IngameHumanPlayer != null && GameManager.Instance.m_IngameHumanPlayer.m_bStartEngine, 900));
+		TinyAI[] minds = UnityEngine.Object.FindObjectsOfType<TinyAI>();
+		foreach (TinyAI mind in minds) mind.enabled = false;
+		Assert.True(TestGame.RunUntil(() => GameManager.Instance.m_IngameHumanPlayer.canControl, 300));
 		PlayerController human = GameManager.Instance.m_IngameHumanPlayer;
 		PlayerController bot = NetManager.instance.m_PlayerControllerList.OfType<AINetworkedPlayerController>().First();
 		bot.transform.position = human.transform.position + Vector3.right * 150f;
@@ -39,6 +43,7 @@ public class LobbyTests : IDisposable
 		TestGame.Key(KeyCode.Return);
 		Assert.True(TestGame.RunUntil(() => bot.m_sPlayerState == sPlayerState.Portalized, 30));
 		Assert.Equal(1, GameManager.Instance.m_HumanStats.portal_hit);
+		foreach (TinyAI mind in minds) mind.enabled = true;
 
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "WinningScreen", 9000));
 		Assert.True(GameManager.Instance.m_IngameHumanPlayer.FinishedRace);

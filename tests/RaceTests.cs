@@ -69,7 +69,8 @@ public class RaceTests
 		TestGame.Tap("m_OkButton");
 		TestGame.Tap("m_OkButton");
 		RunUntilRaceStarts();
-		// The runner is moved well ahead, to win the race.
+		// The runner is moved well ahead, out of reach of the AI racers' powers, to win the race.
+		foreach (TinyAI mind in UnityEngine.Object.FindObjectsOfType<TinyAI>()) mind.enabled = false;
 		Place(Human, 3000f);
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "WinningScreen", 6000));
 		GameStats race = GameManager.Instance.m_HumanStats;
