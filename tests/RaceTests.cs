@@ -75,7 +75,8 @@ public class RaceTests
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "WinningScreen", 6000));
 		GameStats race = GameManager.Instance.m_HumanStats;
 		Assert.True(race.xp_earned_in_race > 0 && race.ending_pos == 1);
-		Assert.True(TestGame.RunUntil(() => GameObject.Find("m_MultiplayerReplayButton") != null, 900));
+		// The tutorial's results show race again without the home and shop buttons.
+		Assert.True(TestGame.RunUntil(() => GameObject.Find("m_ButtonBase") == null, 900));
 		TestGame.Tap("m_MultiplayerReplayButton");
 		Assert.True(TestGame.RunUntil(() => Application.loadedLevelName == "MainMenu" && TestGame.Label("m_OkButtonLabel") == "Register"));
 		TestGame.Send("m_UserLoginPopup", "OnUsernameSubmit", NewName());
