@@ -38,11 +38,12 @@ public class Achievement : Challenge
     }
     public void Claim(Action<List<RewardItem>, string> callback)
     {
-        // Marked as rewarded locally before the request is sent, and nothing in the callback
-        // reverts it.
+        // Marked as rewarded locally before the request is sent, and reverted in the callback
+        // if no rewards come back, unless the server says it has already been claimed.
         IsRewarded = true;
         NinjumpAPI.RewardAchievement(this.Id, (List<RewardItem> rewards, string message) =>
         {
+            if (rewards == null && (message == null || !message.Contains("already been claimed"))) IsRewarded = false;
             if (callback != null) callback(rewards, message);
         });
     }

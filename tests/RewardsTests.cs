@@ -92,7 +92,7 @@ public class RewardsTests
 	[Fact]
 	public void AnAchievementGroupMovesToItsNextTierOnlyOnceTheActiveTierIsRewarded()
 	{
-		TestGame.Start();
+		TestGame.StartRegistered("ag" + Guid.NewGuid().ToString("N").Substring(0, 8));
 		AchievementGroup wins = MissionManager.Achievements.Single(g => g.Achievements[0].AchievementId == "ACH-WIN");
 		Achievement first = wins.Achievements[0], next = wins.Achievements[1];
 		Race("Bamboo Forest", 2);
@@ -103,7 +103,15 @@ public class RewardsTests
 		// A win while the first tier waits for its claim counts for nothing.
 		Race("Bamboo Forest", 1);
 		Assert.Empty(MissionManager.AchievementsMgr.RecentlyCompleted);
+		// A claim that reaches no server gives no reward, so the tier stays to be claimed again.
+		NinjumpAPI.ClearSession();
 		first.Claim();
+		Assert.Same(first, wins.ActiveAchievement);
+		NinjumpAPI.StartSession(null);
+		Assert.True(TestGame.RunUntil(() => NinjumpAPI.IsSessionValid));
+		bool? claimed = null;
+		first.Claim((bool ok, string message) => claimed = ok);
+		Assert.True(TestGame.RunUntil(() => claimed != null) && claimed.Value);
 		Assert.Equal((next, "Champion", 0f), (wins.ActiveAchievement, wins.Name, wins.CompletionPercentage));
 		for (int i = 0; i < 4; i++) Race("Bamboo Forest", 1);
 		Assert.Equal((false, 0.8f), (wins.IsActiveAchievementComplete, wins.CompletionPercentage));
