@@ -93,7 +93,8 @@ public class AchievementStats
         { PurchaseAllNinjaColours, UseCalculated },
         { AchievementStats.ReachLevel, UseCalculated },
         { AchievementStats.ReachLeague, UseCalculated },
-        { AchievementStats.TotalTrophies, UseCalculated }
+        { AchievementStats.TotalTrophies, UseCalculated },
+        { AchievementStats.VideoAds, UseCalculated }
     };
 
     public static bool IsAchievementProperty(string key)
@@ -193,10 +194,10 @@ public class AchievementStats
                 result = GameHubManager.Facebook.IsLoggedIn ? 1 : 0;
                 break;
             case RaceWinAgainstDinosaur:
-                result = raceStats.other_player_names.Contains("Dinosaur") ? 1 : 0;
+                result = (raceStats.ending_pos == 1 && raceStats.other_player_names.Contains("Dinosaur")) ? 1 : 0;
                 break;
             case RaceWinAgainstSamuraiTron:
-                result = raceStats.other_player_avatar.Contains("Samurai") ? 1 : 0;
+                result = (raceStats.ending_pos == 1 && raceStats.other_player_avatar.Contains("Samurai")) ? 1 : 0;
                 break;
             case PurchaseAllColorOfCharacter:
                 result = 0;

@@ -206,8 +206,11 @@ public class RaceTests
 		MissionManager.AchievementCompleted += onAchievement;
 		try
 		{
-			// Second place, three powers, six hits and a fall: only "Power Up" (3 powers in a race) is done.
-			GameStats.HandleGameOver(new List<GameStats> { Race(2, 3, 6, 1), new GameStats("room") { is_ai = true, ending_pos = 1 } });
+			// Second place behind the Dinosaur, three powers, six hits and a fall: only "Power Up" (3 powers
+			// in a race) is done.
+			GameStats lost = Race(2, 3, 6, 1);
+			lost.other_player_names = new[] { "Dinosaur" };
+			GameStats.HandleGameOver(new List<GameStats> { lost, new GameStats("room") { is_ai = true, ending_pos = 1 } });
 			Assert.Equal(new[] { "DMS-002" }, completed);
 			LevelInfo level = LevelManager.GetLevelInfoByLevelNumber(1);
 			Assert.Equal(3 * level.XPPerPowerCollected + 6 * level.XPPerPowerHit + level.XPPerDeath, GameManager.m_PlayerStats.m_iXPEarned);
