@@ -32,7 +32,7 @@ public class AppEvents
     private static string INSERT_STMT_STD_COLUMNS {
         get {
             return string.Format(
-                "{0},{1},{2},{3},{4},{5}",
+                "{0},{1},{2},{3},{4},{5},{6}",
                 COLUMNS.player_character,
                 COLUMNS.player_name,
                 COLUMNS.player_trophies,
@@ -50,7 +50,7 @@ public class AppEvents
             // Name fields are quoted and escaped; the numeric stats go in unquoted, so they must
             // stay numeric.
             return string.Format(
-                "'{0}','{1}',{2},{3},{4},{5}",
+                "'{0}','{1}',{2},{3},{4},{5},{6}",
                 Escape(PlayerProfile.CurrentCharacterName),
                 Escape(PlayerProfile.PlayerName),
                 PlayerProfile.Trophies,

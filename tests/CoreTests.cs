@@ -47,11 +47,11 @@ public class CoreTests
 		AppEvents.LogEvent("Start");
 		using (var db = new SqliteDatabase("game.db"))
 		{
-			DataTable rows = new SqliteCommand("SELECT event_type, event_data, player_coins, timestamp FROM events ORDER BY id", db).ExecuteReader();
+			DataTable rows = new SqliteCommand("SELECT event_type, event_data, player_coins, timestamp, time_in_game FROM events ORDER BY id", db).ExecuteReader();
 			Assert.Equal(2, rows.Rows.Count);
 			Assert.Equal("O'Neil's pack", rows[0]["event_data"]);
 			Assert.Equal((long)PlayerProfile.Coins, rows[0]["player_coins"]);
-			Assert.NotNull(rows[0]["timestamp"]);
+			Assert.True(rows[0]["timestamp"] != null && rows[0]["time_in_game"] != null);
 			Assert.Equal("Start", rows[1]["event_type"]);
 			Assert.Null(rows[1]["event_data"]);
 			Assert.Equal(2L, new SqliteCommand("SELECT COUNT(*) FROM events", db).ExecuteScalar());
