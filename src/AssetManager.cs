@@ -40,10 +40,10 @@ public class AssetManager : MonoBehaviour
         {
             aSkeleton = m_FrontCharacterSkeletons[i];
             if (aSkeleton.name.ToLower() == skeletonDataAssetName.ToLower())
-                break;
+                return aSkeleton;
         }
 
-        return aSkeleton;
+        return null;
     }
 
     public SkeletonDataAsset GetSkeletonDataForFrontCharacterFromResources(string characterAtlasName)
