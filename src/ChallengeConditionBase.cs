@@ -129,16 +129,18 @@ public abstract class ChallengeConditionBase<TParent, TValue> : BaseModel
     {
         return UpdateCondition((key) => 
             {
+                object rawValue = null;
                 try
                 {
                     // A failed cast is logged and the value falls back to default(TValue) so the
                     // whole update does not abort.
-                    return Cast(stats(key));
+                    rawValue = stats(key);
+                    return Cast(rawValue);
                 }
                 catch(Exception e)
                 {
-                    // This calls stats(key) again, and GetType throws if that value is null.
-                    Util.Log("[ChallengeBase] ERROR, UPDATE-CONDITION, KEY:" + key + ", " + (stats(key).GetType()) + ", " + e);
+                    // Logs the type of the fetched value, or "null" when the statistic is absent.
+                    Util.Log("[ChallengeBase] ERROR, UPDATE-CONDITION, KEY:" + key + ", " + (rawValue == null ? "null" : rawValue.GetType().ToString()) + ", " + e);
                 }
 
                 return default(TValue);
@@ -166,13 +168,14 @@ public abstract class ChallengeConditionBase<TParent, TValue> : BaseModel
     public virtual TValue FetchPropertyValue(Func<string, TValue> getStats, string[] properties, string propOperator)
     {
         TValue calcValue = default(TValue);
-        // With several properties they are folded in order starting from default(TValue); for
-        // "diff" with [a, b] the result is 0 - a - b, not a - b.
+        // With several properties they are folded in order starting from the first property; for
+        // "diff" with [a, b] the result is a - b.
         if(properties != null && properties.Length > 1)
         {
-            foreach(var property in properties)
+            calcValue = getStats(properties[0]);
+            for(int i = 1; i < properties.Length; i++)
             {
-                calcValue = FetchPropertyValue(calcValue, property, propOperator, getStats);
+                calcValue = FetchPropertyValue(calcValue, properties[i], propOperator, getStats);
             }
         }
         else if(properties != null && properties.Length > 0)
