@@ -10,8 +10,12 @@ public class CurrencyConvertor
     {
         string inAppId = GetCoinConversionUsingJade(requiredCoins);
         StoreItem item = Store.GetStoreItemById(inAppId);
+        if (item == null)
+        {
+            return false;
+        }
 
-        return (PlayerProfile.Jades >= item.Quantity);
+        return (PlayerProfile.Jades >= item._DefaultPrice);
     }
 
     /// <summary>
