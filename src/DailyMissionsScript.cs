@@ -232,6 +232,10 @@ public class DailyMissionsScript : MonoBehaviour {
 
   void MissionsButtonOnTap(GameObject go) {
 
+    // Refreshing would destroy the rows that a pending claim callback still updates.
+    if(m_IsClaimingMission)
+      return;
+
      m_MissionsContent.SetActive(true);
      m_AchievementsContent.SetActive(false);
 
