@@ -203,6 +203,18 @@ public class DailyRewardsScript : MonoBehaviour
                                     quantity += item.Quantity;
                                 }
                             }
+                            if (!string.IsNullOrEmpty(type) && index < 3){
+                                rewardSprite[index].spriteName = GetRewardSprite(type);
+                                rewardSprite[index].MakePixelPerfect ();
+                                rewardSprite[index].gameObject.transform.localScale = new Vector3(1.2f, 1.2f, 1.2f);
+                                rewardLabel[index].text = quantity.ToString ();
+                                if (null != m_Target && type == "coin"){
+                                    m_Target.AddAddCurrencyWithAnimation("coin", quantity);
+                                }
+                                if (null != m_Target && type == "jade") {
+                                    m_Target.AddAddCurrencyWithAnimation("jade", quantity);
+                                }
+                            }
                         } else {
                             m_Details.SetActive(false);
                             m_RewardsMessage.SetActive(true);
@@ -262,6 +274,10 @@ public class DailyRewardsScript : MonoBehaviour
             }
             
             int day = rewards.LastClaimedDay + 1;
+            if (day < 1)
+                day = 1;
+            if (day > m_DailyRewardsItems.Count)
+                return;
             DailyRewardItem rewardItem = rewards.Calendar [day - 1];
             
             GameObject go = m_DailyRewardsItems [day - 1];
@@ -280,10 +296,13 @@ public class DailyRewardsScript : MonoBehaviour
             
             // Update D20 to open character D@
             if (day == 20 && rewardItem.LargeIcon.ToLower().Contains ("character")) {
+                UIEventListener.Get (go).onClick -= this.Day20OnTap;
                 UIEventListener.Get (go).onClick += this.Day20OnTap;
                 
                 // Update D20 item to animate
-                TweenScale tweenScale = prefab.m_RewardIcon.gameObject.AddComponent<TweenScale> ();
+                TweenScale tweenScale = prefab.m_RewardIcon.gameObject.GetComponent<TweenScale> ();
+                if (tweenScale == null)
+                    tweenScale = prefab.m_RewardIcon.gameObject.AddComponent<TweenScale> ();
                 tweenScale.from = new Vector3 (0.9f, 0.9f, 0.9f);
                 tweenScale.to = new Vector3 (1.0f, 1.0f, 1.0f);
                 tweenScale.duration = 1;
