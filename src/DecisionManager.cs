@@ -36,8 +36,8 @@ public class DecisionManager
 
 	public void TakeDecision( DecisionMakingPoint dmp )
 	{
-		// Draws 0 to total minus one. Example: weights 3, 5 give values 0..7; 0..3 pick the first,
-		// 4..7 the second.
+		// Draws 0 to total minus one. Example: weights 3, 5 give values 0..7; 0..2 pick the first,
+		// 3..7 the second.
 		dmp.m_Decision = GetDecision(_Random.Next(TotalWeightage));
 		dmp.m_TargetDistance = GetDistance (dmp.m_Decision);
 	}
@@ -50,7 +50,7 @@ public class DecisionManager
 			int weightage = (int)Decisions [ListTraverser].waitage;
 
 			while( ListTraverser < Decisions.Count ) {
-				if (value <= weightage)
+				if (value < weightage)
 					return Decisions [ListTraverser].decision;
 				
 				ListTraverser++;
