@@ -60,7 +60,10 @@ public class FriendRequestPrefab : MonoBehaviour
 		// only the rest of the 15 seconds is kept. For example, first shown 10 s ago leaves 5 s.
 		// After 15 s have passed, nothing is played.
 		if (animatedIn)
+		{
 			m_MovementTween.PlayForward();
+			Invoke("Hide", 15f);
+		}
 		else 
 		{
 			float timeLeft = 15f - (Time.time - request.DisplayedTime);
