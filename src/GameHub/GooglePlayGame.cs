@@ -165,12 +165,14 @@ namespace GameHub
         {
             Prime31.GPGManager.authenticationSucceededEvent += HandleAuthenticationSucceededEvent;
             Prime31.GPGManager.authenticationFailedEvent    += HandleAuthenticationFailedEvent;
+            Prime31.GPGManager.userSignedOutEvent           += HandleUserSignedOutEvent;
         }
 
         private void RemoveEvents()
         {
             Prime31.GPGManager.authenticationSucceededEvent -= HandleAuthenticationSucceededEvent;
             Prime31.GPGManager.authenticationFailedEvent    -= HandleAuthenticationFailedEvent;
+            Prime31.GPGManager.userSignedOutEvent           -= HandleUserSignedOutEvent;
         }
 
         private void HandleAuthenticationSucceededEvent(string userId) {

@@ -1,6 +1,6 @@
 // Stands in for Prime31's Google Play Game Services plug-in (PlayGameServices, GPGManager,
 // GPGPlayerInfo). Sign-in answers "not signed in": authenticate is refused on the next frame
-// through GPGManager.authenticationFailedEvent.
+// through GPGManager.authenticationFailedEvent; signOut answers through userSignedOutEvent.
 using System;
 using UnityEngine;
 
@@ -16,8 +16,10 @@ namespace Prime31
 	{
 		public static event Action<string> authenticationSucceededEvent;
 		public static event Action<string> authenticationFailedEvent;
+		public static event Action userSignedOutEvent;
 
 		internal static void Refuse(string error) { authenticationFailedEvent?.Invoke(error); }
+		internal static void SignedOut() { userSignedOutEvent?.Invoke(); }
 	}
 
 	public static class PlayGameServices
@@ -31,7 +33,7 @@ namespace Prime31
 			AbstractManager.Later(() => GPGManager.Refuse("Sign-in refused: not signed in"));
 		}
 
-		public static void signOut() { }
+		public static void signOut() { AbstractManager.Later(GPGManager.SignedOut); }
 		public static void showAchievements() { }
 		public static void incrementAchievement(string achievementId, int numSteps) { }
 		public static void unlockAchievement(string achievementId, bool showsCompletionNotification) { }
