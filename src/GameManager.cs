@@ -560,6 +560,7 @@ public class GameManager : Photon.MonoBehaviour
     void OnLevelWasLoaded(int levelNo)
     {
         m_InGamePlayers.Clear();
+        _PlayerSortedByRank = null;
         PopulatePlatforms();
 
         if (m_GameState != GameState.GamePlay && 
@@ -736,7 +737,7 @@ public class GameManager : Photon.MonoBehaviour
 
     void RaceEndAPICallBack(bool status, List<string> unlockedContent, List<KeyValuePair<string, int>> gifts)
     {
-        Util.Log("[GameManager] RaceEndAPICallBack : " + status + " Gifts: " + gifts.Count + " UnlockedItems: " + unlockedContent.Count);
+        Util.Log("[GameManager] RaceEndAPICallBack : " + status + " Gifts: " + (gifts == null ? 0 : gifts.Count) + " UnlockedItems: " + (unlockedContent == null ? 0 : unlockedContent.Count));
         m_RaceEndUnlockedItems = unlockedContent;
         m_RaceEndGifts = gifts;
         m_RaceEndRewardsReceived = true;
