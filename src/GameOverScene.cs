@@ -1269,14 +1269,14 @@ public class GameOverScene : Photon.MonoBehaviour
             List<string> list = GameManager.Instance.m_RaceEndUnlockedItems;
             List<KeyValuePair<string, int>> list2 = GameManager.Instance.m_RaceEndGifts;
 
-            Debug.Log("Buy Cards: " + list.Count + " unlocked " + list2.Count + " rewarded" );
+            Debug.Log("Buy Cards: " + (list == null ? 0 : list.Count) + " unlocked " + (list2 == null ? 0 : list2.Count) + " rewarded" );
 
             int rewardCardCount = (list2 == null) ? 0 : list2.Count;
 
             List<CardInfo> rewardCI = new List<CardInfo>(); // card info list
             int[] rewardCardCount2 = new int[rewardCardCount];
             int p = 0;
-            foreach (KeyValuePair<string, int> kvp in list2)
+            foreach (KeyValuePair<string, int> kvp in (list2 ?? new List<KeyValuePair<string, int>>()))
             {
                 // A gift with the same key as an earlier one only increases that earlier card's
                 // count. rewardCardCount2 is indexed by gift position (p), while rewardCI is
@@ -1723,10 +1723,9 @@ public class GameOverScene : Photon.MonoBehaviour
 
         for (int i = 0; i < tempPlayers.Count; i++)
         {
-            // The loop count comes from the reordered list, but each row is filled from
-            // league.Players in the order it had before the medals update. PopulatePlayer then
+            // Each row is filled from the reordered list. PopulatePlayer then
             // sets Rank again from the row that holds the owner.
-            LeaguePlayer player = league.Players[i];
+            LeaguePlayer player = tempPlayers[i];
             GameObject newWinningLeagueItem = GameObject.Instantiate(m_WinningLeagueItemPrefab, Vector3.zero, Quaternion.identity) as GameObject;
             newWinningLeagueItem.transform.parent = m_PlayersGrid.transform;
             newWinningLeagueItem.transform.localPosition = Vector3.zero;
@@ -2507,7 +2506,10 @@ public class GameOverScene : Photon.MonoBehaviour
         // plays, the XP step is not reached.
         tweenScale.AddOnFinished(delegate
         {
-            ShowXPIncreasing();
+            if (tweenScale.direction == AnimationOrTween.Direction.Forward)
+            {
+                ShowXPIncreasing();
+            }
         });
     }
 
@@ -2927,7 +2929,7 @@ public class GameOverScene : Photon.MonoBehaviour
 
             if ((GameManager.Instance.m_RaceEndGifts != null && GameManager.Instance.m_RaceEndGifts.Count > 0) || (GameManager.Instance.m_RaceEndUnlockedItems != null && GameManager.Instance.m_RaceEndUnlockedItems.Count > 0))
             {
-                Debug.Log("[GameOver] - Rewards Available - Gifts: " + GameManager.Instance.m_RaceEndGifts.Count + " UnlockedItems: " + GameManager.Instance.m_RaceEndUnlockedItems.Count);
+                Debug.Log("[GameOver] - Rewards Available - Gifts: " + (GameManager.Instance.m_RaceEndGifts == null ? 0 : GameManager.Instance.m_RaceEndGifts.Count) + " UnlockedItems: " + (GameManager.Instance.m_RaceEndUnlockedItems == null ? 0 : GameManager.Instance.m_RaceEndUnlockedItems.Count));
                 int unlockCardCount = GetUnlockCardCount();
                 if (GameManager.Instance.m_RaceEndUnlockedItems != null && GameManager.Instance.m_RaceEndUnlockedItems.Count > 0)
                 {
@@ -2959,7 +2961,7 @@ public class GameOverScene : Photon.MonoBehaviour
                     Debug.Log("[GameOver] - No Cards Unlocked IsShowLeague: " + IsShowLeague + " IsUserLeveledUp: " + IsUserLeveledUp);
 
                     #region set content
-                    if (IsUserLeveledUp)
+                    if (IsUserLeveledUp && GameManager.Instance.m_RaceEndGifts != null)
                     {
                         const int MAX_REWARD = 3;
 
@@ -3077,9 +3079,16 @@ public class GameOverScene : Photon.MonoBehaviour
         // relies only on m_PlayerStats and the race-end collections.
         GameManager.Instance.m_GameStats = null;
 
-        // This second dispatch runs straight away, in addition to any delayed Invoke scheduled
-        // above. Both paths go through the same methods, and several of those check
-        // m_ShowButtonsCalled or cancel their own pending Invoke.
+        // This second dispatch runs straight away only after one or three card unlocks, or for an
+        // expired league when there are no rewards. Both paths go through the same methods, and
+        // several of those check m_ShowButtonsCalled or cancel their own pending Invoke.
+        bool hasRewards = (GameManager.Instance.m_RaceEndGifts != null && GameManager.Instance.m_RaceEndGifts.Count > 0) || (GameManager.Instance.m_RaceEndUnlockedItems != null && GameManager.Instance.m_RaceEndUnlockedItems.Count > 0);
+        bool showExpiredLeague = !hasRewards && NinjumpAPI.League != null && NinjumpAPI.League.HasExpired;
+        if (!m_IsTutorialComplete || (!IsShowSingleCardUnlocked && GetUnlockCardCount() != 3 && !showExpiredLeague))
+        {
+            return;
+        }
+
         if (IsShowSingleCardUnlocked)
         {
             ShowSingleCardUnlock();

@@ -165,6 +165,25 @@ public class RaceTests
 		Assert.All(level2.RewardItems, r => Assert.Equal(r.Quantity, PlayerProfile.GetCardCount(CardManager.CardIdList[r.Id].Name)));
 	}
 
+	[Fact]
+	public void ResultsWithNoRewardsShowTheirButtonsOnceSoTheRatePromptWaitsForTheNextResults()
+	{
+		TestGame.StartRegistered(NewName());
+		Tutorial.FirstRaceTutorialShown = Tutorial.AddFriendTutorialShown = true;
+		bool done = false;
+		NinjumpAPI.RaceEnd(Guid.NewGuid().ToString(), 1, PlayerLevelManager.GetPlayerLevelInfoByLevel(4).MinimumXP, 30f, 0, 0, null, (status, unlocked, gifts) => done = status);
+		Assert.True(TestGame.RunUntil(() => done));
+		var asked = new List<bool>();
+		for (int race = 0; race < 2; race++)
+		{
+			GameOverScene results = ShowMultiplayerResults(1);
+			Assert.True(TestGame.RunUntil(() => results.m_HomeButton.activeInHierarchy, 900));
+			TestGame.Run(240);
+			asked.Add(results.m_SharePopup.activeSelf);
+		}
+		Assert.Equal(new[] { false, true }, asked);
+	}
+
 	/// <summary>The server's RaceEnd of a multiplayer race won by the player with xp, then its results screen.</summary>
 	static GameOverScene ShowMultiplayerResults(int xp)
 	{
