@@ -65,8 +65,8 @@ public static class GenericAiInterface {
 	}
 
 	/// <summary>
-	/// Always returns the input list emptied; duplicate decisions throw from the sorted list before
-	/// clearing.
+	/// Returns the input list sorted by decision; duplicate decisions throw from the sorted list before
+	/// sorting.
 	/// </summary>
 	public static List<DecisionStruct> GetSortedDecisionList( List<DecisionStruct> decisionList ){
 
@@ -82,7 +82,7 @@ public static class GenericAiInterface {
 
 		}
 
-		decisionList.Clear ();
+		decisionList.Sort ((a, b) => Comparer<Decision>.Default.Compare (a.decision, b.decision));
 
 		return decisionList;
 
