@@ -250,6 +250,31 @@ namespace June
             }
         }
 
+        private static string s_PendingLaunchScene;
+        private static string s_PendingStoreType;
+
+        private static void OpenSceneWhenSessionReceived(string scene, string storeType)
+        {
+            s_PendingLaunchScene = scene;
+            s_PendingStoreType = storeType;
+            NinjumpAPI.OnSessionReceived -= HandleOnSessionReceivedForScene;
+            NinjumpAPI.OnSessionReceived += HandleOnSessionReceivedForScene;
+        }
+
+        private static void HandleOnSessionReceivedForScene()
+        {
+            NinjumpAPI.OnSessionReceived -= HandleOnSessionReceivedForScene;
+            if (UnityEngine.Application.loadedLevelName == "MainMenu")
+            {
+                PopScenesTill("MainMenu");
+                if (s_PendingStoreType != null)
+                {
+                    GameManager.StoreType = s_PendingStoreType;
+                }
+                PushScene(s_PendingLaunchScene);
+            }
+        }
+
         private static bool CheckLaunchScene()
         {
             if (string.IsNullOrEmpty(PushNotificationManager.LaunchSceneName))
@@ -288,7 +313,12 @@ namespace June
                 {
                     PopScenesTill("MainMenu");
                     PushScene("Leagues");
-                } //else wait for the session then open the scene
+                }
+                else
+                {
+                    // wait for the session then open the scene
+                    OpenSceneWhenSessionReceived("Leagues", null);
+                }
                 return true;
             }
             else if (string.Compare(sceneName, "Store", true) == 0 && string.IsNullOrEmpty(sceneSection))
@@ -299,6 +329,10 @@ namespace June
                     GameManager.StoreType = string.Empty;
                     PushScene("Store");
                 }
+                else
+                {
+                    OpenSceneWhenSessionReceived("Store", string.Empty);
+                }
                 return true;
             }
             else if (string.Compare(sceneName, "Store", true) == 0 && string.Compare(sceneSection, "Offers", true) == 0)
@@ -308,6 +342,10 @@ namespace June
                     PopScenesTill("MainMenu");
                     GameManager.StoreType = "Offers";
                     PushScene("Store");
+                }
+                else
+                {
+                    OpenSceneWhenSessionReceived("Store", "Offers");
                 }
                 return true;
             }
