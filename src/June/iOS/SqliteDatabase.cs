@@ -50,9 +50,8 @@ namespace June.iOS
 		public void Dispose()
 		{
 			CommandText = null;
-			// Also disposes the connection this command was given, and throws when Connection is
-			// null.
-			Connection.Dispose();
+			// The connection is not owned by this command and is left open for its owner.
+			Connection = null;
 		}
 	}
 }
