@@ -52,8 +52,7 @@ public class JuneNetworkUtil
 			{
 				if(_PingTimes == null || _PingTimes.Count == 0)
 				{
-					// -1 while no sample exists; ordering by this value puts such an instance
-					// first.
+					// -1 while no sample exists; the best region is chosen among the others.
 					return -1;
 				}
 
@@ -151,6 +150,7 @@ public class JuneNetworkUtil
 			catch (Exception e)
 			{
 				Debug.Log("[PingPhoton] StartPing Exception: " + e.ToString());
+				_ResultReceived = true;
 			}
 		}
 
@@ -158,7 +158,7 @@ public class JuneNetworkUtil
 		{
 			if (_ResultReceived == true)
 			{
-				return _ResultStatus;
+				return true;
 			}
 
 			// With no data queued, this returns false instead of calling Receive, so the coroutine
@@ -213,16 +213,25 @@ public class JuneNetworkUtil
 
 				while(IsPingCompleted() == false)
 				{
+					if ((DateTime.UtcNow.Ticks - startTime) / 10000 > DEFAULT_PING_TIMEOUT_IN_MILLISECONDS)
+					{
+						_ResultStatus = false;
+						break;
+					}
 					yield return 0;
 				}
 				
 				long pingTime = DateTime.UtcNow.Ticks - startTime;
 				
-				// A failed echo ends the loop without invoking the callback, so this region is
-				// never reported.
+				// A failed echo ends the loop and still invokes the callback, so this region is
+				// reported.
 				if(_ResultStatus == false)
 				{
 					//Ping failed
+					if(callback != null)
+					{
+						callback(this);
+					}
 					yield break;
 				}
 				
@@ -323,7 +332,7 @@ public class JuneNetworkUtil
         {
             if(AvailableRegionsPhotonPing != null && AvailableRegionsPhotonPing.Count > 0)
             {
-                return AvailableRegionsPhotonPing.OrderBy(p => p.AveragePingTime).FirstOrDefault();
+                return AvailableRegionsPhotonPing.OrderBy(p => p.AveragePingTime < 0 ? int.MaxValue : p.AveragePingTime).FirstOrDefault();
             }
 
             return null;
