@@ -481,7 +481,7 @@ public class DailyMissionManager : BaseConfig<DailyMissionManager, DailyMission>
                 // server at that moment.
                 var drift = this._DeviceTimeStamp - this._ServerTimeStamp;
 
-                var rem = _EndTimeStamp - DateTime.UtcNow.Add(drift);
+                var rem = _EndTimeStamp - DateTime.UtcNow.Subtract(drift);
 
                 if (rem.TotalSeconds >= 0)
                     return rem;
