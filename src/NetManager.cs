@@ -88,9 +88,8 @@ public class NetManager : Photon.MonoBehaviour {
     private List<PlayerController> _PlayerSortedByRank;
     public List<PlayerController> PlayerSortedByRank {
         get {
-            if (_PlayerSortedByRank == null) {
-                _PlayerSortedByRank = new List<PlayerController>(m_PlayerControllerList);
-            }
+            _PlayerSortedByRank = new List<PlayerController>(m_PlayerControllerList);
+            _PlayerSortedByRank.RemoveAll(p => p == null);
             _PlayerSortedByRank.Sort((PlayerController p1,PlayerController p2)=> { return p1.DistanceFromWinningPoint.CompareTo(p2.DistanceFromWinningPoint); });
             return _PlayerSortedByRank;
         }
@@ -466,6 +465,11 @@ public class NetManager : Photon.MonoBehaviour {
             }
         }
 
+        if (null == m_NetworkController) {
+            StartCoroutine(InstantiatePlayerWhenRegistered(spawnPointIndex));
+            return;
+        }
+
         int levelNumber = GetCurrentLevelNumberFromRoom();
 
         m_NetworkController.m_PlayerInstantiationStarted=true;
@@ -514,6 +518,16 @@ public class NetManager : Photon.MonoBehaviour {
                 };
                 GameManager.Instance.m_GameStats.Add(PhotonNetwork.player.customProperties[NET_PLAYER_NAME].ToString(), stats);
             }
+        }
+    }
+
+    // Waits while this client stays in the room that sent the spawn index.
+    private IEnumerator InstantiatePlayerWhenRegistered( int spawnPointIndex ) {
+        while (null == m_NetworkController && PhotonNetwork.inRoom) {
+            yield return null;
+        }
+        if (null != m_NetworkController) {
+            InstantiatePlayer(spawnPointIndex);
         }
     }
 
