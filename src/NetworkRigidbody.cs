@@ -211,7 +211,7 @@ public class NetworkRigidbody : Photon.MonoBehaviour
 			timeFreezed = (intPos & 1) == 1;
             // This reverses the packing. 32768401 decodes to x = 1000, y = 200 with the freeze
             // flag set.
-            receivedPos.x = Convert.ToInt32( (intPos & 0xFFFF8000) >> 15);
+            receivedPos.x = Convert.ToInt32( intPos >> 15);
             receivedPos.y = Convert.ToInt32( (intPos & 0x7FFE) >> 1);
             // Depth is not sent, so every ghost gets the same fixed z.
             receivedPos.z = -0.7f;
@@ -693,6 +693,9 @@ public class NetworkRigidbody : Photon.MonoBehaviour
 					m_BufferedState[ j ] = m_BufferedState[ j + 1 ];
 				}
 				m_BufferedState[ m_BufferedState.Length - 1 ] = new State();
+				if( i < m_TimestampCount ) {
+					m_TimestampCount--;
+				}
 			}
 		}
 		ClearPositionHistory();
