@@ -357,11 +357,11 @@ public class Platform : MonoBehaviour {
 			// eulerAngles.z is read in 0..360, so any rotation above one degree takes this branch,
 			// including small negative tilts that read near 360.
 			if(tempZ>1){
-				topCornerLeft = new Vector3(rendererCenter.x +  (topCornerLeft.x - rendererCenter.x) * Mathf.Cos(tempZ) + (topCornerLeft.y-rendererCenter.y) * Mathf.Sign(tempZ),
-				                            rendererCenter.y -  (topCornerLeft.x - rendererCenter.x)*Mathf.Sign(tempZ) + (topCornerLeft.y-rendererCenter.y)*Mathf.Cos(tempZ),
+				topCornerLeft = new Vector3(rendererCenter.x +  (topCornerLeft.x - rendererCenter.x) * Mathf.Cos(tempZ*Mathf.Deg2Rad) + (topCornerLeft.y-rendererCenter.y) * Mathf.Sin(tempZ*Mathf.Deg2Rad),
+				                            rendererCenter.y -  (topCornerLeft.x - rendererCenter.x)*Mathf.Sin(tempZ*Mathf.Deg2Rad) + (topCornerLeft.y-rendererCenter.y)*Mathf.Cos(tempZ*Mathf.Deg2Rad),
 				                            0);
-				topCornerRight = new Vector3(rendererCenter.x +  (topCornerRight.x - rendererCenter.x) * Mathf.Cos(tempZ) + (topCornerRight.y-rendererCenter.y) * Mathf.Sign(tempZ),
-				                             rendererCenter.y -  (topCornerRight.x - rendererCenter.x)*Mathf.Sign(tempZ) + (topCornerRight.y-rendererCenter.y)*Mathf.Cos(tempZ),
+				topCornerRight = new Vector3(rendererCenter.x +  (topCornerRight.x - rendererCenter.x) * Mathf.Cos(tempZ*Mathf.Deg2Rad) + (topCornerRight.y-rendererCenter.y) * Mathf.Sin(tempZ*Mathf.Deg2Rad),
+				                             rendererCenter.y -  (topCornerRight.x - rendererCenter.x)*Mathf.Sin(tempZ*Mathf.Deg2Rad) + (topCornerRight.y-rendererCenter.y)*Mathf.Cos(tempZ*Mathf.Deg2Rad),
 				                             0);
 				   
 			}
@@ -386,11 +386,11 @@ public class Platform : MonoBehaviour {
 				Vector3 topCornerRight1 =  topCornerLeft1 + new Vector3(tempAdjacent.bounds.size.x*0.9f,0,0);
 				
 				if(tempZ1>1){
-					topCornerLeft1 = new Vector3(rendererCenter.x +  (topCornerLeft1.x - rendererCenter.x) * Mathf.Cos(tempZ1) + (topCornerLeft1.y-rendererCenter.y) * Mathf.Sign(tempZ1),
-					                             rendererCenter.y -  (topCornerLeft1.x - rendererCenter.x)*Mathf.Sign(tempZ1) + (topCornerLeft1.y-rendererCenter.y)*Mathf.Cos(tempZ1),
+					topCornerLeft1 = new Vector3(rendererCenter.x +  (topCornerLeft1.x - rendererCenter.x) * Mathf.Cos(tempZ1*Mathf.Deg2Rad) + (topCornerLeft1.y-rendererCenter.y) * Mathf.Sin(tempZ1*Mathf.Deg2Rad),
+					                             rendererCenter.y -  (topCornerLeft1.x - rendererCenter.x)*Mathf.Sin(tempZ1*Mathf.Deg2Rad) + (topCornerLeft1.y-rendererCenter.y)*Mathf.Cos(tempZ1*Mathf.Deg2Rad),
 					                             0);
-					topCornerRight1 = new Vector3(rendererCenter.x +  (topCornerRight1.x - rendererCenter.x) * Mathf.Cos(tempZ1) + (topCornerRight1.y-rendererCenter.y) * Mathf.Sign(tempZ1),
-					                              rendererCenter.y -  (topCornerRight1.x - rendererCenter.x)*Mathf.Sign(tempZ1) + (topCornerRight1.y-rendererCenter.y)*Mathf.Cos(tempZ1),
+					topCornerRight1 = new Vector3(rendererCenter.x +  (topCornerRight1.x - rendererCenter.x) * Mathf.Cos(tempZ1*Mathf.Deg2Rad) + (topCornerRight1.y-rendererCenter.y) * Mathf.Sin(tempZ1*Mathf.Deg2Rad),
+					                              rendererCenter.y -  (topCornerRight1.x - rendererCenter.x)*Mathf.Sin(tempZ1*Mathf.Deg2Rad) + (topCornerRight1.y-rendererCenter.y)*Mathf.Cos(tempZ1*Mathf.Deg2Rad),
 					                              0);
 				}
 				
