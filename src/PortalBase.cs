@@ -92,13 +92,13 @@ public class PortalBase : BulletBase
             hitPlayer.ShieldDeactivated();
             Object.Destroy(gameObject);
 
-            if (m_PlayerFiredThisPower.CompareTag(sPlayerTag.Player))
+            if (m_PlayerFiredThisPower != null && m_PlayerFiredThisPower.CompareTag(sPlayerTag.Player))
                 m_PlayerFiredThisPower.ShowSpeechBubble(string.Format(Messeges.SHIELD_PROTECTED_YOU,
                     (hitPlayer._ShieldHits > 0) ? Messeges.GOLDEN_SHIELD : Messeges.YOUR_SHIELD, hitPlayer.m_PlayerInfo.m_sUserName));
             else if (incoming.CompareTag(sPlayerTag.Player))
             {
                 hitPlayer.ShowSpeechBubble(string.Format(Messeges.HA_HA_SAVED_BY_SHIELD,
-                    (hitPlayer._ShieldHits > 0) ? Messeges.GOLDEN_SHIELD : Messeges.MY_SHIELD, m_PlayerFiredThisPower.m_PlayerInfo.m_sUserName));
+                    (hitPlayer._ShieldHits > 0) ? Messeges.GOLDEN_SHIELD : Messeges.MY_SHIELD, m_PlayerName));
 
                 GameManager.Instance.m_HumanStats.shield_deflections++;
             }
@@ -165,7 +165,7 @@ public class PortalBase : BulletBase
         if(incoming.CompareTag(sPlayerTag.Player))
         {
             TauntInfo gettingHitTaunt = PlayerProfile.TauntGettingHit;
-            if(gettingHitTaunt != null)
+            if(gettingHitTaunt != null && m_PlayerFiredThisPower != null)
                 hitPlayer.ShowSpeechBubble(gettingHitTaunt.GetCustomTaunt(m_PlayerFiredThisPower.m_PlayerInfo.m_sPlayerName));
 
             GameManager.Instance.m_HumanStats.hit_by_portal++;
