@@ -232,9 +232,7 @@ public class TrapBase : Photon.MonoBehaviour {
             collidingCharacter.ShieldDeactivated(true);
             if (incoming.CompareTag("Player")) {
                 string shieldType = (collidingCharacter._ShieldHits > 0) ? Messeges.GOLDEN_SHIELD : Messeges.MY_SHIELD;
-                // Assumes m_PlayerFiredThisPower is set whenever a human's shield blocks the
-                // punch.
-                collidingCharacter.ShowSpeechBubble(String.Format(Messeges.HA_HA_SAVED_BY_SHIELD, shieldType, m_PlayerFiredThisPower.m_PlayerInfo.m_sUserName));
+                collidingCharacter.ShowSpeechBubble(String.Format(Messeges.HA_HA_SAVED_BY_SHIELD, shieldType, m_PlayerName));
                 GameManager.Instance.m_HumanStats.shield_deflections++;
             }
             // A blocked punch skips the sound, dialogue, taunts, stats and knockback below.
@@ -268,7 +266,7 @@ public class TrapBase : Photon.MonoBehaviour {
 
         if(incoming.CompareTag("Player")) {
             TauntInfo tauntInfo = PlayerProfile.TauntGettingHit;
-            if (null != tauntInfo) {
+            if (null != tauntInfo && null != m_PlayerFiredThisPower) {
                 collidingCharacter.ShowSpeechBubble(tauntInfo.GetCustomTaunt(m_PlayerFiredThisPower.m_PlayerInfo.m_sPlayerName));
             }
 
@@ -282,7 +280,7 @@ public class TrapBase : Photon.MonoBehaviour {
         }
 
         //Stats Update
-        if(m_IsInWater && m_PlayerFiredThisPower.CompareTag("Player") ) {
+        if(m_IsInWater && null != m_PlayerFiredThisPower && m_PlayerFiredThisPower.CompareTag("Player") ) {
             GameManager.Instance.m_HumanStats.floating_punchbox_hit++;
         }
 
