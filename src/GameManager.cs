@@ -141,7 +141,7 @@ public class GameManager : Photon.MonoBehaviour
     private List<string> m_OnlineNotificationShownUsers = new List<string>();
     public bool m_RaceStartAPICalled = false;
     public bool m_RaceEndRewardsReceived = false;
-    public bool m_RaceEndResultFailed = false;
+    public bool m_RaceEndResultSucceeded = false;
     public List<string> m_RaceEndUnlockedItems;
     public List<KeyValuePair<string, int>> m_RaceEndGifts;
     #endregion
@@ -741,8 +741,7 @@ public class GameManager : Photon.MonoBehaviour
         m_RaceEndUnlockedItems = unlockedContent;
         m_RaceEndGifts = gifts;
         m_RaceEndRewardsReceived = true;
-        // The callback's status value is stored in the failure flag as it arrives.
-        m_RaceEndResultFailed = status;
+        m_RaceEndResultSucceeded = status;
 
         Messenger.Broadcast<bool>("RACE_END_RESULTS_RECEIVED", status);
     }

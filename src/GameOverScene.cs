@@ -2387,7 +2387,7 @@ public class GameOverScene : Photon.MonoBehaviour
                 // ShowSyncedResults.
                 if (GameManager.Instance.m_RaceEndRewardsReceived)
                 {
-                    ShowSyncedResults(GameManager.Instance.m_RaceEndResultFailed);
+                    ShowSyncedResults(GameManager.Instance.m_RaceEndResultSucceeded);
                 }
                 else
                 {

@@ -191,7 +191,7 @@ public class RaceTests
 		bool done = false;
 		NinjumpAPI.RaceEnd(Guid.NewGuid().ToString(), 1, xp, 30f, 0, 0, null, (status, unlocked, gifts) =>
 		{
-			gm.m_RaceEndResultFailed = gm.m_RaceEndRewardsReceived = done = status;
+			gm.m_RaceEndResultSucceeded = gm.m_RaceEndRewardsReceived = done = status;
 			gm.m_RaceEndUnlockedItems = unlocked;
 			gm.m_RaceEndGifts = gifts;
 		});
