@@ -35,11 +35,11 @@ public class DailyMission : Challenge
 		{
 			if (null != Conditions)
 			{
-				foreach (GenericChallengeCondition<Challenge> heaven in Conditions)
+				foreach (GenericChallengeCondition<Challenge> condition in Conditions)
 				{
-					if (null != heaven.Properties)
+					if (null != condition.Properties)
 					{
-						foreach (string prop in heaven.Properties)
+						foreach (string prop in condition.Properties)
 						{
 							if (!string.IsNullOrEmpty(prop) && !AchievementStats.NOT_RACE_PROPERTIES.Contains(prop))
 							{
@@ -126,9 +126,9 @@ public class DailyMission : Challenge
 
 	public void UpdateData(GameStats raceStats)
 	{
-		foreach (GenericChallengeCondition<Challenge> heaven in Conditions)
+		foreach (GenericChallengeCondition<Challenge> condition in Conditions)
 		{
-			foreach (string prop in heaven.Properties)
+			foreach (string prop in condition.Properties)
 			{
 				object previous = GetDataValue(prop);
 				// With no race stats the value comes from AchievementStats instead.

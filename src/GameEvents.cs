@@ -680,7 +680,7 @@ public class GameEvents
     /// </summary>
     private static void LogLocalyticsEvent(string eventName, Dictionary<string, string> parameters) 
     {       
-        Dictionary<string, string> localTicsParameters = new Dictionary<string, string>();
+        Dictionary<string, string> localyticsParameters = new Dictionary<string, string>();
         foreach (var pair in parameters)
         {
             string key = pair.Key;
@@ -689,9 +689,9 @@ public class GameEvents
                 key = GameEvents.Parameters.ParametersFullForms[pair.Key]; 
             }
 
-            if (!localTicsParameters.ContainsKey(key))
+            if (!localyticsParameters.ContainsKey(key))
             {
-                localTicsParameters.Add(key, pair.Value); 
+                localyticsParameters.Add(key, pair.Value); 
             }
         }
 

@@ -427,18 +427,18 @@ public class GameManager : Photon.MonoBehaviour
         bool isSinglePrefab = true;
 
         var prefabs = UnityEngine.Object.FindObjectsOfType(typeof(FriendRequestPrefab)) as FriendRequestPrefab[];
-        bool IsDisplayingSameRequest = true;
+        bool shouldShowRequest = true;
         // The flag is false when a main prefab for the same sender is already on screen. In that
         // case no duplicate request popup is made.
         foreach (var obj in prefabs)
         {
             if (null != obj && obj.tag == "MainPrefab" && obj.RequestObject.SenderUsername == request.SenderUsername)
             {
-                IsDisplayingSameRequest = false;
+                shouldShowRequest = false;
             }
         }
 
-        if (!IsDisplayingSameRequest)
+        if (!shouldShowRequest)
         {
             return;
         }
@@ -472,7 +472,7 @@ public class GameManager : Photon.MonoBehaviour
         }
 
         var prefabs = UnityEngine.Object.FindObjectsOfType(typeof(GameInvitePrefab)) as GameInvitePrefab[];
-        bool IsDisplayingSameRequest = true;
+        bool shouldShowRequest = true;
         // A main invite for the same room stops a new popup. Main invites for other rooms are
         // hidden and their component is destroyed, so only the newest invite stays.
         foreach (var obj in prefabs)
@@ -481,7 +481,7 @@ public class GameManager : Photon.MonoBehaviour
             {
                 if (string.Compare(obj.RequestObject.RoomName, request.RoomName, true) == 0)
                 {
-                    IsDisplayingSameRequest = false;
+                    shouldShowRequest = false;
                 }
                 else
                 {
@@ -493,25 +493,25 @@ public class GameManager : Photon.MonoBehaviour
 
         // An invite for the room the lobby was already opened with, or for the room the user is
         // in, is marked dismissed instead of shown.
-        if (IsDisplayingSameRequest && June.SceneManager.SceneAttributes.ContainsKey("GameInvite") && June.SceneManager.CurrentScene == "Lobby")
+        if (shouldShowRequest && June.SceneManager.SceneAttributes.ContainsKey("GameInvite") && June.SceneManager.CurrentScene == "Lobby")
         {
             var existingInvite = ((Request)(June.SceneManager.SceneAttributes["GameInvite"]));
             if (existingInvite != null && string.Compare(existingInvite.RoomName, request.RoomName, true) == 0)
             {
-                IsDisplayingSameRequest = false;
+                shouldShowRequest = false;
                 request.IsDismissed = true;
                 Debug.Log("Expiring GameInvite because its already there in Scene attrobites and user is in Lobby");
             }
         }
 
-        if (IsDisplayingSameRequest && NetManager.instance != null && !string.IsNullOrEmpty(NetManager.instance.CurrentRoomName) && string.Compare(NetManager.instance.CurrentRoomName, request.RoomName, true) == 0)
+        if (shouldShowRequest && NetManager.instance != null && !string.IsNullOrEmpty(NetManager.instance.CurrentRoomName) && string.Compare(NetManager.instance.CurrentRoomName, request.RoomName, true) == 0)
         {
-            IsDisplayingSameRequest = false;
+            shouldShowRequest = false;
             request.IsDismissed = true;
             Debug.Log("Expiring GameInvite because user has already joined this room");
         }
 
-        if (!IsDisplayingSameRequest)
+        if (!shouldShowRequest)
         {
             return;
         }

@@ -355,10 +355,10 @@ public class GameOverScene : Photon.MonoBehaviour
             int playerXP = Mathf.Max(10, PlayerProfile.XP - GameManager.m_PlayerStats.m_iXPEarned);
 
             PlayerLevelInfo nextPlayerLevelInfo = PlayerLevelManager.GetPlayerLevelInfoByXP(playerXP);
-            float totalLevels    = PlayerLevelManager.GetLevelCompletionPercentage(playerXP);
+            float levelCompletion    = PlayerLevelManager.GetLevelCompletionPercentage(playerXP);
 
             m_Level.text = string.Format("{0}", (nextPlayerLevelInfo.Level));
-            m_LevelProgress.transform.localScale = new Vector3((206f * totalLevels) / 206f, 1, 1);
+            m_LevelProgress.transform.localScale = new Vector3((206f * levelCompletion) / 206f, 1, 1);
             // The tween's start is pinned to the pre-race fill, so the later PlayForward animates
             // from this value and not from the scale set in the prefab.
             m_LevelProgress.GetComponent<TweenScale>().from = m_LevelProgress.transform.localScale;

@@ -287,8 +287,8 @@ public class JuneNetworking : Photon.MonoBehaviour
 			{
 				// The name is the username plus the time as HHmmss. Two rooms created by the same
 				// user within the same second would get the same name.
-				string text = string.Format("{0}_lobby_{1}", PlayerProfile.Username, DateTime.Now.ToString("HHmmss"));
-				JuneNetworkingManager.RoomName = text;
+				string roomName = string.Format("{0}_lobby_{1}", PlayerProfile.Username, DateTime.Now.ToString("HHmmss"));
+				JuneNetworkingManager.RoomName = roomName;
 				bool flag2 = false;
 				if (Settings.IsMatchmakingEnabled && NinjumpAPI.DeviceSettings.MatchMakingRangeMax > NinjumpAPI.DeviceSettings.MatchMakingRangeMin && NinjumpAPI.DeviceSettings.MatchMakingRangeMax != NinjumpAPI.DeviceSettings.MatchMakingRangeMin && NinjumpAPI.DeviceSettings.MatchMakingLevel >= NinjumpAPI.DeviceSettings.MatchMakingRangeMin && NinjumpAPI.DeviceSettings.MatchMakingLevel <= NinjumpAPI.DeviceSettings.MatchMakingRangeMax)
 				{
@@ -298,7 +298,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 				{
 					flag2 = false;
 				}
-				Util.Log("[JuneNetworking] - Creating private room: " + text);
+				Util.Log("[JuneNetworking] - Creating private room: " + roomName);
 				ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable
 				{
 					{ "LV", GameManager.Instance.GetRandomLevelToPlay() },
@@ -327,8 +327,8 @@ public class JuneNetworking : Photon.MonoBehaviour
 				roomOptions.isOpen = true;
 				roomOptions.isVisible = true;
 				RoomOptions gameOptions = roomOptions;
-				PhotonNetwork.CreateRoom(text, gameOptions, null);
-				GameEvents.LogEvent("FriendRace-LobbyShown", new Dictionary<string, string> { { "RoomId", text } }, false);
+				PhotonNetwork.CreateRoom(roomName, gameOptions, null);
+				GameEvents.LogEvent("FriendRace-LobbyShown", new Dictionary<string, string> { { "RoomId", roomName } }, false);
 			}
 			else
 			{

@@ -82,7 +82,7 @@ public class LobbyTutorial : MonoBehaviour
             m_AvatarURL = PlayerProfile.AvatarPictureURL
 		});
 
-		string npcNinjaPowerUpTauntSkill = string.Empty;
+		string npcName = string.Empty;
 		string npcProfilePicURL = string.Empty;
 
 		// The lobby holds 4 players: the human plus three bots. m_ConnectedPlayerNames needs at
@@ -95,13 +95,13 @@ public class LobbyTutorial : MonoBehaviour
 			// This pair is removed from the list next, so the same name is never handed out twice.
 			KeyValuePair<string, string> dataPair = m_AIUserDetails.ToArray() [listIndex];
 
-			npcNinjaPowerUpTauntSkill = dataPair.Key;
+			npcName = dataPair.Key;
 			npcProfilePicURL = dataPair.Value;
 			m_AIUserDetails.Remove(dataPair);
 
 			//Retrieving Character(NPC)
 			PlayerInfo playerNPC = AILevelManager.GetAIForMap(tutorialLevelInfo.MapName, GameManager.Instance.m_LobbyPlayers);
-			playerNPC.m_sPlayerName = npcNinjaPowerUpTauntSkill;
+			playerNPC.m_sPlayerName = npcName;
             playerNPC.m_AvatarURL = npcProfilePicURL;
 			GameManager.Instance.m_LobbyPlayers.Add(playerNPC);
 		}

@@ -1718,14 +1718,14 @@ public class NetworkController : Photon.MonoBehaviour {
 			m_DisplayMapName.gameObject.SetActive(true);
 		}
 		
-		int backFlag = 0;
+		int botsAllowed = 0;
 		if(null != propertiesThatChanged && propertiesThatChanged.ContainsKey("ba")) 
 		{
 			// The unbox only succeeds when ba was stored as an int, as OpenRoomForOthers does.
-			backFlag = (int)propertiesThatChanged["ba"];
+			botsAllowed = (int)propertiesThatChanged["ba"];
 		}
 
-		if(backFlag == 1) 
+		if(botsAllowed == 1) 
 		{
 			ShowFBPicSearchAnimation();
 		}

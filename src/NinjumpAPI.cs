@@ -773,28 +773,28 @@ public static void Init(Action<bool> initCallback) {
 
 public static void Status(Action<bool, string> callback) {
 	NinjumpDashAPIClient.StatusPing((response) => {
-		bool istatus = false;
+		bool isServerAvailable = false;
 		string message = "We could not connect to the server. Please check your connection.";
 		if(CheckAPIResponseStatus(response, "status")) {
 			string status = (string)response.Result["status"];
 			// "MM" takes the server's message as unavailable; "OK" clears it. Any other status
 			// keeps the default connection message and is still counted as unavailable.
 			if (false == string.IsNullOrEmpty(status) && "MM" == status) {
-				istatus = false;
+				isServerAvailable = false;
 				message = response.Message;				
 			} else if (false == string.IsNullOrEmpty(status) && "OK" == status) {
-				istatus = true;	
+				isServerAvailable = true;	
 				message = string.Empty;
 			}
 			ServerUnavailableMessage = message;
-			if(false == istatus) {
+			if(false == isServerAvailable) {
 				RaiseServerUnavailable(message);
 			}
 			
 		}
 		
 		if(null != callback) {
-			callback(istatus, message);
+			callback(isServerAvailable, message);
 		}
 	});
 }
@@ -2246,23 +2246,23 @@ public static void VideoAdWatched(int racePosition, Action<string, int> callback
 		// Seconds since the Unix epoch in UTC.
 		long time = (long)System.DateTime.UtcNow.Subtract( new System.DateTime( 1970, 1, 1 ) ).TotalSeconds;	
 		NinjumpDashAPIClient.VideoAdWatched(PlayerProfile.Username, SessionId, racePosition, time, (response) => {
-			string gameElementType = string.Empty;
+			string currencyType = string.Empty;
 			int purchaseValue = 0;
 			if(null != response && null != response.Result) {
 				if(response.Result.ContainsKey(Schema.APIResponse.ResultFields.CurrencyType)) {
-					gameElementType = response.Result[Schema.APIResponse.ResultFields.CurrencyType].ToString();
+					currencyType = response.Result[Schema.APIResponse.ResultFields.CurrencyType].ToString();
 				}
 				if(response.Result.ContainsKey(Schema.APIResponse.ResultFields.AmountValue)) {
 					// The amount is converted as Int16, so values above 32767 throw.
 					purchaseValue = System.Convert.ToInt16( response.Result[Schema.APIResponse.ResultFields.AmountValue] );
 				}
-				if(string.Compare(gameElementType, "coin", true) == 0) {
+				if(string.Compare(currencyType, "coin", true) == 0) {
 					int totalCoin = PlayerProfile.Coins + purchaseValue;
 					if(null != Player && null != Player.PlayerStat) {
 						Player.PlayerStat.Coins = totalCoin;
 					}
 					LocalStorage.Instance.SetInt("coins", totalCoin);
-				} else if(string.Compare(gameElementType, "jade", true) == 0) {
+				} else if(string.Compare(currencyType, "jade", true) == 0) {
 					int totalJade = PlayerProfile.Jades + purchaseValue;
 					if(null != Player && null != Player.PlayerStat) {
 						Player.PlayerStat.Jade = totalJade;
@@ -2271,7 +2271,7 @@ public static void VideoAdWatched(int racePosition, Action<string, int> callback
 				}
 			}			
 			if(null != callback) {
-				callback(gameElementType, purchaseValue);
+				callback(currencyType, purchaseValue);
 			}
 		});
 	}

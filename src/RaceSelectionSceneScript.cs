@@ -505,13 +505,13 @@ public class RaceSelectionSceneScript : MonoBehaviour {
             });
         }
         else {
-            string productId = inAppItem == null ? null : inAppItem.Id;
-            string id = inAppItem == null ? null : inAppItem.ProductId ;
+            string id = inAppItem == null ? null : inAppItem.Id;
+            string productId = inAppItem == null ? null : inAppItem.ProductId ;
             string currency = "usd";
             float cost = inAppItem == null ? 0f : (float)inAppItem._DefaultPrice;
             string receipt = "SKIP_INAPP_VERIFICATION_PUHLEESE!!!";
 
-            MakePurchaseFromServer(productId, id, currency, cost, receipt, inAppIsOffer, inGameElements, callback);
+            MakePurchaseFromServer(id, productId, currency, cost, receipt, inAppIsOffer, inGameElements, callback);
         }
     }
 

@@ -3456,7 +3456,7 @@ public class StoreScene : MonoBehaviour
 
     private void PurchaseItem(GameElement gameElement, string currency, bool isOffer, Action<bool, string[], string> callback)
     {
-        string packId = gameElement.Id;
+        string gameElementId = gameElement.Id;
         Util.Log("Purchasing Item Id: " + gameElement.Id + " using " + currency);
 
         if (!string.IsNullOrEmpty(currency))
@@ -3466,7 +3466,7 @@ public class StoreScene : MonoBehaviour
             if (null != equivalentCurrency)
             {
                 List<Tuple<string, string, bool>> inGameElementsToPurchase = new List<Tuple<string, string, bool>>();
-                inGameElementsToPurchase.Add(new Tuple<string, string, bool>(packId, currency, isOffer));
+                inGameElementsToPurchase.Add(new Tuple<string, string, bool>(gameElementId, currency, isOffer));
 
                 /**
                  * isOffer should only be true if the item is for real money.
@@ -3481,7 +3481,7 @@ public class StoreScene : MonoBehaviour
 
                 if (gameElement.Type == "character")
                 {
-                    Character character = CharacterManager.GetCharacterById(packId);
+                    Character character = CharacterManager.GetCharacterById(gameElementId);
                     if (character.HasColors)
                     {
                         inGameElementsToPurchase.Add(new Tuple<string, string, bool>(character.DefaultCharacterColor.Id, character.DefaultCharacterColor.CurrencyTypeStr.ToLower(), false));
@@ -3651,7 +3651,7 @@ public class StoreScene : MonoBehaviour
                 }
                 else if (equivalentCurrency.Type == "usd")
                 {
-                    StoreItem inAppItem = Store.GetStoreItemById(packId);
+                    StoreItem inAppItem = Store.GetStoreItemById(gameElementId);
                     PurchaseItem(inAppItem, null, isOffer, callback);
                 }
             }
