@@ -461,7 +461,7 @@ public class GameOverScene : Photon.MonoBehaviour
                     {
                         ExitGames.Client.Photon.Hashtable customRoomProperties = PhotonNetwork.room.customProperties;
                         customRoomProperties["ba"] = 0;
-                        customRoomProperties["O"] = 0;
+                        customRoomProperties["O"] = JuneNetworking.CLOSED_RACE;
                         customRoomProperties["ri"] = JuneNetworking.CreateUniqueRoomID();
 
                         // The full property table is written back, with the three keys above

@@ -244,11 +244,11 @@ public class JuneNetworking : Photon.MonoBehaviour
 				m_LastSearchedBackwardValue = m_CurrentMatchmakingLevel;
 				m_LastSearchedForwardValue = m_CurrentMatchmakingLevel;
 				// A player at or above the top of the range starts by searching downward.
-				m_SearchDirection = ((m_CurrentMatchmakingLevel >= m_MaxMatchmakingValue) ? (-1) : 1);
+				m_SearchDirection = ((m_CurrentMatchmakingLevel >= m_MaxMatchmakingValue) ? SEARCH_BACKWARDS : SEARCH_FORWARD);
 				Util.Log("[JuneNetworking] - Joining Random room with ML: " + m_CurrentMatchmakingLevel);
 				ExitGames.Client.Photon.Hashtable filter = new ExitGames.Client.Photon.Hashtable
 				{
-					{ "O", 1 },
+					{ "O", OPEN_RACE },
 					{ "ml", m_CurrentMatchmakingLevel }
 				};
 				// Quick-race rooms carry "O" = 1 and friend rooms carry "O" = 0. That keeps
@@ -260,7 +260,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 				Util.Log("[JuneNetworking] - Matchmaking criteria is wrong");
 				ExitGames.Client.Photon.Hashtable filter2 = new ExitGames.Client.Photon.Hashtable
 				{
-					{ "O", 1 }
+					{ "O", OPEN_RACE }
 				};
 				PhotonNetwork.JoinRandomRoom(filter2, 0);
 			}
@@ -302,7 +302,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 				ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable
 				{
 					{ "LV", GameManager.Instance.GetRandomLevelToPlay() },
-					{ "O", 0 },
+					{ "O", CLOSED_RACE },
 					{ "ri", CreateUniqueRoomID() },
 					{ "ba", 0 }
 				};
@@ -425,7 +425,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 				ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable
 				{
 					{ "LV", GameManager.Instance.GetRandomLevelToPlay() },
-					{ "O", 1 },
+					{ "O", OPEN_RACE },
 					{ "ri", CreateUniqueRoomID() },
 					{ "ba", 0 },
 					{ "ml", m_PlayerMatchmakingLevel }
@@ -444,13 +444,13 @@ public class JuneNetworking : Photon.MonoBehaviour
 			}
 			else
 			{
-				if (m_SearchDirection == 1)
+				if (m_SearchDirection == SEARCH_FORWARD)
 				{
 					m_CurrentMatchmakingLevel = m_LastSearchedForwardValue + 1;
 					m_LastSearchedForwardValue = m_CurrentMatchmakingLevel;
 					// The search turns backward only if values below the range still remain
 					// unsearched.
-					m_SearchDirection = ((m_LastSearchedBackwardValue > m_MinMatchmakingValue) ? (-1) : 1);
+					m_SearchDirection = ((m_LastSearchedBackwardValue > m_MinMatchmakingValue) ? SEARCH_BACKWARDS : SEARCH_FORWARD);
 				}
 				else
 				{
@@ -458,12 +458,12 @@ public class JuneNetworking : Photon.MonoBehaviour
 					m_LastSearchedBackwardValue = m_CurrentMatchmakingLevel;
 					// The search turns forward only if values above still remain. Otherwise it
 					// keeps going down.
-					m_SearchDirection = ((m_LastSearchedForwardValue < m_MaxMatchmakingValue) ? 1 : (-1));
+					m_SearchDirection = ((m_LastSearchedForwardValue < m_MaxMatchmakingValue) ? SEARCH_FORWARD : SEARCH_BACKWARDS);
 				}
 				Util.Log("[JuneNetworking] OnPhotonRandomJoinFailed - Joining Random room with ML: " + m_CurrentMatchmakingLevel);
 				ExitGames.Client.Photon.Hashtable filter = new ExitGames.Client.Photon.Hashtable
 				{
-					{ "O", 1 },
+					{ "O", OPEN_RACE },
 					{ "ml", m_CurrentMatchmakingLevel }
 				};
 				JuneNetworkingManager.IsProcessingRoomOperation = true;
@@ -478,7 +478,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 			ExitGames.Client.Photon.Hashtable hashtable2 = new ExitGames.Client.Photon.Hashtable
 			{
 				{ "LV", GameManager.Instance.GetRandomLevelToPlay() },
-				{ "O", 1 },
+				{ "O", OPEN_RACE },
 				{ "ri", CreateUniqueRoomID() },
 				{ "ba", 0 },
 				{ "ml", 0 }

@@ -58,7 +58,7 @@ public class LocalNotificationManager
         CancelAllNotification();
         if (NinjumpAPI.League != null)
         {
-            NinjumpAPI.League.SetReminderFor(120.0);
+            NinjumpAPI.League.SetReminderFor(NinjumpAPI.LEAGUE_REMINDER_TIME_IN_MINUTES);
         }
         // Not claimable yet: fire two hours after the time left ends. Example: 3600 s left gives
         // 10800 s.

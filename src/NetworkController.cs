@@ -991,7 +991,7 @@ public class NetworkController : Photon.MonoBehaviour {
 		Util.Log("Opening room for otehr players and bots - " + PhotonNetwork.playerList.Length);
 		Hashtable customRoomProperties = PhotonNetwork.room.customProperties;
 		customRoomProperties["ba"] = 1;
-		customRoomProperties["O"] = 1;
+		customRoomProperties["O"] = JuneNetworking.OPEN_RACE;
 		PhotonNetwork.room.SetCustomProperties(customRoomProperties, null, false);
 		m_Status.text = Messeges.WAITING_FOR_PLAYERS_TO_JOIN;
 		ShowFBPicSearchAnimation();
