@@ -400,11 +400,7 @@ public class DailyMissionsScript : MonoBehaviour {
       if(null != MissionManager.DailyMissions 
          && !MissionsPopulated) {
 
-         // The cast throws InvalidCastException unless MissionManager.DailyMissions is really a
-         // List<DailyMission>.
-         List<DailyMission> missions = (List<DailyMission>)MissionManager.DailyMissions;
-        
-         AddMissionsToGrid(missions);
+         AddMissionsToGrid(MissionManager.DailyMissions);
       }
 
       GameEvents.LogEvent ("DailyMissionsShown",false);
@@ -506,7 +502,7 @@ public class DailyMissionsScript : MonoBehaviour {
       // Destroy only takes effect at the end of the frame. Unparenting first keeps a Reposition in
       // the same frame from counting dying rows.
       go.transform.parent = null;
-      Destroy(go as GameObject);
+      Destroy(go);
     }
 
     m_Missions.Clear();
@@ -684,7 +680,7 @@ public class DailyMissionsScript : MonoBehaviour {
 
     foreach(var go in m_Achievements) {
       go.transform.parent = null;
-      Destroy(go as GameObject);
+      Destroy(go);
     }
 
     m_Achievements.Clear();

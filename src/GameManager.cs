@@ -1287,8 +1287,7 @@ public class GameManager : Photon.MonoBehaviour
                 int[] ProbabilityRates = { 1, 2, 4, 7 };
                 //Reduce probabilty of getting homing missile for the Ai players
                 int index = UnityEngine.Random.Range(1, ProbabilityRates.Length);
-                PowerUpType pu_pwr_Up = (PowerUpType)ProbabilityRates[index];
-                power.m_PowerType = pu_pwr_Up;
+                power.m_PowerType = (PowerUpType)ProbabilityRates[index];
                 player.AssignNewPower(power);
             }
             player.AssignNewPower(power);
@@ -1315,8 +1314,7 @@ public class GameManager : Photon.MonoBehaviour
             // The range starts at 1, so index 0 (Shield) is never picked; only the other four
             // powers come out of this draw.
             int index = UnityEngine.Random.Range(1, ProbabilityRates.Length);
-            PowerUpType pu_pwr_Up = ProbabilityRates[index];
-            power.m_PowerType = pu_pwr_Up;
+            power.m_PowerType = ProbabilityRates[index];
             player.AssignNewPower(power);
             return;
         }
@@ -1350,8 +1348,7 @@ public class GameManager : Photon.MonoBehaviour
         else
         {
             // Int Random.Range excludes 7, so this picks power type values 1 to 6.
-            PowerUpType pu_pwr_Up = (PowerUpType)UnityEngine.Random.Range(1, 7);
-            power.m_PowerType = pu_pwr_Up;
+            power.m_PowerType = (PowerUpType)UnityEngine.Random.Range(1, 7);
             player.AssignNewPower(power);
         }
     }

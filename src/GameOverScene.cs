@@ -1579,7 +1579,7 @@ public class GameOverScene : Photon.MonoBehaviour
     {
         float seconds = 0.5f;
         float FPS = 30f;
-        float increement = (float)(endValue - startValue) / (FPS * seconds);
+        float increement = (endValue - startValue) / (FPS * seconds);
         float delay = seconds / (FPS * seconds);
         // Counting up is animated only when the end value is above the start value. Equal or
         // falling values jump straight to the end.

@@ -239,7 +239,7 @@ public class JuneNetworkUtil
 				// samples are rounded up to frame boundaries.
 				int pingTimeInMS = Convert.ToInt32(pingTime/10000);
 				
-				_PingTimes.Add(Convert.ToInt32(pingTimeInMS));
+				_PingTimes.Add(pingTimeInMS);
 				
 				PingCompletedCount += 1;
 			}

@@ -275,8 +275,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 			JuneNetworkingManager.IsJoiningInvitedGame = true;
 			// A false return means the request was not sent, so no Photon callback will arrive.
 			// The failure path runs directly, and with null it shows the generic message.
-			bool flag = PhotonNetwork.JoinRoom(gameInvite.RoomName);
-			if (!flag)
+			if (!PhotonNetwork.JoinRoom(gameInvite.RoomName))
 			{
 				Instance.OnPhotonJoinRoomFailed(null);
 			}
@@ -326,8 +325,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 				roomOptions.customRoomPropertiesForLobby = customRoomPropertiesForLobby;
 				roomOptions.isOpen = true;
 				roomOptions.isVisible = true;
-				RoomOptions gameOptions = roomOptions;
-				PhotonNetwork.CreateRoom(roomName, gameOptions, null);
+				PhotonNetwork.CreateRoom(roomName, roomOptions, null);
 				GameEvents.LogEvent("FriendRace-LobbyShown", new Dictionary<string, string> { { "RoomId", roomName } }, false);
 			}
 			else
@@ -438,9 +436,8 @@ public class JuneNetworking : Photon.MonoBehaviour
 				roomOptions.customRoomPropertiesForLobby = customRoomPropertiesForLobby;
 				roomOptions.isOpen = true;
 				roomOptions.isVisible = true;
-				RoomOptions gameOptions = roomOptions;
 				// A null name lets the server assign a unique room name.
-				PhotonNetwork.CreateRoom(null, gameOptions, null);
+				PhotonNetwork.CreateRoom(null, roomOptions, null);
 			}
 			else
 			{
@@ -491,8 +488,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 			roomOptions2.customRoomPropertiesForLobby = customRoomPropertiesForLobby2;
 			roomOptions2.isOpen = true;
 			roomOptions2.isVisible = true;
-			RoomOptions gameOptions2 = roomOptions2;
-			PhotonNetwork.CreateRoom(null, gameOptions2, null);
+			PhotonNetwork.CreateRoom(null, roomOptions2, null);
 		}
 	}
 

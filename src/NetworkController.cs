@@ -927,15 +927,13 @@ public class NetworkController : Photon.MonoBehaviour {
 	{
 		if(null != go)
 		{
-			string GE = "Race-Lobby-Go";
 			Dictionary<string, string> dict = new Dictionary<string, string>();
 			dict.Add("Type", RaceType.RaceTypeFullStringWithType(GameManager.Instance.m_RaceType));
 			dict.Add("Players", PhotonNetwork.playerList.Length.ToString());
-			GameEvents.LogEvent(GE, dict);
+			GameEvents.LogEvent("Race-Lobby-Go", dict);
 
 			if(null != go && GameManager.Instance.m_RaceType == "f")
 			{
-				string ge = "FriendRace-LobbyRaceTap";
 				dict = new Dictionary<string, string>();
 				dict.Add("RoomId", JuneNetworkingManager.RoomName);
 				dict.Add("InvtOn", m_FriendsPanel.m_InvitedUserNames_Online.Count.ToString());
@@ -943,7 +941,7 @@ public class NetworkController : Photon.MonoBehaviour {
 				dict.Add("JoinOn", m_FriendsPanel.m_JoinedUserNames_Online.Count.ToString());
 				dict.Add("JoinOff", m_FriendsPanel.m_JoinedUserNames_Offline.Count.ToString());
 				dict.Add("Players", PhotonNetwork.playerList.Length.ToString());
-				GameEvents.LogEvent(ge, dict);
+				GameEvents.LogEvent("FriendRace-LobbyRaceTap", dict);
 			}
 		}
 		

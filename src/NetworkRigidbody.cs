@@ -211,8 +211,8 @@ public class NetworkRigidbody : Photon.MonoBehaviour
 			timeFreezed = (intPos & 1) == 1;
             // This reverses the packing. 32768401 decodes to x = 1000, y = 200 with the freeze
             // flag set.
-            receivedPos.x = Convert.ToInt32( intPos >> 15);
-            receivedPos.y = Convert.ToInt32( (intPos & 0x7FFE) >> 1);
+            receivedPos.x = intPos >> 15;
+            receivedPos.y = (intPos & 0x7FFE) >> 1;
             // Depth is not sent, so every ghost gets the same fixed z.
             receivedPos.z = -0.7f;
 		   		

@@ -87,9 +87,7 @@ public class Settings
 	{
 		get
 		{
-            string d= LocalStorage.Instance.GetStringOrDefault("ad_provider");
-            
-            return d;
+            return LocalStorage.Instance.GetStringOrDefault("ad_provider");
 		}
 		set
 		{

@@ -2166,7 +2166,7 @@ public class StoreScene : MonoBehaviour
         Invoke("HideCardsAnimation", 5 * count);
     }
 
-    IEnumerator Animate3Cards(CardsAnimation cardsAnimation, int width, float delay, string packImage, List<CardInfo> Cards)
+    IEnumerator Animate3Cards(CardsAnimation cardsAnimation, int width, float delay, string packImage, List<CardInfo> cards)
     {
         yield return new WaitForSeconds(delay);
 
@@ -2180,8 +2180,6 @@ public class StoreScene : MonoBehaviour
         int offset = perCardWidth / 4;
 
 
-        List<CardInfo> cards = Cards;
-
         GameObject[] uiCards = new GameObject[] { cardsAnimation.m_Card1, cardsAnimation.m_Card2, cardsAnimation.m_Card3 };
         UITexture[] uiCardFronts = new UITexture[] { cardsAnimation.m_Card1Front, cardsAnimation.m_Card2Front, cardsAnimation.m_Card3Front };
         UITexture[] uiCardBacks = new UITexture[] { cardsAnimation.m_Card1Back, cardsAnimation.m_Card2Back, cardsAnimation.m_Card3Back };
@@ -2192,7 +2190,7 @@ public class StoreScene : MonoBehaviour
             StartCoroutine(AnimateCard(uiCards[i], uiCardFronts[i], uiCardBacks[i], cards[i].CardImage, cards[i].Name, offset + (i * perCardWidth), (i * 0.5f), cardsAnimation.m_CardsFlySound));
         }
 
-        StartCoroutine(RePopulateCardsGrid(Cards));
+        StartCoroutine(RePopulateCardsGrid(cards));
     }
 
     IEnumerator AnimateCard(GameObject card, UITexture cardFront, UITexture cardBack, string image, string name, int offset, float initialDelay, AudioClip sound)
@@ -2574,10 +2572,9 @@ public class StoreScene : MonoBehaviour
         }
 
         StoreItem storeItem = m_SelectedStoreItemPrefab.Item;
-        string temReceipt = receipt;
 
         ShowLoading();
-        NinjumpAPI.PurchaseJade(storeItem.Id, storeItem.ProductId, "usd", (float)storeItem._DefaultPrice, temReceipt, (bool status, string errorMessage) =>
+        NinjumpAPI.PurchaseJade(storeItem.Id, storeItem.ProductId, "usd", (float)storeItem._DefaultPrice, receipt, (bool status, string errorMessage) =>
         {
             if (status)
             {
@@ -2744,10 +2741,10 @@ public class StoreScene : MonoBehaviour
 
     public static void PopulateMyCharacters(Character character, GameObject go)
     {
-        StoreUIMyCharacter storeCharacter = (StoreUIMyCharacter)go.GetComponent<StoreUIMyCharacter>();
+        StoreUIMyCharacter storeCharacter = go.GetComponent<StoreUIMyCharacter>();
         storeCharacter.m_Character = character;
 
-        UISprite sprite = (UISprite)storeCharacter.m_CharacterSprite.GetComponent<UISprite>();
+        UISprite sprite = storeCharacter.m_CharacterSprite.GetComponent<UISprite>();
         sprite.spriteName = storeCharacter.m_Character.CharacterAtlas;
         sprite.MakePixelPerfect();
 
@@ -3030,7 +3027,7 @@ public class StoreScene : MonoBehaviour
 
                 foreach (GameObject go in m_MyCharactersList)
                 {
-                    StoreUIMyCharacter storeChacter = (StoreUIMyCharacter)go.GetComponent<StoreUIMyCharacter>();
+                    StoreUIMyCharacter storeChacter = go.GetComponent<StoreUIMyCharacter>();
 
                     if (storeChacter.m_Character.Name == character.Name)
                     {

@@ -58,10 +58,10 @@ public class WinningPoint : Photon.MonoBehaviour
 		Messenger.AddListener<GameObject>( "RegisterGhost" , RegisterGhost );		
 		
 		// Destroy the photon view as it is only needed in multiplayer
-		if ( (GameObject)null != GameManager.Instance && GameManager.Instance.m_GameMode == GameMode.SinglePlayer )
+		if ( null != GameManager.Instance && GameManager.Instance.m_GameMode == GameMode.SinglePlayer )
 		{
 			PhotonView pView = gameObject.GetComponent< PhotonView >();
-			if ( (PhotonView)null != pView )
+			if ( null != pView )
 				GameObject.Destroy( pView );
 		}
 	}
@@ -120,7 +120,7 @@ public class WinningPoint : Photon.MonoBehaviour
 					ParticleEffect();
 				}
 				
-				if( (NetworkRigidbody)null != player.m_NetworkRigidBody )
+				if( null != player.m_NetworkRigidBody )
 					player.m_NetworkRigidBody.m_StopFinishLineExtrapolation = true;
 				
 				return;
