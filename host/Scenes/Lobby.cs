@@ -56,7 +56,7 @@ public static partial class SceneTable
 		nc.m_SpecialPowers = new[] { PowerUpType.Shuriken, PowerUpType.Shield, PowerUpType.Trap, PowerUpType.SuperRun, PowerUpType.PortalGun, PowerUpType.HomingRocket,
 			PowerUpType.Doubler, PowerUpType.Tripler, PowerUpType.Fourplay }.Select(p =>
 		{
-			var item = ((GameObject)Object.Instantiate(card)).GetComponent<LobbyCardItem>();
+			var item = Object.Instantiate(card).GetComponent<LobbyCardItem>();
 			item.name = "Card" + p;
 			item.transform.SetParent(nc.m_BoostCardGrid.transform, false);
 			item.m_PowerType = p;
@@ -75,7 +75,7 @@ public static partial class SceneTable
 				m_Index = i, m_PlayerName = Add("PlayerName", seat, typeof(UILabel)).GetComponent<UILabel>(), m_PlayerCharacter = Add("Character", seat, typeof(SkeletonAnimation)),
 				m_Particles = Add("Particles", seat, typeof(ParticleSystem)), m_SpawnParticlesParent = Add("SpawnParticles", seat), m_MyIndicator = Add("MyIndicator", seat),
 				m_fbPic = Add("Picture", seat, typeof(PicSetter)).GetComponent<PicSetter>(),
-				m_SpeechBubble = ((GameObject)Object.Instantiate(bubble)).GetComponent<LobbySpeechBubble>()
+				m_SpeechBubble = Object.Instantiate(bubble).GetComponent<LobbySpeechBubble>()
 			};
 			w.m_SpeechBubble.transform.SetParent(seat.transform, false);
 			if (i == 1) w.m_PlayerCharacter.tag = "Player";

@@ -138,7 +138,7 @@ public static partial class SceneTable
 	/// <summary>A live copy of the list item template at path under parent.</summary>
 	static T Item<T>(string path, GameObject parent) where T : Component
 	{
-		var item = (GameObject)Object.Instantiate(Resources.Load<GameObject>(path));
+		var item = Object.Instantiate(Resources.Load<GameObject>(path));
 		item.transform.SetParent(parent.transform, false);
 		return item.GetComponent<T>();
 	}

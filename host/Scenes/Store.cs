@@ -103,7 +103,7 @@ public static partial class SceneTable
 	{
 		return Enumerable.Range(1, count).Select(i =>
 		{
-			GameObject item = path == null ? Add(name + i, parent, scripts) : (GameObject)Object.Instantiate(Resources.Load<GameObject>(path));
+			GameObject item = path == null ? Add(name + i, parent, scripts) : Object.Instantiate(Resources.Load<GameObject>(path));
 			item.name = name + i;
 			item.transform.SetParent(parent.transform, false);
 			return item;

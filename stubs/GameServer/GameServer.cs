@@ -794,10 +794,10 @@ public class GameServer
 	/// </summary>
 	IEnumerable<JsonObject> OffersFor(Account a)
 	{
-		return new[] { OfferDoc(), CharacterOfferDoc(), DinosaurOfferDoc() }.Where(o => !a.OffersBought.Contains((string)o["id"]) && !Owns(a, (string)o["ch"]));
+		return new[] { BonusPackOfferDoc(), SamuraiTronOfferDoc(), DinosaurOfferDoc() }.Where(o => !a.OffersBought.Contains((string)o["id"]) && !Owns(a, (string)o["ch"]));
 	}
 
-	JsonObject OfferDoc()
+	JsonObject BonusPackOfferDoc()
 	{
 		JsonObject price = Price("OFF-007");
 		return new JsonObject { ["id"] = "OFF-007", ["ge"] = "OFF-007", ["tt"] = "Bonus Pack", ["ds"] = "A crate of nine power cards", ["c"] = (double)price["v"],
@@ -805,7 +805,7 @@ public class GameServer
 	}
 
 	/// <summary>A composed offer of a character, counting down an hour from when it is first seen.</summary>
-	JsonObject CharacterOfferDoc()
+	JsonObject SamuraiTronOfferDoc()
 	{
 		JsonObject price = Price("IGR-004");
 		string value = ((double)price["v"]).ToString(), currency = (string)price["c"];

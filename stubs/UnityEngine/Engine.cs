@@ -62,13 +62,13 @@ namespace UnityEngine
 
 		internal class Invocation { internal MonoBehaviour m_Owner; internal string m_Name; internal float m_Time, m_Repeat; }
 
-		internal static MethodInfo FindMethod(Type type, string name, int args)
+		internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
 		{
-			string key = type.FullName + ":" + name + ":" + args;
+			string key = type.FullName + ":" + name + ":" + parameterCount;
 			if (s_Methods.TryGetValue(key, out MethodInfo m)) return m;
 			for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 				m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args && !x.IsGenericMethodDefinition);
+					.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == parameterCount && !x.IsGenericMethodDefinition);
 			return s_Methods[key] = m;
 		}
 

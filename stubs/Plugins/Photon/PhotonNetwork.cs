@@ -229,7 +229,7 @@ public static class PhotonNetwork
 			return null;
 		}
 		if (prefab.GetComponent<PhotonView>() == null) prefab.AddComponent<PhotonView>();
-		GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+		GameObject go = UnityEngine.Object.Instantiate(prefab, position, rotation);
 		PhotonView view = go.GetComponent<PhotonView>();
 		view.Register();
 		view.group = group;
