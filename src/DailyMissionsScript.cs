@@ -232,6 +232,10 @@ public class DailyMissionsScript : MonoBehaviour {
 
   void MissionsButtonOnTap(GameObject go) {
 
+    // Refreshing would destroy the rows that a pending claim callback still updates.
+    if(m_IsClaimingMission)
+      return;
+
      m_MissionsContent.SetActive(true);
      m_AchievementsContent.SetActive(false);
 
@@ -396,11 +400,7 @@ public class DailyMissionsScript : MonoBehaviour {
       if(null != MissionManager.DailyMissions 
          && !MissionsPopulated) {
 
-         // The cast throws InvalidCastException unless MissionManager.DailyMissions is really a
-         // List<DailyMission>.
-         List<DailyMission> missions = (List<DailyMission>)MissionManager.DailyMissions;
-        
-         AddMissionsToGrid(missions);
+         AddMissionsToGrid(MissionManager.DailyMissions);
       }
 
       GameEvents.LogEvent ("DailyMissionsShown",false);
@@ -502,7 +502,7 @@ public class DailyMissionsScript : MonoBehaviour {
       // Destroy only takes effect at the end of the frame. Unparenting first keeps a Reposition in
       // the same frame from counting dying rows.
       go.transform.parent = null;
-      Destroy(go as GameObject);
+      Destroy(go);
     }
 
     m_Missions.Clear();
@@ -680,7 +680,7 @@ public class DailyMissionsScript : MonoBehaviour {
 
     foreach(var go in m_Achievements) {
       go.transform.parent = null;
-      Destroy(go as GameObject);
+      Destroy(go);
     }
 
     m_Achievements.Clear();

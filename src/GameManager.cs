@@ -141,7 +141,7 @@ public class GameManager : Photon.MonoBehaviour
     private List<string> m_OnlineNotificationShownUsers = new List<string>();
     public bool m_RaceStartAPICalled = false;
     public bool m_RaceEndRewardsReceived = false;
-    public bool m_RaceEndResultFailed = false;
+    public bool m_RaceEndResultSucceeded = false;
     public List<string> m_RaceEndUnlockedItems;
     public List<KeyValuePair<string, int>> m_RaceEndGifts;
     #endregion
@@ -427,18 +427,18 @@ public class GameManager : Photon.MonoBehaviour
         bool isSinglePrefab = true;
 
         var prefabs = UnityEngine.Object.FindObjectsOfType(typeof(FriendRequestPrefab)) as FriendRequestPrefab[];
-        bool IsDisplayingSameRequest = true;
+        bool shouldShowRequest = true;
         // The flag is false when a main prefab for the same sender is already on screen. In that
         // case no duplicate request popup is made.
         foreach (var obj in prefabs)
         {
             if (null != obj && obj.tag == "MainPrefab" && obj.RequestObject.SenderUsername == request.SenderUsername)
             {
-                IsDisplayingSameRequest = false;
+                shouldShowRequest = false;
             }
         }
 
-        if (!IsDisplayingSameRequest)
+        if (!shouldShowRequest)
         {
             return;
         }
@@ -472,7 +472,7 @@ public class GameManager : Photon.MonoBehaviour
         }
 
         var prefabs = UnityEngine.Object.FindObjectsOfType(typeof(GameInvitePrefab)) as GameInvitePrefab[];
-        bool IsDisplayingSameRequest = true;
+        bool shouldShowRequest = true;
         // A main invite for the same room stops a new popup. Main invites for other rooms are
         // hidden and their component is destroyed, so only the newest invite stays.
         foreach (var obj in prefabs)
@@ -481,7 +481,7 @@ public class GameManager : Photon.MonoBehaviour
             {
                 if (string.Compare(obj.RequestObject.RoomName, request.RoomName, true) == 0)
                 {
-                    IsDisplayingSameRequest = false;
+                    shouldShowRequest = false;
                 }
                 else
                 {
@@ -493,25 +493,25 @@ public class GameManager : Photon.MonoBehaviour
 
         // An invite for the room the lobby was already opened with, or for the room the user is
         // in, is marked dismissed instead of shown.
-        if (IsDisplayingSameRequest && June.SceneManager.SceneAttributes.ContainsKey("GameInvite") && June.SceneManager.CurrentScene == "Lobby")
+        if (shouldShowRequest && June.SceneManager.SceneAttributes.ContainsKey("GameInvite") && June.SceneManager.CurrentScene == "Lobby")
         {
             var existingInvite = ((Request)(June.SceneManager.SceneAttributes["GameInvite"]));
             if (existingInvite != null && string.Compare(existingInvite.RoomName, request.RoomName, true) == 0)
             {
-                IsDisplayingSameRequest = false;
+                shouldShowRequest = false;
                 request.IsDismissed = true;
                 Debug.Log("Expiring GameInvite because its already there in Scene attrobites and user is in Lobby");
             }
         }
 
-        if (IsDisplayingSameRequest && NetManager.instance != null && !string.IsNullOrEmpty(NetManager.instance.CurrentRoomName) && string.Compare(NetManager.instance.CurrentRoomName, request.RoomName, true) == 0)
+        if (shouldShowRequest && NetManager.instance != null && !string.IsNullOrEmpty(NetManager.instance.CurrentRoomName) && string.Compare(NetManager.instance.CurrentRoomName, request.RoomName, true) == 0)
         {
-            IsDisplayingSameRequest = false;
+            shouldShowRequest = false;
             request.IsDismissed = true;
             Debug.Log("Expiring GameInvite because user has already joined this room");
         }
 
-        if (!IsDisplayingSameRequest)
+        if (!shouldShowRequest)
         {
             return;
         }
@@ -560,6 +560,7 @@ public class GameManager : Photon.MonoBehaviour
     void OnLevelWasLoaded(int levelNo)
     {
         m_InGamePlayers.Clear();
+        _PlayerSortedByRank = null;
         PopulatePlatforms();
 
         if (m_GameState != GameState.GamePlay && 
@@ -736,12 +737,11 @@ public class GameManager : Photon.MonoBehaviour
 
     void RaceEndAPICallBack(bool status, List<string> unlockedContent, List<KeyValuePair<string, int>> gifts)
     {
-        Util.Log("[GameManager] RaceEndAPICallBack : " + status + " Gifts: " + gifts.Count + " UnlockedItems: " + unlockedContent.Count);
+        Util.Log("[GameManager] RaceEndAPICallBack : " + status + " Gifts: " + (gifts == null ? 0 : gifts.Count) + " UnlockedItems: " + (unlockedContent == null ? 0 : unlockedContent.Count));
         m_RaceEndUnlockedItems = unlockedContent;
         m_RaceEndGifts = gifts;
         m_RaceEndRewardsReceived = true;
-        // The callback's status value is stored in the failure flag as it arrives.
-        m_RaceEndResultFailed = status;
+        m_RaceEndResultSucceeded = status;
 
         Messenger.Broadcast<bool>("RACE_END_RESULTS_RECEIVED", status);
     }
@@ -1287,8 +1287,7 @@ public class GameManager : Photon.MonoBehaviour
                 int[] ProbabilityRates = { 1, 2, 4, 7 };
                 //Reduce probabilty of getting homing missile for the Ai players
                 int index = UnityEngine.Random.Range(1, ProbabilityRates.Length);
-                PowerUpType pu_pwr_Up = (PowerUpType)ProbabilityRates[index];
-                power.m_PowerType = pu_pwr_Up;
+                power.m_PowerType = (PowerUpType)ProbabilityRates[index];
                 player.AssignNewPower(power);
             }
             player.AssignNewPower(power);
@@ -1315,8 +1314,7 @@ public class GameManager : Photon.MonoBehaviour
             // The range starts at 1, so index 0 (Shield) is never picked; only the other four
             // powers come out of this draw.
             int index = UnityEngine.Random.Range(1, ProbabilityRates.Length);
-            PowerUpType pu_pwr_Up = ProbabilityRates[index];
-            power.m_PowerType = pu_pwr_Up;
+            power.m_PowerType = ProbabilityRates[index];
             player.AssignNewPower(power);
             return;
         }
@@ -1350,8 +1348,7 @@ public class GameManager : Photon.MonoBehaviour
         else
         {
             // Int Random.Range excludes 7, so this picks power type values 1 to 6.
-            PowerUpType pu_pwr_Up = (PowerUpType)UnityEngine.Random.Range(1, 7);
-            power.m_PowerType = pu_pwr_Up;
+            power.m_PowerType = (PowerUpType)UnityEngine.Random.Range(1, 7);
             player.AssignNewPower(power);
         }
     }

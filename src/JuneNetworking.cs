@@ -244,11 +244,11 @@ public class JuneNetworking : Photon.MonoBehaviour
 				m_LastSearchedBackwardValue = m_CurrentMatchmakingLevel;
 				m_LastSearchedForwardValue = m_CurrentMatchmakingLevel;
 				// A player at or above the top of the range starts by searching downward.
-				m_SearchDirection = ((m_CurrentMatchmakingLevel >= m_MaxMatchmakingValue) ? (-1) : 1);
+				m_SearchDirection = ((m_CurrentMatchmakingLevel >= m_MaxMatchmakingValue) ? SEARCH_BACKWARDS : SEARCH_FORWARD);
 				Util.Log("[JuneNetworking] - Joining Random room with ML: " + m_CurrentMatchmakingLevel);
 				ExitGames.Client.Photon.Hashtable filter = new ExitGames.Client.Photon.Hashtable
 				{
-					{ "O", 1 },
+					{ "O", OPEN_RACE },
 					{ "ml", m_CurrentMatchmakingLevel }
 				};
 				// Quick-race rooms carry "O" = 1 and friend rooms carry "O" = 0. That keeps
@@ -260,7 +260,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 				Util.Log("[JuneNetworking] - Matchmaking criteria is wrong");
 				ExitGames.Client.Photon.Hashtable filter2 = new ExitGames.Client.Photon.Hashtable
 				{
-					{ "O", 1 }
+					{ "O", OPEN_RACE }
 				};
 				PhotonNetwork.JoinRandomRoom(filter2, 0);
 			}
@@ -275,8 +275,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 			JuneNetworkingManager.IsJoiningInvitedGame = true;
 			// A false return means the request was not sent, so no Photon callback will arrive.
 			// The failure path runs directly, and with null it shows the generic message.
-			bool flag = PhotonNetwork.JoinRoom(gameInvite.RoomName);
-			if (!flag)
+			if (!PhotonNetwork.JoinRoom(gameInvite.RoomName))
 			{
 				Instance.OnPhotonJoinRoomFailed(null);
 			}
@@ -287,8 +286,8 @@ public class JuneNetworking : Photon.MonoBehaviour
 			{
 				// The name is the username plus the time as HHmmss. Two rooms created by the same
 				// user within the same second would get the same name.
-				string text = string.Format("{0}_lobby_{1}", PlayerProfile.Username, DateTime.Now.ToString("HHmmss"));
-				JuneNetworkingManager.RoomName = text;
+				string roomName = string.Format("{0}_lobby_{1}", PlayerProfile.Username, DateTime.Now.ToString("HHmmss"));
+				JuneNetworkingManager.RoomName = roomName;
 				bool flag2 = false;
 				if (Settings.IsMatchmakingEnabled && NinjumpAPI.DeviceSettings.MatchMakingRangeMax > NinjumpAPI.DeviceSettings.MatchMakingRangeMin && NinjumpAPI.DeviceSettings.MatchMakingRangeMax != NinjumpAPI.DeviceSettings.MatchMakingRangeMin && NinjumpAPI.DeviceSettings.MatchMakingLevel >= NinjumpAPI.DeviceSettings.MatchMakingRangeMin && NinjumpAPI.DeviceSettings.MatchMakingLevel <= NinjumpAPI.DeviceSettings.MatchMakingRangeMax)
 				{
@@ -298,11 +297,11 @@ public class JuneNetworking : Photon.MonoBehaviour
 				{
 					flag2 = false;
 				}
-				Util.Log("[JuneNetworking] - Creating private room: " + text);
+				Util.Log("[JuneNetworking] - Creating private room: " + roomName);
 				ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable
 				{
 					{ "LV", GameManager.Instance.GetRandomLevelToPlay() },
-					{ "O", 0 },
+					{ "O", CLOSED_RACE },
 					{ "ri", CreateUniqueRoomID() },
 					{ "ba", 0 }
 				};
@@ -326,9 +325,8 @@ public class JuneNetworking : Photon.MonoBehaviour
 				roomOptions.customRoomPropertiesForLobby = customRoomPropertiesForLobby;
 				roomOptions.isOpen = true;
 				roomOptions.isVisible = true;
-				RoomOptions gameOptions = roomOptions;
-				PhotonNetwork.CreateRoom(text, gameOptions, null);
-				GameEvents.LogEvent("FriendRace-LobbyShown", new Dictionary<string, string> { { "RoomId", text } }, false);
+				PhotonNetwork.CreateRoom(roomName, roomOptions, null);
+				GameEvents.LogEvent("FriendRace-LobbyShown", new Dictionary<string, string> { { "RoomId", roomName } }, false);
 			}
 			else
 			{
@@ -425,7 +423,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 				ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable
 				{
 					{ "LV", GameManager.Instance.GetRandomLevelToPlay() },
-					{ "O", 1 },
+					{ "O", OPEN_RACE },
 					{ "ri", CreateUniqueRoomID() },
 					{ "ba", 0 },
 					{ "ml", m_PlayerMatchmakingLevel }
@@ -438,19 +436,18 @@ public class JuneNetworking : Photon.MonoBehaviour
 				roomOptions.customRoomPropertiesForLobby = customRoomPropertiesForLobby;
 				roomOptions.isOpen = true;
 				roomOptions.isVisible = true;
-				RoomOptions gameOptions = roomOptions;
 				// A null name lets the server assign a unique room name.
-				PhotonNetwork.CreateRoom(null, gameOptions, null);
+				PhotonNetwork.CreateRoom(null, roomOptions, null);
 			}
 			else
 			{
-				if (m_SearchDirection == 1)
+				if (m_SearchDirection == SEARCH_FORWARD)
 				{
 					m_CurrentMatchmakingLevel = m_LastSearchedForwardValue + 1;
 					m_LastSearchedForwardValue = m_CurrentMatchmakingLevel;
 					// The search turns backward only if values below the range still remain
 					// unsearched.
-					m_SearchDirection = ((m_LastSearchedBackwardValue > m_MinMatchmakingValue) ? (-1) : 1);
+					m_SearchDirection = ((m_LastSearchedBackwardValue > m_MinMatchmakingValue) ? SEARCH_BACKWARDS : SEARCH_FORWARD);
 				}
 				else
 				{
@@ -458,12 +455,12 @@ public class JuneNetworking : Photon.MonoBehaviour
 					m_LastSearchedBackwardValue = m_CurrentMatchmakingLevel;
 					// The search turns forward only if values above still remain. Otherwise it
 					// keeps going down.
-					m_SearchDirection = ((m_LastSearchedForwardValue < m_MaxMatchmakingValue) ? 1 : (-1));
+					m_SearchDirection = ((m_LastSearchedForwardValue < m_MaxMatchmakingValue) ? SEARCH_FORWARD : SEARCH_BACKWARDS);
 				}
 				Util.Log("[JuneNetworking] OnPhotonRandomJoinFailed - Joining Random room with ML: " + m_CurrentMatchmakingLevel);
 				ExitGames.Client.Photon.Hashtable filter = new ExitGames.Client.Photon.Hashtable
 				{
-					{ "O", 1 },
+					{ "O", OPEN_RACE },
 					{ "ml", m_CurrentMatchmakingLevel }
 				};
 				JuneNetworkingManager.IsProcessingRoomOperation = true;
@@ -478,7 +475,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 			ExitGames.Client.Photon.Hashtable hashtable2 = new ExitGames.Client.Photon.Hashtable
 			{
 				{ "LV", GameManager.Instance.GetRandomLevelToPlay() },
-				{ "O", 1 },
+				{ "O", OPEN_RACE },
 				{ "ri", CreateUniqueRoomID() },
 				{ "ba", 0 },
 				{ "ml", 0 }
@@ -491,8 +488,7 @@ public class JuneNetworking : Photon.MonoBehaviour
 			roomOptions2.customRoomPropertiesForLobby = customRoomPropertiesForLobby2;
 			roomOptions2.isOpen = true;
 			roomOptions2.isVisible = true;
-			RoomOptions gameOptions2 = roomOptions2;
-			PhotonNetwork.CreateRoom(null, gameOptions2, null);
+			PhotonNetwork.CreateRoom(null, roomOptions2, null);
 		}
 	}
 

@@ -927,15 +927,13 @@ public class NetworkController : Photon.MonoBehaviour {
 	{
 		if(null != go)
 		{
-			string GE = "Race-Lobby-Go";
 			Dictionary<string, string> dict = new Dictionary<string, string>();
 			dict.Add("Type", RaceType.RaceTypeFullStringWithType(GameManager.Instance.m_RaceType));
 			dict.Add("Players", PhotonNetwork.playerList.Length.ToString());
-			GameEvents.LogEvent(GE, dict);
+			GameEvents.LogEvent("Race-Lobby-Go", dict);
 
 			if(null != go && GameManager.Instance.m_RaceType == "f")
 			{
-				string ge = "FriendRace-LobbyRaceTap";
 				dict = new Dictionary<string, string>();
 				dict.Add("RoomId", JuneNetworkingManager.RoomName);
 				dict.Add("InvtOn", m_FriendsPanel.m_InvitedUserNames_Online.Count.ToString());
@@ -943,7 +941,7 @@ public class NetworkController : Photon.MonoBehaviour {
 				dict.Add("JoinOn", m_FriendsPanel.m_JoinedUserNames_Online.Count.ToString());
 				dict.Add("JoinOff", m_FriendsPanel.m_JoinedUserNames_Offline.Count.ToString());
 				dict.Add("Players", PhotonNetwork.playerList.Length.ToString());
-				GameEvents.LogEvent(ge, dict);
+				GameEvents.LogEvent("FriendRace-LobbyRaceTap", dict);
 			}
 		}
 		
@@ -991,7 +989,7 @@ public class NetworkController : Photon.MonoBehaviour {
 		Util.Log("Opening room for otehr players and bots - " + PhotonNetwork.playerList.Length);
 		Hashtable customRoomProperties = PhotonNetwork.room.customProperties;
 		customRoomProperties["ba"] = 1;
-		customRoomProperties["O"] = 1;
+		customRoomProperties["O"] = JuneNetworking.OPEN_RACE;
 		PhotonNetwork.room.SetCustomProperties(customRoomProperties, null, false);
 		m_Status.text = Messeges.WAITING_FOR_PLAYERS_TO_JOIN;
 		ShowFBPicSearchAnimation();
@@ -1718,14 +1716,14 @@ public class NetworkController : Photon.MonoBehaviour {
 			m_DisplayMapName.gameObject.SetActive(true);
 		}
 		
-		int backFlag = 0;
+		int botsAllowed = 0;
 		if(null != propertiesThatChanged && propertiesThatChanged.ContainsKey("ba")) 
 		{
 			// The unbox only succeeds when ba was stored as an int, as OpenRoomForOthers does.
-			backFlag = (int)propertiesThatChanged["ba"];
+			botsAllowed = (int)propertiesThatChanged["ba"];
 		}
 
-		if(backFlag == 1) 
+		if(botsAllowed == 1) 
 		{
 			ShowFBPicSearchAnimation();
 		}

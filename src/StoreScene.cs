@@ -2166,7 +2166,7 @@ public class StoreScene : MonoBehaviour
         Invoke("HideCardsAnimation", 5 * count);
     }
 
-    IEnumerator Animate3Cards(CardsAnimation cardsAnimation, int width, float delay, string packImage, List<CardInfo> Cards)
+    IEnumerator Animate3Cards(CardsAnimation cardsAnimation, int width, float delay, string packImage, List<CardInfo> cards)
     {
         yield return new WaitForSeconds(delay);
 
@@ -2180,8 +2180,6 @@ public class StoreScene : MonoBehaviour
         int offset = perCardWidth / 4;
 
 
-        List<CardInfo> cards = Cards;
-
         GameObject[] uiCards = new GameObject[] { cardsAnimation.m_Card1, cardsAnimation.m_Card2, cardsAnimation.m_Card3 };
         UITexture[] uiCardFronts = new UITexture[] { cardsAnimation.m_Card1Front, cardsAnimation.m_Card2Front, cardsAnimation.m_Card3Front };
         UITexture[] uiCardBacks = new UITexture[] { cardsAnimation.m_Card1Back, cardsAnimation.m_Card2Back, cardsAnimation.m_Card3Back };
@@ -2192,7 +2190,7 @@ public class StoreScene : MonoBehaviour
             StartCoroutine(AnimateCard(uiCards[i], uiCardFronts[i], uiCardBacks[i], cards[i].CardImage, cards[i].Name, offset + (i * perCardWidth), (i * 0.5f), cardsAnimation.m_CardsFlySound));
         }
 
-        StartCoroutine(RePopulateCardsGrid(Cards));
+        StartCoroutine(RePopulateCardsGrid(cards));
     }
 
     IEnumerator AnimateCard(GameObject card, UITexture cardFront, UITexture cardBack, string image, string name, int offset, float initialDelay, AudioClip sound)
@@ -2574,10 +2572,9 @@ public class StoreScene : MonoBehaviour
         }
 
         StoreItem storeItem = m_SelectedStoreItemPrefab.Item;
-        string temReceipt = receipt;
 
         ShowLoading();
-        NinjumpAPI.PurchaseJade(storeItem.Id, storeItem.ProductId, "usd", (float)storeItem._DefaultPrice, temReceipt, (bool status, string errorMessage) =>
+        NinjumpAPI.PurchaseJade(storeItem.Id, storeItem.ProductId, "usd", (float)storeItem._DefaultPrice, receipt, (bool status, string errorMessage) =>
         {
             if (status)
             {
@@ -2744,10 +2741,10 @@ public class StoreScene : MonoBehaviour
 
     public static void PopulateMyCharacters(Character character, GameObject go)
     {
-        StoreUIMyCharacter storeCharacter = (StoreUIMyCharacter)go.GetComponent<StoreUIMyCharacter>();
+        StoreUIMyCharacter storeCharacter = go.GetComponent<StoreUIMyCharacter>();
         storeCharacter.m_Character = character;
 
-        UISprite sprite = (UISprite)storeCharacter.m_CharacterSprite.GetComponent<UISprite>();
+        UISprite sprite = storeCharacter.m_CharacterSprite.GetComponent<UISprite>();
         sprite.spriteName = storeCharacter.m_Character.CharacterAtlas;
         sprite.MakePixelPerfect();
 
@@ -3030,7 +3027,7 @@ public class StoreScene : MonoBehaviour
 
                 foreach (GameObject go in m_MyCharactersList)
                 {
-                    StoreUIMyCharacter storeChacter = (StoreUIMyCharacter)go.GetComponent<StoreUIMyCharacter>();
+                    StoreUIMyCharacter storeChacter = go.GetComponent<StoreUIMyCharacter>();
 
                     if (storeChacter.m_Character.Name == character.Name)
                     {
@@ -3456,7 +3453,7 @@ public class StoreScene : MonoBehaviour
 
     private void PurchaseItem(GameElement gameElement, string currency, bool isOffer, Action<bool, string[], string> callback)
     {
-        string packId = gameElement.Id;
+        string gameElementId = gameElement.Id;
         Util.Log("Purchasing Item Id: " + gameElement.Id + " using " + currency);
 
         if (!string.IsNullOrEmpty(currency))
@@ -3466,7 +3463,7 @@ public class StoreScene : MonoBehaviour
             if (null != equivalentCurrency)
             {
                 List<Tuple<string, string, bool>> inGameElementsToPurchase = new List<Tuple<string, string, bool>>();
-                inGameElementsToPurchase.Add(new Tuple<string, string, bool>(packId, currency, isOffer));
+                inGameElementsToPurchase.Add(new Tuple<string, string, bool>(gameElementId, currency, isOffer));
 
                 /**
                  * isOffer should only be true if the item is for real money.
@@ -3481,7 +3478,7 @@ public class StoreScene : MonoBehaviour
 
                 if (gameElement.Type == "character")
                 {
-                    Character character = CharacterManager.GetCharacterById(packId);
+                    Character character = CharacterManager.GetCharacterById(gameElementId);
                     if (character.HasColors)
                     {
                         inGameElementsToPurchase.Add(new Tuple<string, string, bool>(character.DefaultCharacterColor.Id, character.DefaultCharacterColor.CurrencyTypeStr.ToLower(), false));
@@ -3651,7 +3648,7 @@ public class StoreScene : MonoBehaviour
                 }
                 else if (equivalentCurrency.Type == "usd")
                 {
-                    StoreItem inAppItem = Store.GetStoreItemById(packId);
+                    StoreItem inAppItem = Store.GetStoreItemById(gameElementId);
                     PurchaseItem(inAppItem, null, isOffer, callback);
                 }
             }

@@ -165,6 +165,25 @@ public class RaceTests
 		Assert.All(level2.RewardItems, r => Assert.Equal(r.Quantity, PlayerProfile.GetCardCount(CardManager.CardIdList[r.Id].Name)));
 	}
 
+	[Fact]
+	public void ResultsWithNoRewardsShowTheirButtonsOnceSoTheRatePromptWaitsForTheNextResults()
+	{
+		TestGame.StartRegistered(NewName());
+		Tutorial.FirstRaceTutorialShown = Tutorial.AddFriendTutorialShown = true;
+		bool done = false;
+		NinjumpAPI.RaceEnd(Guid.NewGuid().ToString(), 1, PlayerLevelManager.GetPlayerLevelInfoByLevel(4).MinimumXP, 30f, 0, 0, null, (status, unlocked, gifts) => done = status);
+		Assert.True(TestGame.RunUntil(() => done));
+		var asked = new List<bool>();
+		for (int race = 0; race < 2; race++)
+		{
+			GameOverScene results = ShowMultiplayerResults(1);
+			Assert.True(TestGame.RunUntil(() => results.m_HomeButton.activeInHierarchy, 900));
+			TestGame.Run(240);
+			asked.Add(results.m_SharePopup.activeSelf);
+		}
+		Assert.Equal(new[] { false, true }, asked);
+	}
+
 	/// <summary>The server's RaceEnd of a multiplayer race won by the player with xp, then its results screen.</summary>
 	static GameOverScene ShowMultiplayerResults(int xp)
 	{
@@ -172,7 +191,7 @@ public class RaceTests
 		bool done = false;
 		NinjumpAPI.RaceEnd(Guid.NewGuid().ToString(), 1, xp, 30f, 0, 0, null, (status, unlocked, gifts) =>
 		{
-			gm.m_RaceEndResultFailed = gm.m_RaceEndRewardsReceived = done = status;
+			gm.m_RaceEndResultSucceeded = gm.m_RaceEndRewardsReceived = done = status;
 			gm.m_RaceEndUnlockedItems = unlocked;
 			gm.m_RaceEndGifts = gifts;
 		});
@@ -206,8 +225,11 @@ public class RaceTests
 		MissionManager.AchievementCompleted += onAchievement;
 		try
 		{
-			// Second place, three powers, six hits and a fall: only "Power Up" (3 powers in a race) is done.
-			GameStats.HandleGameOver(new List<GameStats> { Race(2, 3, 6, 1), new GameStats("room") { is_ai = true, ending_pos = 1 } });
+			// Second place behind the Dinosaur, three powers, six hits and a fall: only "Power Up" (3 powers
+			// in a race) is done.
+			GameStats lost = Race(2, 3, 6, 1);
+			lost.other_player_names = new[] { "Dinosaur" };
+			GameStats.HandleGameOver(new List<GameStats> { lost, new GameStats("room") { is_ai = true, ending_pos = 1 } });
 			Assert.Equal(new[] { "DMS-002" }, completed);
 			LevelInfo level = LevelManager.GetLevelInfoByLevelNumber(1);
 			Assert.Equal(3 * level.XPPerPowerCollected + 6 * level.XPPerPowerHit + level.XPPerDeath, GameManager.m_PlayerStats.m_iXPEarned);
