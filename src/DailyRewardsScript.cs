@@ -181,29 +181,8 @@ public class DailyRewardsScript : MonoBehaviour
                             int index = 0;
                             string type = string.Empty;
                             int quantity = 0;
-                            foreach (var item in items)
-                            {
-                                if (type != item.RewardType){
-                                    if (!string.IsNullOrEmpty(type) && index < 3){
-                                        rewardSprite[index].spriteName = GetRewardSprite(type);
-                                        rewardSprite[index].MakePixelPerfect ();
-										rewardSprite[index].gameObject.transform.localScale = new Vector3(1.2f, 1.2f, 1.2f);
-                                        rewardLabel[index].text = quantity.ToString ();
-                                        index++;
-                                        if (null != m_Target && type == "coin"){
-											m_Target.AddAddCurrencyWithAnimation("coin", quantity);
-                                        }
-                                        if (null != m_Target && type == "jade") {
-                                            m_Target.AddAddCurrencyWithAnimation("jade", quantity);
-                                        }
-                                    }
-                                    type = item.RewardType;
-                                    quantity = item.Quantity;
-                                } else {
-                                    quantity += item.Quantity;
-                                }
-                            }
-                            if (!string.IsNullOrEmpty(type) && index < 3){
+                            // Shows the group gathered so far in slot index and animates its currency.
+                            Action showGroup = () => {
                                 rewardSprite[index].spriteName = GetRewardSprite(type);
                                 rewardSprite[index].MakePixelPerfect ();
                                 rewardSprite[index].gameObject.transform.localScale = new Vector3(1.2f, 1.2f, 1.2f);
@@ -214,6 +193,22 @@ public class DailyRewardsScript : MonoBehaviour
                                 if (null != m_Target && type == "jade") {
                                     m_Target.AddAddCurrencyWithAnimation("jade", quantity);
                                 }
+                            };
+                            foreach (var item in items)
+                            {
+                                if (type != item.RewardType){
+                                    if (!string.IsNullOrEmpty(type) && index < 3){
+                                        showGroup();
+                                        index++;
+                                    }
+                                    type = item.RewardType;
+                                    quantity = item.Quantity;
+                                } else {
+                                    quantity += item.Quantity;
+                                }
+                            }
+                            if (!string.IsNullOrEmpty(type) && index < 3){
+                                showGroup();
                             }
                         } else {
                             m_Details.SetActive(false);
