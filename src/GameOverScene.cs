@@ -2917,6 +2917,7 @@ public class GameOverScene : Photon.MonoBehaviour
 
         m_FirstPlaceCardTexture.gameObject.SetActive(false);
 
+        bool hasRewards = (GameManager.Instance.m_RaceEndGifts != null && GameManager.Instance.m_RaceEndGifts.Count > 0) || (GameManager.Instance.m_RaceEndUnlockedItems != null && GameManager.Instance.m_RaceEndUnlockedItems.Count > 0);
         if (!m_IsTutorialComplete)
         {
             Debug.Log("[GameOverScene] - Showing FirstTimeReward");
@@ -2927,7 +2928,7 @@ public class GameOverScene : Photon.MonoBehaviour
         {
             Debug.Log("[GameOverScene] - Not Tutorial, showing rewards");
 
-            if ((GameManager.Instance.m_RaceEndGifts != null && GameManager.Instance.m_RaceEndGifts.Count > 0) || (GameManager.Instance.m_RaceEndUnlockedItems != null && GameManager.Instance.m_RaceEndUnlockedItems.Count > 0))
+            if (hasRewards)
             {
                 Debug.Log("[GameOver] - Rewards Available - Gifts: " + (GameManager.Instance.m_RaceEndGifts == null ? 0 : GameManager.Instance.m_RaceEndGifts.Count) + " UnlockedItems: " + (GameManager.Instance.m_RaceEndUnlockedItems == null ? 0 : GameManager.Instance.m_RaceEndUnlockedItems.Count));
                 int unlockCardCount = GetUnlockCardCount();
@@ -3082,7 +3083,6 @@ public class GameOverScene : Photon.MonoBehaviour
         // This second dispatch runs straight away only after one or three card unlocks, or for an
         // expired league when there are no rewards. Both paths go through the same methods, and
         // several of those check m_ShowButtonsCalled or cancel their own pending Invoke.
-        bool hasRewards = (GameManager.Instance.m_RaceEndGifts != null && GameManager.Instance.m_RaceEndGifts.Count > 0) || (GameManager.Instance.m_RaceEndUnlockedItems != null && GameManager.Instance.m_RaceEndUnlockedItems.Count > 0);
         bool showExpiredLeague = !hasRewards && NinjumpAPI.League != null && NinjumpAPI.League.HasExpired;
         if (!m_IsTutorialComplete || (!IsShowSingleCardUnlocked && GetUnlockCardCount() != 3 && !showExpiredLeague))
         {
