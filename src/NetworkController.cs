@@ -1842,8 +1842,8 @@ public class NetworkController : Photon.MonoBehaviour {
 										break;
 
 		case PowerUpType.Doubler:		NetManager.instance.Doubler = UIToggle.current.value; break;
-		case PowerUpType.Tripler:		NetManager.instance.Doubler = UIToggle.current.value; break;
-		case PowerUpType.Fourplay:		NetManager.instance.Doubler = UIToggle.current.value; break;
+		case PowerUpType.Tripler:		NetManager.instance.Tripler = UIToggle.current.value; break;
+		case PowerUpType.Fourplay:		NetManager.instance.Fourplay = UIToggle.current.value; break;
 		}
 		
 		positionToSet = positionToSet - m_BoostCardGrid.cellWidth;

@@ -21,9 +21,15 @@ public class LobbyTests : IDisposable
 	[Fact]
 	public void AQuickRaceCreatesARoomThatBotsFillAndRunsToTheResults()
 	{
-		StartInLobby("m_QuickRaceButton");
+		TestGame.StartRegistered("lb" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		GameElementManager.AcceptGift("IGA-008", 1);
+		TestGame.Tap("m_QuickRaceButton");
+		Assert.True(TestGame.RunUntil(() => PhotonNetwork.inRoom));
 		Assert.True(PhotonNetwork.isMasterClient);
 		Assert.Equal(Messeges.WAITING_FOR_PLAYERS_TO_JOIN, TestGame.Label("m_Status"));
+		// The Tripler card picked in the lobby is the one the race uses.
+		TestGame.Tap("CardTripler");
+		Assert.True(NetManager.instance.Tripler && !NetManager.instance.Doubler);
 		string map = LevelManager.GetLevelInfoByLevelNumber(NetManager.instance.GetCurrentLevelNumberFromRoom()).MapName;
 		Assert.True(TestGame.RunUntil(() => PhotonNetwork.playerList.Length == 4, (BotsWait + 4) * 60));
 
@@ -33,6 +39,7 @@ public class LobbyTests : IDisposable
 		// A portal the runner fires (in its Update) onto a bot just ahead sends that bot back; the bots
 		// fire nothing meanwhile.
 		Assert.True(TestGame.RunUntil(() => GameManager.Instance.m_IngameHumanPlayer != null && GameManager.Instance.m_IngameHumanPlayer.m_bStartEngine, 900));
+		Assert.Equal("IGA-008", GameManager.Instance.m_HumanStats.cards_used_in_race);
 		TinyAI[] minds = UnityEngine.Object.FindObjectsOfType<TinyAI>();
 		foreach (TinyAI mind in minds) mind.enabled = false;
 		Assert.True(TestGame.RunUntil(() => GameManager.Instance.m_IngameHumanPlayer.canControl, 300));
