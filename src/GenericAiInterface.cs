@@ -108,14 +108,14 @@ public static class GenericAiInterface {
 
 	public static Decision GetDecision( List<MinMax> minmaxList ){
 
-		// The draw runs from 0 to the last max inclusive; 0 falls in no band and yields Missed.
+		// The draw runs from 1 to the last max inclusive, so every value falls in a band.
 		int max = minmaxList [minmaxList.Count - 1].max + 1;
 
 		// Seeded from the current millisecond, so calls within the same millisecond draw the same
 		// value.
 		System.Random random = new System.Random (DateTime.Now.Millisecond);
 
-		int value = random.Next (0, max);
+		int value = random.Next (1, max);
 
 		foreach( MinMax item in minmaxList ){
 	

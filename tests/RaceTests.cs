@@ -249,6 +249,18 @@ public class RaceTests
 		}
 	}
 
+	[Fact]
+	public void AnAiRacersDecisionFallsInABandOfItsTableForEveryDraw()
+	{
+		// The trap table (Jump 60, DoubleJump 40) has no Missed entry; the draw is seeded by the
+		// millisecond, so a little over a second of draws meets every seed.
+		List<MinMax> bands = GenericAiInterface.ProbabilityFunction(Util.DeSerializeFromResource<AiVariables>("AIEasy").m_TrapDecisionList);
+		var drawn = new HashSet<Decision>();
+		for (DateTime end = DateTime.Now.AddSeconds(1.2); DateTime.Now < end;)
+			drawn.Add(GenericAiInterface.GetDecision(bands));
+		Assert.Equal(new[] { Decision.Jump, Decision.DoubleJump }, drawn.OrderBy(d => d));
+	}
+
 	static GameStats Race(int position, int powers, int hits, int deaths)
 	{
 		return new GameStats("room") { level_name = LevelManager.GetLevelInfoByLevelNumber(1).Name, ending_pos = position, player_time = 40f, total_powers_collected = powers, total_hits = hits, num_of_deaths = deaths };
