@@ -1383,7 +1383,7 @@ public static void UpdateFriendRequest(string senderUsername, bool isAccepted, A
 		NinjumpDashAPIClient.RequestUpdateFriendRequest(PlayerProfile.Username, senderUsername, isAccepted, SessionId, (response) => {
 			CheckAPIResponseGetObjAndCallback<bool>(response, Schema.APIResponse.ResultFields.Accepted, (status) => {
                 string version = string.Empty;
-                if(response.Result.ContainsKey(Schema.APIResponse.ResultFields.AppVersion)) {
+                if(response.IsResultValid && response.Result.ContainsKey(Schema.APIResponse.ResultFields.AppVersion)) {
                 version = response.Result[Schema.APIResponse.ResultFields.AppVersion].ToString();
                 }					
 				if(status) {

@@ -38,6 +38,12 @@ public class FriendsTests
 
 		TestGame.Tap("m_FriendInvitesButton");
 		Assert.True(TestGame.RunUntil(() => Rows() == other + ": Friend request"), Rows());
+		// An answer that cannot reach the server leaves the request to answer again.
+		string url = Environment.GetEnvironmentVariable("GAME_API_URL");
+		Environment.SetEnvironmentVariable("GAME_API_URL", "http://127.0.0.1:1/");
+		TestGame.Tap("m_AcceptButton");
+		Environment.SetEnvironmentVariable("GAME_API_URL", url);
+		Assert.True(TestGame.RunUntil(() => UnityEngine.GameObject.Find("m_AcceptButton") != null), Rows());
 		TestGame.Tap("m_AcceptButton");
 		Assert.True(TestGame.RunUntil(() => Rows() == other + ": Offline"), Rows());
 		Assert.True(NinjumpAPI.Friends.IsFriendsWith(other));
