@@ -1249,11 +1249,11 @@ public static void GetRandomUsernameUsingGameHub(Action<string> callback) {
     }
     if(false == string.IsNullOrEmpty(nickname)) {
         CheckIfUsernameExists(nickname, (status) => {
-            // A taken name (status true) is returned; otherwise a server-generated name is
+            // A free name (status false) is returned; otherwise a server-generated name is
             // fetched.
-            if(true == status && null != callback) {
+            if(false == status && null != callback) {
                 callback(nickname);
-            } else if(false == status && null != callback) {
+            } else if(true == status && null != callback) {
 				GetRandomUsername(callback);
 			}
         });
