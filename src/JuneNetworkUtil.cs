@@ -458,7 +458,10 @@ public class JuneNetworkUtil
             // arrive.
             PhotonNetwork.ConnectUsingSettings("1.2");
 
-            while (PhotonNetwork.networkingPeer.AvailableRegions == null || PhotonNetwork.networkingPeer.AvailableRegions.Count == 0)
+            // A connection that fails or lists no regions is given up after the ping timeout.
+            long startTime = DateTime.UtcNow.Ticks;
+            while ((PhotonNetwork.networkingPeer.AvailableRegions == null || PhotonNetwork.networkingPeer.AvailableRegions.Count == 0)
+                && (DateTime.UtcNow.Ticks - startTime) / 10000 <= PingPhoton.DEFAULT_PING_TIMEOUT_IN_MILLISECONDS)
             {
                 yield return 0;
             }
@@ -469,6 +472,14 @@ public class JuneNetworkUtil
             {
                 yield return 0;
             }
+        }
+
+        if (PhotonNetwork.networkingPeer.AvailableRegions == null || PhotonNetwork.networkingPeer.AvailableRegions.Count == 0)
+        {
+            // No regions to ping: the search ends without a best region.
+            IsFindingBestRegion = false;
+            OnBestRegionFound = null;
+            yield break;
         }
 
         Debug.Log("[JuneNetworkUtil] GetRegionsAndFindBestCoroutine, FindBestRegion");
